@@ -1,0 +1,9 @@
+namespace RENLAVIA.CorePublic
+{
+    public enum ColorScheme
+    {
+        standard,
+        renlaVia
+
+    }
+}

@@ -1,0 +1,292 @@
+using Grasshopper.Kernel;
+using GH_IO.Serialization;
+using RENLAVIA.CorePublic;
+using RENLAVIA.CorePublic.Dashboards;
+using RENLAVIA.CorePublic.Setup;
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+
+using System.Windows.Forms;
+using System.Linq;
+using Grasshopper.Kernel.Parameters;
+using Grasshopper.Kernel.Types;
+
+namespace RENLAVIA.Dashboards.Components;
+[Obsolete]
+public class GH_Dashboard_ConstructItemOBSOLETE : Grasshopper_TemplatePublic
+{
+	private Color defaultColor;
+	private List<DashboardItem> allItems = [];
+
+    public GH_Dashboard_ConstructItemOBSOLETE()
+		: base("Dashboard Item", "Dashboard Item", "Constructs a Dashboard Item. Can be nested. Copy the component if you wish another default color", ConfigCorePublic.Subcategories.Dashboard, ColorScheme.DataInput, "")
+	{
+		base.PathToExample = "\\\\fileserver.example\\Sectors\\02-Parametric Design\\_04 IO Development\\04 Grasshopper\\05 Examples\\Dashboards";
+		base.PathToGif = "\\\\fileserver.example\\Sectors\\02-Parametric Design\\_04 IO Development\\04 Grasshopper\\05 Examples\\Dashboards\\Dashboard3.gif";
+	}
+
+	public override GH_Exposure Exposure => GH_Exposure.hidden;
+
+	protected override void RegisterInputParams(GH_InputParamManager pManager)
+	{
+		int num = pManager.AddTextParameter("Name", "Name", "Name, this is the text that will be displayed.", GH_ParamAccess.item, "");
+		pManager[num].Optional = true;
+
+		int num2 = pManager.AddTextParameter("_Description", "Description", "Description, this text will be displayed on mouse over", GH_ParamAccess.item, "");
+		pManager[num2].Optional = true;
+
+		int index = pManager.AddNumberParameter("Value", "Value", "Value", GH_ParamAccess.item, -1337.0);
+		
+		pManager[index].Optional = true;
+		int index2 = pManager.AddNumberParameter("_MinValue", "_MinValue", "MinValue, default is 0", GH_ParamAccess.item, 0.0);
+		
+		pManager[index2].Optional = true;
+		int index3 = pManager.AddNumberParameter("_MaxValue", "_MaxValue", "MaxValue, default is 100", GH_ParamAccess.item, 100.0);
+		
+		pManager[index3].Optional = true;
+		
+		int index4 = pManager.AddColourParameter("_Color", "_Color", "Color. Alpha is used.", GH_ParamAccess.item, Color.Empty);
+		
+		pManager[index4].Optional = true;
+		int index5 = pManager.AddColourParameter("_TextColor", "_TextColor", "TextColor. Alpha is not used.", GH_ParamAccess.item);
+		
+		pManager[index5].Optional = true;
+		
+		int index6 = pManager.AddParameter(new GH_DashboardItemParam(), "_Sub items", "_Sub items", "Sub items, input items here to nest them into the collapsable structure.", GH_ParamAccess.list);
+		pManager[index6].Optional = true;
+		
+		int index7 = pManager.AddBooleanParameter("_Show sub", "_Show sub", "Determines whether to collabse the subtargets by default", GH_ParamAccess.item, val: true);
+		pManager[index7].Optional = true;
+		
+		int index8 = pManager.AddGenericParameter("_Targets", "_Targets", "Targets", GH_ParamAccess.list);
+		
+		pManager[index8].Optional = true;
+		int index9 = pManager.AddTextParameter("_units", "_units", "units to show on mouse over etc", GH_ParamAccess.item, "");
+		
+		pManager[index9].Optional = true;
+		pManager.AddTextParameter("_preUnits", "_preUnits", "item to show before units, on mouse over etc\nCould be 'area' so the output became:\n'building 1    area: 4m2'", GH_ParamAccess.item, "");
+		pManager[index9].Optional = true;
+		
+		int index10 = pManager.AddIntegerParameter("_decimals", "_decimals", "accuracy in decimals.  type 3 for 0.000, and -4 for 10000", GH_ParamAccess.item, 1);
+		
+		pManager[index10].Optional = true;
+		int index11 = pManager.AddBooleanParameter("_showValues", "_showValues", "Append \"155m2\" to the name to show values", GH_ParamAccess.item, val: false);
+		
+		pManager[index11].Optional = true;
+		int index12 = pManager.AddGenericParameter("_Inherit Item", "_Inherit item", "Use this to input a dashboard item from simulations.\nWe will use default values from the inherited item and overrule with values from this component.", GH_ParamAccess.item);
+		pManager[index12].Optional = true;
+		
+		int index13 = pManager.AddNumberParameter("_Mesh Transparency", "_Mesh Transparency", "Input [0 - 1] transparency override for the preview mesh.", GH_ParamAccess.item, -1.0);
+		pManager[index13].Optional = true;
+		
+		int index14 = pManager.AddIntegerParameter("_Show Child Geometries", "_Show Child Geometries", "On mouse over, automatically also show the geometries of nested items? Default is 0 (false). Input 2 for 2 levels, 3 for 3 levels of nesting..", GH_ParamAccess.item, 0);
+		pManager[index14].Optional = true;
+		
+		pManager.AddGeometryParameter("_Associated Geo", "_Geo", "associated geometry to highlight/select when mouse over.\nA colored mesh will show vertex colors.\nOther meshes will inherit color from component\nIf you like you can apply vertex alphas to control transparency. Otherwise use the mesh transparency input to override all vertex alphas.\nMeshes with no colorvertices will be shown with edges and meshes with colorvertices will be shown without edges.\n(This might be subject to change in an update)", GH_ParamAccess.list);
+		
+		int index15 = pManager.AddBooleanParameter("_pinPreview", "_pinPreview", "pin the preview to the active 3d viewport", GH_ParamAccess.item, val: false);
+		pManager[index15].Optional = true;
+		
+		int index16 = pManager.AddTextParameter("_Prefered Bake Layer", "_Pref", "Prefered layer to be used for baking when right clink and selcet bake", GH_ParamAccess.item);
+		pManager[index16].Optional = true;
+		
+		for (int i = 0; i < pManager.ParamCount; i++)
+		{
+			pManager[i].Optional = true;
+		}
+	}
+
+	protected override void RegisterOutputParams(GH_OutputParamManager pManager)
+	{
+		pManager.AddGenericParameter("DashboardItem", "DashboardItem", "DashboardItem", GH_ParamAccess.item);
+	}
+
+	public override void AddedToDocument(GH_Document document)
+	{
+		defaultColor = ColorHelper.GetNextColor();
+		base.AddedToDocument(document);
+	}
+
+	protected override void SolveInstance(IGH_DataAccess DA)
+	{
+		if (base.RunCount == 1)
+		{
+			allItems.Clear();
+		}
+		string text = string.Empty;
+		DA.GetData(0, ref text);
+		string text2 = string.Empty;
+		DA.GetData(1, ref text2);
+		if (string.IsNullOrEmpty(text2))
+		{
+			text2 = "";
+		}
+		double maxValue = 0.0;
+		DA.GetData(2, ref maxValue);
+		double num = 0.0;
+		DA.GetData(3, ref num);
+		double num2 = 0.0;
+		DA.GetData(4, ref num2);
+		Color color = Color.Empty;
+		DA.GetData(5, ref color);
+		if (color.Name == "0")
+		{
+			color = defaultColor;
+		}
+		Color textColor = Color.White;
+		DA.GetData(6, ref textColor);
+		List<DashboardItem> list = new List<DashboardItem>();
+		DA.GetDataList(7, list);
+		string bakeLayer = GhDataAccessHelper.Fetch<string>(DA, this, "_Prefered Bake Layer");
+		HashSet<DashboardItem> added = [];
+		List<string> message = [];
+		foreach (var item in list)
+		{
+			if (item == null)
+				continue;
+			
+			if (!added.Add(item))
+			{
+				message.Add($"{item.Parent?.Name} -> {item.Name}");
+			}
+			
+			foreach (var child in item.GetAll())
+			{
+				if(child == null) continue;
+				if (!added.Add(child))
+				{
+					message.Add($"{item.Parent?.Name} -> {item.Name}-> {child.Name}");
+				}
+			}
+		}
+
+		if (message.Count > 0)
+		{
+			AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, "Items:\n- \"" + string.Join("\"\n- \"", message.Take(10)) +
+				                              "\"\nAlready exists in the table. It seems that you added the same item twice.\nThis can cause trouble in summing numbers and also the mouse-over part of the dashboard.");
+		}
+		list = list.Where(c => c != null).ToList();
+		
+		bool flag = false;
+		DA.GetData(8, ref flag);
+		List<DashboardTarget> list2 = new List<DashboardTarget>();
+		DA.GetDataList(9, list2);
+
+		string text3 = string.Empty;
+		DA.GetData(10, ref text3);
+		string text4 = string.Empty;
+		DA.GetData(11, ref text4);
+
+		int value = 1;
+		DA.GetData(12, ref value);
+		bool value2 = false;
+		DA.GetData(13, ref value2);
+		DashboardItem item2 = null;
+		DA.GetData(14, ref item2);
+		
+		if (item2 == null && string.IsNullOrEmpty(text))
+		{
+			if (string.IsNullOrEmpty(text))
+			{
+				AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, "Input Parameter Name failed to collect data");
+			}
+
+			if (maxValue == -1337.0)
+			{
+				AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, "Input Parameter Value failed to collect data");
+			}
+
+			if (string.IsNullOrEmpty(text) || maxValue == -1337.0)
+			{
+				return;
+			}
+		}
+
+		if (item2 != null && maxValue == -1337.0)
+		{
+			maxValue = item2.Value;
+		}
+
+		if (maxValue == -1337.0)
+		{
+			maxValue = 0.0;
+		}
+
+		double? meshTransparency = -1D;
+		DA.GetData(15, ref meshTransparency);
+		if (meshTransparency.HasValue)
+		{
+			if (meshTransparency == -1)
+			{
+				meshTransparency = null;
+			}
+		}
+
+		int nestedDepth = GhDataAccessHelper.Fetch<int>(DA, this, 16);
+
+		List<IGH_GeometricGoo> assocGeo = [];
+		DA.GetDataList(17, assocGeo);
+		bool pinPreview = false;
+		DA.GetData(18, ref pinPreview);
+		List<Guid> assocGuids = assocGeo.Where(g => g != null).Select(g => g.ReferenceID).ToList();
+		
+		DashboardItem dashboardItem = new DashboardItem(text, text2, num, num2, maxValue, true, color, textColor, 0,
+			null, null, null, null, null, meshTransparency, assocGeo, null)
+		{
+			Targets = list2, 
+			ShowChildren = flag,
+			Units = text3, 
+			PreUnits = text4, 
+			Digits = value, 
+			RhinoGuids = assocGuids, 
+			Component = this,
+			ShowValueInName = value2, 
+			PreviewNestedGeometriesDepth = nestedDepth, 
+			PinnedPreview = pinPreview?DashboardItem.PinPreviewMode.AsMesh:DashboardItem.PinPreviewMode.NotPinned,
+			PreferredBakeLayer = bakeLayer??"Dashboard_Outputs::DashboardItems"
+		};
+		
+		if (item2 != null)
+		{
+			dashboardItem = DashboardItem.FromAnother(item2, text, text2, num, num2, maxValue, new bool?(), color, textColor, 0, null, assocGeo, null, ignoreChildren: true, meshTransparency, null, null, null, text4, "");
+			dashboardItem.Component = this;
+			dashboardItem.ShowValueInName = value2;
+			dashboardItem.PreviewNestedGeometriesDepth = nestedDepth;
+		}
+		
+
+		dashboardItem.Children.AddRange(list);
+		foreach (DashboardItem item3 in list)
+		{
+			item3.Parent = dashboardItem;
+		}
+
+		DA.SetData(0, dashboardItem);
+
+		allItems.Add(dashboardItem);
+		if(RunCount <= 1)
+			Message = $"{dashboardItem.Name}: {dashboardItem.ValueFormatted} {dashboardItem.Units}";
+		else
+			Message = $"{RunCount} items";
+	}
+
+	protected override Bitmap Icon => Resources.Icons.DashboardItem;
+
+	public override Guid ComponentGuid => GetPublicGuid(InternalGuid);
+
+	public Guid InternalGuid => new("92daabdf-2fc9-4b79-8c11-b58b63fa5e19");
+
+	public override void AppendAdditionalMenuItems(ToolStripDropDown menu)
+	{
+		var toolStripButton = new ToolStripMenuItem("Export Data...");
+		toolStripButton.Click += delegate
+		{
+			DashboardExport.ExportDashboardItemDialog(allItems);
+		};
+		toolStripButton.Image = Resources.Icons.Save;
+		menu.Items.Add(toolStripButton);
+		GH_DashboardComponent.AddExampleToMenu(menu);
+		base.AppendAdditionalMenuItems(menu);
+	}
+}
