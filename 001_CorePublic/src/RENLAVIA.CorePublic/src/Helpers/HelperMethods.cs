@@ -16,6 +16,8 @@ namespace RENLAVIA.CorePublic;
 public static class HelperMethods {
     private static bool debugging = false;
 
+    static HelperMethods() => WellAreWe();
+
     public static bool DebugMode => IsRunningInDebugMode();
 
     private static bool IsRunningInDebugMode() => debugging;
