@@ -2,8 +2,8 @@
 // over Mono's Windows Forms.
 namespace Eto.Forms
 {
-  public class Application
-  {
-    public static Application Instance { get; } = new Application();
-  }
+    public class Application
+    {
+        public static Application Instance { get; } = new Application();
+    }
 }

@@ -2,19 +2,19 @@
 // host shows its document, and the mouse events it hands to objects.
 namespace Grasshopper.GUI
 {
-  public class GH_CanvasMouseEvent
-  {
-  }
+    public class GH_CanvasMouseEvent
+    {
+    }
 }
 
 namespace Grasshopper.GUI.Canvas
 {
-  public enum GH_ObjectResponse
-  {
-    Ignore, Capture, Release, Handled
-  }
+    public enum GH_ObjectResponse
+    {
+        Ignore, Capture, Release, Handled
+    }
 
-  public class GH_Canvas : System.Windows.Forms.Control
-  {
-  }
+    public class GH_Canvas : System.Windows.Forms.Control
+    {
+    }
 }

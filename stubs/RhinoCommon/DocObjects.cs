@@ -2,8 +2,8 @@
 // stand-in document.
 namespace Rhino.DocObjects
 {
-  public class ObjectAttributes
-  {
-    public string Name { get; set; }
-  }
+    public class ObjectAttributes
+    {
+        public string Name { get; set; }
+    }
 }

@@ -2,9 +2,9 @@
 // with real math.
 namespace Rhino.Geometry
 {
-  public struct Point3d
-  {
-    public double X, Y, Z;
-    public Point3d(double x, double y, double z) { X = x; Y = y; Z = z; }
-  }
+    public struct Point3d
+    {
+        public double X, Y, Z;
+        public Point3d(double x, double y, double z) { X = x; Y = y; Z = z; }
+    }
 }

@@ -2,9 +2,9 @@
 // which here is the process's console.
 namespace Rhino
 {
-  public static class RhinoApp
-  {
-    public static void WriteLine(string message) => System.Console.WriteLine(message);
-    public static void WriteLine(string format, params object[] args) => System.Console.WriteLine(format, args);
-  }
+    public static class RhinoApp
+    {
+        public static void WriteLine(string message) => System.Console.WriteLine(message);
+        public static void WriteLine(string format, params object[] args) => System.Console.WriteLine(format, args);
+    }
 }
