@@ -187,7 +187,7 @@ public class GH_Dashboard_ConstructItem_ALSO_ALSO_ALSO_OBSOLETE : Grasshopper_Te
       Component = this,
       ShowValueInName = showValues,
       PreviewNestedGeometriesDepth = showChildGeo,
-      PinnedPreview = pinnedPreview ? DashboardItem.PinPreviewMode.PinnedViewport : DashboardItem.PinPreviewMode.Unpinned
+      PinnedPreview = pinnedPreview ? DashboardItem.PinPreviewMode.AlwaysOn : DashboardItem.PinPreviewMode.Off
     };
 
     if (inheritItem != null)

@@ -1307,9 +1307,9 @@ namespace RENLAVIA.CorePublic.Dashboards
                 var hitPin = HitTestPinGlyphs(loc);
                 if (hitPin != null)
                 {
-                    hitPin.PinnedPreview = hitPin.PinnedPreview == DashboardItem.PinPreviewMode.OnHover
+                    hitPin.PinnedPreview = hitPin.PinnedPreview == DashboardItem.PinPreviewMode.Off
                         ? DashboardItem.PinPreviewMode.AlwaysOn
-                        : DashboardItem.PinPreviewMode.OnHover;
+                        : DashboardItem.PinPreviewMode.Off;
                     _canvas.Invalidate();
                     RedrawViewports?.Invoke();
                     e.Handled = true;

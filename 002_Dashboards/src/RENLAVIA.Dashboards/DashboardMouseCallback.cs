@@ -129,7 +129,7 @@ namespace RENLAVIA.Dashboards
                 if (Dashboard.HighlightedItem != null && Dashboard.HighlightedItem.PinnedMouseOver)
                   Dashboard.HighlightedItem.PinnedPreview = Dashboard.HighlightedItem.PinnedPreview == 0
                     ? DashboardItem.PinPreviewMode.AlwaysOn
-                    : DashboardItem.PinPreviewMode.Auto;
+                    : DashboardItem.PinPreviewMode.Off;
                 break;
               case Rhino.UI.MouseButton.Right:
                 var ctm = new ContextMenuStrip();

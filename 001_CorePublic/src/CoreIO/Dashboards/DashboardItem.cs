@@ -128,6 +128,38 @@ namespace RENLAVIA.CorePublic.Dashboards
             RightClickMenuItems = new Dictionary<string, DashboardEventHandler>();
         }
 
+        // values left null keep their defaults; a given colour counts as set
+        public DashboardItem(string name, string description = null, double? minValue = null, double? maxValue = null, double? value = null,
+                             bool? showChildren = null, System.Drawing.Color? color = null, System.Drawing.Color? textColor = null,
+                             int? priority = null, string units = null, int? digits = null, DashboardItem parent = null,
+                             string preUnits = null, List<Guid> guids = null, double? meshTransparency = null,
+                             List<IGH_GeometricGoo> associatedGeometry = null, List<DashboardTarget> targets = null) : this()
+        {
+            Name = name;
+            Description = description ?? Description;
+            MinValue = minValue ?? MinValue;
+            MaxValue = maxValue ?? MaxValue;
+            Value = value ?? Value;
+            SetShowChildrenDirect(showChildren ?? ShowChildren);
+            Color = color ?? Color;
+            m_hasColorSet = color.HasValue;
+            TextColor = textColor ?? System.Drawing.Color.Black;
+            Priority = priority ?? Priority;
+            Units = units ?? Units;
+            Digits = digits ?? Digits;
+            PreUnits = preUnits ?? PreUnits;
+            RhinoGuids = guids ?? RhinoGuids;
+            MeshTransparencyOverride = meshTransparency;
+            AssociatedGeometry = associatedGeometry ?? AssociatedGeometry;
+            Targets = targets ?? Targets;
+            if (parent != null)
+            {
+                Parent = parent;
+                parent.Children.Add(this);
+                NestedDepth = parent.NestedDepth + 1;
+            }
+        }
+
         private Dashboard ownerDashboard;
 
         public class DashboardItemEventArgs : System.EventArgs
@@ -1173,7 +1205,7 @@ namespace RENLAVIA.CorePublic.Dashboards
         {
             if (Children != null)
                 foreach (var child in Children)
-                    child.showChildren = true;
+                    child.ShowChildren = true;
         }
 
         public void ExpandAllNested()
@@ -1360,6 +1392,7 @@ namespace RENLAVIA.CorePublic.Dashboards
             writer.SetString("name", Name);
             writer.SetString("description", Description);
             writer.SetDrawingColor("color", Color);
+            writer.SetDrawingColor("textColor", TextColor);
 
             writer.SetDouble("value", Value);
             writer.SetDouble("minValue", MinValue);
@@ -1407,6 +1440,9 @@ namespace RENLAVIA.CorePublic.Dashboards
             System.Drawing.Color c = System.Drawing.Color.Black;
             reader.TryGetDrawingColor("color", ref c);
             Color = c;
+            System.Drawing.Color tc = System.Drawing.Color.Black;
+            reader.TryGetDrawingColor("textColor", ref tc);
+            TextColor = tc;
 
             var v = 0.0;
             reader.TryGetDouble("value", ref v);
@@ -1470,12 +1506,12 @@ namespace RENLAVIA.CorePublic.Dashboards
             }
 
             // Read children from hierarchical format
-            if (reader.ItemExists("children"))
+            if (reader.ChunkExists("children"))
             {
                 var childrenReader = reader.FindChunk("children");
                 if (childrenReader != null)
                 {
-                    int childCount = childrenReader.ItemCount;
+                    int childCount = childrenReader.ChunkCount;
                     Children = new List<DashboardItem>(childCount);
 
                     for (int i = 0; i < childCount; i++)

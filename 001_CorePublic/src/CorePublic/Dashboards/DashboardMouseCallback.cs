@@ -119,7 +119,7 @@ namespace RENLAVIA.CorePublic.Dashboards
                         case MouseButton.Left:
                             if (Dashboard.HighlightedItem != null && Dashboard.HighlightedItem.PinnedMouseOver)
                             {
-                                Dashboard.HighlightedItem.PinnedPreview = Dashboard.HighlightedItem.PinnedPreview == DashboardItem.PinPreviewMode.AlwaysOff ? DashboardItem.PinPreviewMode.AlwaysOn : DashboardItem.PinPreviewMode.AlwaysOff;
+                                Dashboard.HighlightedItem.PinnedPreview = Dashboard.HighlightedItem.PinnedPreview == DashboardItem.PinPreviewMode.Off ? DashboardItem.PinPreviewMode.AlwaysOn : DashboardItem.PinPreviewMode.Off;
                             }
                             break;
                         case MouseButton.Right:

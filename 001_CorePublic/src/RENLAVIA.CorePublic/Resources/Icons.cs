@@ -5,7 +5,7 @@ namespace RENLAVIA.CorePublic.Resources
 {
     public partial class Icons
     {
-        public static Bitmap ZalbedexIconTwo => ResourceIcon("Zalbedex_Icon_02");
+        public static Bitmap ResourceIcon(string name) => (Bitmap)ResourceManager.GetObject(name, resourceCulture);
         public static Bitmap EditorIcon => ResourceIcon("Editor_Generic");
     }
 }

@@ -191,7 +191,7 @@ namespace RENLAVIA.Dashboards.Components
             };
             if (inheritItem != null)
             {
-                item = DashboardItem.FromAnother(item, name, description, minimum, maximum, value, default, color, textColor, 0, associatedGeometry: associatedGeo, prioritizeInherit: true, meshTransparency: meshTransparency);
+                item = DashboardItem.FromAnother(item, name, description, minimum, maximum, value, default, color, textColor, 0, geometries: associatedGeo, meshTransparencyOverride: meshTransparency);
                 item.Component = this;
                 item.ShowValueInName = showValueinName;
             }

@@ -259,7 +259,7 @@ namespace RENLAVIA.Dashboards.Components
                     minValue,
                     maxValue,
                     value,
-                    existing.ShowText,
+                    existing.ShowChildren,
                     colour,
                     textColor,
                     0,
@@ -280,7 +280,7 @@ namespace RENLAVIA.Dashboards.Components
                     textColor,
                     0)
                 {
-                    Geometries = geometry,
+                    AssociatedGeometry = geometry,
                     RhinoGuids = guids
                 };
 

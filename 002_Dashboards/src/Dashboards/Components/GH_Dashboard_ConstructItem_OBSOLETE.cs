@@ -141,7 +141,7 @@ namespace RENLAVIA.Dashboards.Components
             };
             if (inheritItem != null)
             {
-                item = DashboardItem.FromAnother(item, name, description, minimum, maximum, value, default, color, textColor, 0, associatedGeometry: associatedGeo, prioritizeInherit: true);
+                item = DashboardItem.FromAnother(item, name, description, minimum, maximum, value, default, color, textColor, 0, geometries: associatedGeo);
                 item.Component = this;
             }
 

@@ -300,7 +300,7 @@ namespace RENLAVIA.Dashboards.Components
                {
                   if(l.Count > 0 && l[0] is DashboardItem)
                   {
-                     var list = l.Cast<DashboardItem>().Select(d => DashboardItem.FromAnother(d, passedRhinoGuids: null, name: "", description: "", hasEditableValues: true)).ToList();
+                     var list = l.Cast<DashboardItem>().Select(d => DashboardItem.FromAnother(d, guids: null, name: "", description: "")).ToList();
                      DA.SetDataList(index, list);
                   }
                   else

@@ -243,13 +243,13 @@ public class GH_Dashboard_ConstructItemOBSOLETE : Grasshopper_TemplatePublic
 			Component = this,
 			ShowValueInName = value2, 
 			PreviewNestedGeometriesDepth = nestedDepth, 
-			PinnedPreview = pinPreview?DashboardItem.PinPreviewMode.AsMesh:DashboardItem.PinPreviewMode.NotPinned,
+			PinnedPreview = pinPreview?DashboardItem.PinPreviewMode.AlwaysOn:DashboardItem.PinPreviewMode.Off,
 			PreferredBakeLayer = bakeLayer??"Dashboard_Outputs::DashboardItems"
 		};
 		
 		if (item2 != null)
 		{
-			dashboardItem = DashboardItem.FromAnother(item2, text, text2, num, num2, maxValue, new bool?(), color, textColor, 0, null, assocGeo, null, ignoreChildren: true, meshTransparency, null, null, null, text4, "");
+			dashboardItem = DashboardItem.FromAnother(item2, text, text2, num, num2, maxValue, new bool?(), color, textColor, 0, null, assocGeo, null, capMinMax: true, meshTransparency, null, null, null, text4, "");
 			dashboardItem.Component = this;
 			dashboardItem.ShowValueInName = value2;
 			dashboardItem.PreviewNestedGeometriesDepth = nestedDepth;

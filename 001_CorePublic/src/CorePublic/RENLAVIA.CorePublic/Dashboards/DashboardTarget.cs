@@ -47,6 +47,7 @@ namespace RENLAVIA.CorePublic.Dashboards
             this.Name = string.IsNullOrEmpty(name) ? null! : name;
         }
 
+        [JsonConstructor]
         public DashboardTarget(string? name, string? description, double value)
             : this(name, value)
         {

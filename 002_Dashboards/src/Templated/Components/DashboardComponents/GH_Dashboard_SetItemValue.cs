@@ -42,7 +42,7 @@ namespace RENLAVIA.Dashboards.Components
             System.Drawing.Color c = System.Drawing.Color.Black;
             if (DA.GetData<System.Drawing.Color>(2, ref c)) dbItem.Color = c;
             bool b = false;
-            if (DA.GetData<bool>(3, ref b)) dbItem.PinnedPreview = b ? DashboardItem.PinPreviewMode.On : DashboardItem.PinPreviewMode.Off;
+            if (DA.GetData<bool>(3, ref b)) dbItem.PinnedPreview = b ? DashboardItem.PinPreviewMode.AlwaysOn : DashboardItem.PinPreviewMode.Off;
         }
 
         protected override System.Drawing.Bitmap Icon => Dashboard_SetItemValue;

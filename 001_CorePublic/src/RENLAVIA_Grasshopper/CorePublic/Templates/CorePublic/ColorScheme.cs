@@ -3,7 +3,8 @@ namespace RENLAVIA.CorePublic
     public enum ColorScheme
     {
         standard,
-        renlaVia
+        renlaVia,
+        DataInput, Dashboards, Dashboard, GrasshopperComponent, Complementary, User, Gold, Secondary, Experimental1
 
     }
 }
