@@ -1,6 +1,7 @@
 using Eto.Drawing;
 using Eto.Forms;
 using Rhino.Geometry;
+using Point = Eto.Drawing.Point;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -83,6 +84,7 @@ namespace RENLAVIA.CorePublic.Dashboards
         // Multi-column support
         private int _columnSpacing = 15;
         private int _availableHeight = 600;
+        public int AvailableHeight { get => _availableHeight; set => _availableHeight = value; }
         private int _columnCount = 1;
 
         private RectangleF _highlightedBarRect;
@@ -140,7 +142,7 @@ namespace RENLAVIA.CorePublic.Dashboards
             AutoSize = false;
             Resizable = false;
             MovableByWindowBackground = false;
-            Styles.Add<Form>(TRANSPARENT_WINDOW_STYLE, ApplyTransparentWindowStyle);
+            Eto.Style.Add<Form>(TRANSPARENT_WINDOW_STYLE, ApplyTransparentWindowStyle);
             Style = TRANSPARENT_WINDOW_STYLE;
             BackgroundColor = Color.FromArgb(0, 0, 0, 0);
 
@@ -815,7 +817,7 @@ namespace RENLAVIA.CorePublic.Dashboards
                 {
                     pinColor = Color.FromArgb(20, 160, 20, 200); // green solid
                 }
-                else if ((item.GetAll(includeChildren: true).Any(i => i.AssociatedGeometry?.Count > 0 && i.PinnedPreview == DashboardItem.PinPreviewMode.AlwaysOn))) 
+                else if ((item.GetAll(allowParents: true).Any(i => i.AssociatedGeometry?.Count > 0 && i.PinnedPreview == DashboardItem.PinPreviewMode.AlwaysOn))) 
                 {
                     pinColor = Color.FromArgb(20, 160, 20, 120); // green dim
                 }
@@ -976,7 +978,7 @@ namespace RENLAVIA.CorePublic.Dashboards
                 return null;
 
             bool hasObjects = item.AssociatedGeometry != null && item.AssociatedGeometry.Count > 0
-                || item.GetAll(includeChildren: true).Any(i => (i.AssociatedGeometry != null && i.AssociatedGeometry.Count > 0));
+                || item.GetAll(allowParents: true).Any(i => (i.AssociatedGeometry != null && i.AssociatedGeometry.Count > 0));
             if (!hasObjects)
                 return null;
 
@@ -1985,7 +1987,7 @@ namespace RENLAVIA.CorePublic.Dashboards
                 OwnerDashboard,
                 RedrawViewports,
                 RefreshDashboard,
-                closeAfterAction: true);
+                isEtoMode: true);
 
             if (defs.Count == 0)
                 return;

@@ -24,7 +24,8 @@ namespace RENLAVIA.CorePublic.Dashboards
             Unset = 0,
             None = 1,
             White = 2,
-            Black = 3
+            Black = 3,
+            UseLINKStaticVariant = White
         }
 
         public enum DrawChannel

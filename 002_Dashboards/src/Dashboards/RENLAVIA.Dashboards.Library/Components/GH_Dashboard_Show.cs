@@ -39,7 +39,7 @@ namespace RENLAVIA.Dashboards.Components;
 /// This is the simplest RENLAVIA component. Inputs are a list of dashboard items => then displayed on your viewport.
 /// Use the dashboard item components to define the dashboarditems! yeah.
 /// </summary>
-public class GH_Dashboard_Show : GH_DashboardComponent, IGH_VariableParameterComponent
+public class GH_Dashboard_Show : GH_DashboardComponent, IGH_VariableParameterComponent, IGH_Dashboard_Show
 {
 
   #region Instance & Constructor
@@ -51,9 +51,9 @@ public class GH_Dashboard_Show : GH_DashboardComponent, IGH_VariableParameterCom
   public Dashboard dashboard;
   private Point? anchorOverride;
   private DashboardProperties dashboardProperties;
-  public Dashboard.DrawChannel DrawChannel;
-  public Dashboard.DrawChannel DrawChannel3d;
-  public Dashboard.LogoDisplay LogoDisplay;
+  public Dashboard.DrawChannel DrawChannel { get; set; }
+  public Dashboard.DrawChannel DrawChannel3d { get; set; }
+  public Dashboard.LogoDisplay LogoDisplay { get; set; }
   private int? x;
   private int? y;
   private DashboardDrawMode _drawMode = DashboardDrawMode.Eto;
@@ -87,7 +87,7 @@ public class GH_Dashboard_Show : GH_DashboardComponent, IGH_VariableParameterCom
   public override void AddedToDocument(Document document)
   {
     // set logo placement settings (LINK only)
-    if (ConfigCorePublic.IsLINK() && LogoDisplay == Dashboard.LogoDisplay.None)
+    if (ConfigCorePublic.IsLINK() && LogoDisplay == Dashboard.LogoDisplay.Unset)
     {
       LogoDisplay = Dashboard.LogoDisplay.UseLINKStaticVariant;
     }
@@ -344,6 +344,7 @@ public class GH_Dashboard_Show : GH_DashboardComponent, IGH_VariableParameterCom
         {
           w.Location = new Eto.Drawing.Point(loc.X, loc.Y);
           w.Size = sz;
+          w.AvailableHeight = sz.Height;
         }
         else
         {
@@ -751,7 +752,7 @@ public class GH_Dashboard_Show : GH_DashboardComponent, IGH_VariableParameterCom
       drawWithLabel.ComboboxControl.Control.Width = drawWithLabel.ComboboxControl.Width - drawWithLabel.ComboboxControl.Control.Left - 5;
       menu.Items.Add(drawWithLabel);
 
-      var draw3dWithLabel = new ToolStripComboBoxWithLabel("Draw Channel3d:", new[] { "Auto(Default)", "Overlay", "Foreground" }, OnOverlayChange, (int)DrawChannel3d);
+      var draw3dWithLabel = new ToolStripComboBoxWithLabel("Draw Channel3d:", new[] { "Auto(Default)", "Overlay", "Foreground" }, i => { DrawChannel3d = (Dashboard.DrawChannel)i; ExpireSolution(true); }, (int)DrawChannel3d);
       draw3dWithLabel.ComboboxControl.Control.Left = draw3dWithLabel.ComboboxControl.Label.Right + 7;
       draw3dWithLabel.ComboboxControl.Control.Width = draw3dWithLabel.ComboboxControl.Width - draw3dWithLabel.ComboboxControl.Control.Left - 5;
       menu.Items.Add(draw3dWithLabel);
@@ -813,6 +814,7 @@ public class GH_Dashboard_Show : GH_DashboardComponent, IGH_VariableParameterCom
 
   public void OnOverlayChange(int index)
   {
+    DrawChannel = (Dashboard.DrawChannel)index;
     switch (index)
     {
       case 0:
@@ -849,6 +851,8 @@ public class GH_Dashboard_Show : GH_DashboardComponent, IGH_VariableParameterCom
     {
       dashboard.Logo = LogoDisplay;
     }
+    if (EtoDashboardRegistry.TryGet(InstanceGuid, out var window))
+      window.LogoMode = LogoDisplay;
 
     RhinoDoc.ActiveDoc.Views.Redraw();
   }
