@@ -86,6 +86,13 @@ namespace RENLAVIA.CorePublic.Components
             return baseParam;
         }
 
+        public IGH_Param AddParam(IGH_Param baseParam, string name, string description, object defaultValue, bool optional = true, bool hidden = false)
+            => AddParam(baseParam, name, description, GH_ParamAccess.item, defaultValue, optional, hidden);
+
+        // an input whose geometry keeps its preview in the viewport
+        public IGH_Param AddParamWithPreview(IGH_Param baseParam, string name, string description, GH_ParamAccess access)
+            => AddParam(baseParam, name, description, access, hidden: false);
+
         protected override void BeforeSolveInstance()
         {
             foreach (IGH_Param param in Params.Input)
