@@ -56,7 +56,7 @@ namespace RENLAVIA.CorePublic.Dashboards
             List<IPdfContent> contents = new List<IPdfContent>();
             foreach (var DashboardItem in items)
             {
-                contents.Add(GetPdfItem(DashboardItem, ref startPoint, width, itemHeight, margins, pad));
+                contents.Add(GetPdfItem(DashboardItem, ref startPoint, width, itemHeight, pad, margins));
             }
 
             return new PdfContentGroup(contents);
