@@ -101,13 +101,11 @@ namespace Rhino.DocObjects
 
     public class RhinoObjectSelectionEventArgs : EventArgs
     {
-        internal RhinoObjectSelectionEventArgs(bool selected, RhinoObject[] objects)
+        internal RhinoObjectSelectionEventArgs(RhinoObject[] objects)
         {
-            Selected = selected;
             RhinoObjects = objects;
         }
 
-        public bool Selected { get; }
         public RhinoObject[] RhinoObjects { get; }
     }
 
@@ -129,14 +127,14 @@ namespace Rhino.DocObjects
         public Color Color { get; set; } = Color.Black;
         public Guid ParentLayerId { get; set; }
         public Guid Id { get; internal set; }
-        public int Index { get; internal set; } = -1;
+        internal int Index { get; set; } = -1;
 
         // The names from the top-level layer down, joined with "::".
-        public string FullPath
+        internal string FullPath
         {
             get
             {
-                var parent = Table?.FirstOrDefault(l => l.Id == ParentLayerId && ParentLayerId != Guid.Empty);
+                var parent = Table?.Items.FirstOrDefault(l => l.Id == ParentLayerId && ParentLayerId != Guid.Empty);
                 return parent == null ? Name : parent.FullPath + "::" + Name;
             }
         }

@@ -56,7 +56,7 @@ namespace Rhino
         public static event EventHandler<RhinoDeselectAllObjectsEventArgs> DeselectAllObjects;
 
         internal static void RaiseSelection(bool selected, RhinoObject[] objects) =>
-            (selected ? SelectObjects : DeselectObjects)?.Invoke(ActiveDoc, new RhinoObjectSelectionEventArgs(selected, objects));
+            (selected ? SelectObjects : DeselectObjects)?.Invoke(ActiveDoc, new RhinoObjectSelectionEventArgs(objects));
 
         internal static void RaiseDeselectAll(int count) => DeselectAllObjects?.Invoke(ActiveDoc, new RhinoDeselectAllObjectsEventArgs(count));
 
@@ -151,35 +151,32 @@ namespace Rhino.DocObjects.Tables
         }
     }
 
-    public class LayerTable : IEnumerable<Layer>
+    public class LayerTable
     {
-        private readonly List<Layer> layers = new List<Layer>();
+        internal readonly List<Layer> Items = new List<Layer>();
 
         internal LayerTable()
         {
             Add(new Layer { Name = "Default" });
         }
 
-        public int Count => layers.Count;
-        public Layer this[int index] => layers[index];
+        internal int Count => Items.Count;
+        public Layer this[int index] => Items[index];
 
         // Adds a layer under its parent; -1 for an empty name or a name its siblings already use.
         public int Add(Layer layer)
         {
-            if (string.IsNullOrEmpty(layer.Name) || layers.Any(l => l.ParentLayerId == layer.ParentLayerId && l.Name == layer.Name))
+            if (string.IsNullOrEmpty(layer.Name) || Items.Any(l => l.ParentLayerId == layer.ParentLayerId && l.Name == layer.Name))
                 return -1;
             layer.Table = this;
             layer.Id = Guid.NewGuid();
-            layer.Index = layers.Count;
-            layers.Add(layer);
+            layer.Index = Items.Count;
+            Items.Add(layer);
             return layer.Index;
         }
 
         public int FindByFullPath(string layerPath, int notFoundReturnValue) =>
-            layers.FirstOrDefault(l => l.FullPath == layerPath)?.Index ?? notFoundReturnValue;
-
-        public IEnumerator<Layer> GetEnumerator() => layers.GetEnumerator();
-        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+            Items.FirstOrDefault(l => l.FullPath == layerPath)?.Index ?? notFoundReturnValue;
     }
 
     public class ViewTable

@@ -99,11 +99,8 @@ namespace Rhino.Geometry
 
         public static Vector3d operator +(Vector3d a, Vector3d b) => new Vector3d(a.X + b.X, a.Y + b.Y, a.Z + b.Z);
         public static Vector3d operator -(Vector3d a, Vector3d b) => new Vector3d(a.X - b.X, a.Y - b.Y, a.Z - b.Z);
-        public static Vector3d operator -(Vector3d a) => new Vector3d(-a.X, -a.Y, -a.Z);
         public static Vector3d operator *(Vector3d a, double t) => new Vector3d(a.X * t, a.Y * t, a.Z * t);
-        public static Vector3d operator *(double t, Vector3d a) => a * t;
         public static double operator *(Vector3d a, Vector3d b) => a.X * b.X + a.Y * b.Y + a.Z * b.Z;
-        public override string ToString() => $"{X},{Y},{Z}";
     }
 
     // An orthonormal frame; a zero normal falls back to the world Z axis.
@@ -137,8 +134,6 @@ namespace Rhino.Geometry
         public static Plane WorldXY => new Plane(Point3d.Origin, Vector3d.ZAxis);
 
         public Point3d PointAt(double u, double v) => Origin + XAxis * u + YAxis * v;
-
-        internal Point3d PointAt(double u, double v, double w) => Origin + XAxis * u + YAxis * v + ZAxis * w;
     }
 
     public struct Interval
@@ -151,7 +146,7 @@ namespace Rhino.Geometry
             T1 = t1;
         }
 
-        public double Length => T1 - T0;
+        internal double Length => T1 - T0;
         public double Mid => (T0 + T1) / 2;
         internal double ParameterAt(double normalized) => T0 + (T1 - T0) * normalized;
     }
@@ -223,8 +218,6 @@ namespace Rhino.Geometry
                 c[i] = new Point3d((i & 1) == 0 ? Min.X : Max.X, (i & 2) == 0 ? Min.Y : Max.Y, (i & 4) == 0 ? Min.Z : Max.Z);
             return c;
         }
-
-        public override string ToString() => $"{Min} - {Max}";
     }
 
     public struct Line
@@ -238,7 +231,6 @@ namespace Rhino.Geometry
             To = to;
         }
 
-        public double Length => From.DistanceTo(To);
         public Point3d PointAt(double t) => From + (To - From) * t;
         public NurbsCurve ToNurbsCurve() => new NurbsCurve(new[] { From, To });
     }
@@ -253,8 +245,6 @@ namespace Rhino.Geometry
             Position = position;
             Direction = direction;
         }
-
-        public Point3d PointAt(double t) => Position + Direction * t;
     }
 
     public struct Rectangle3d
@@ -285,9 +275,7 @@ namespace Rhino.Geometry
             this.m = m;
         }
 
-        public double this[int row, int column] => m == null ? 0 : m[row * 4 + column];
-
-        public static Transform Identity => new Transform(new double[] { 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1 });
+        internal double this[int row, int column] => m == null ? 0 : m[row * 4 + column];
 
         public static Transform Translation(Vector3d motion) =>
             new Transform(new double[] { 1, 0, 0, motion.X, 0, 1, 0, motion.Y, 0, 0, 1, motion.Z, 0, 0, 0, 1 });

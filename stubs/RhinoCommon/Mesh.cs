@@ -21,7 +21,6 @@ namespace Rhino.Geometry
         }
 
         public bool IsQuad => C != D;
-        public bool IsTriangle => C == D;
         internal int[] Corners => IsQuad ? new[] { A, B, C, D } : new[] { A, B, C };
     }
 

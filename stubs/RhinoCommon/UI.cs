@@ -22,6 +22,12 @@ namespace Rhino.UI
         }
     }
 
+    public static class RhinoEtoApp
+    {
+        // Rhino's main window: here the Eto window that holds the active view.
+        public static Eto.Forms.Window MainWindow => RhinoDoc.ActiveDoc.Views.ActiveView.MainWindow;
+    }
+
     public class SaveFileDialog
     {
         public string Title { get; set; } = "";
@@ -187,7 +193,8 @@ namespace Rhino.UI.Controls
         protected override void OnResize(EventArgs e)
         {
             base.OnResize(e);
-            view.Redraw();
+            if (IsHandleCreated)
+                view.Redraw();
         }
 
         // Ctrl counts when the keyboard holds it or the last key event of this control carried it.
