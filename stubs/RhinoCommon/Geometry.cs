@@ -275,7 +275,7 @@ namespace Rhino.Geometry
             this.m = m;
         }
 
-        internal double this[int row, int column] => m == null ? 0 : m[row * 4 + column];
+        public double this[int row, int column] => m == null ? 0 : m[row * 4 + column];
 
         public static Transform Translation(Vector3d motion) =>
             new Transform(new double[] { 1, 0, 0, motion.X, 0, 1, 0, motion.Y, 0, 0, 1, motion.Z, 0, 0, 0, 1 });
