@@ -280,12 +280,6 @@ namespace Eto.Forms
     }
 
     /// <summary>A WinForms ComboBox (the project only names the type).</summary>
-    public class ComboBox : Control
-    {
-        public ComboBox() : base(new swf.ComboBox())
-        {
-        }
-    }
 
     public enum Orientation
     {

@@ -21,7 +21,6 @@ using Rhino;
 using Rhino.Display;
 using Application = Eto.Forms.Application;
 using Color = System.Drawing.Color;
-using ComboBox = Eto.Forms.ComboBox;
 using Document = Grasshopper.Kernel.GH_Document;
 using Label = Eto.Forms.Label;
 using Point = System.Drawing.Point;
