@@ -279,8 +279,6 @@ namespace Eto.Forms
         }
     }
 
-    /// <summary>A WinForms ComboBox (the project only names the type).</summary>
-
     public enum Orientation
     {
         Horizontal, Vertical
