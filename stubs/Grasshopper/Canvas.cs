@@ -120,19 +120,19 @@ namespace Grasshopper.GUI.Canvas
                 }
                 return d;
             }
-            var bottom = new Dictionary<int, float>();
-            foreach (var obj in objects.Where(o => o.Attributes.Pivot != PointF.Empty))
+            float x = 30;
+            foreach (var column in objects.GroupBy(Depth).OrderBy(g => g.Key))
             {
-                obj.Attributes.PerformLayout();
-                int column = Depth(obj);
-                bottom[column] = Math.Max(bottom.TryGetValue(column, out var b) ? b : 0, obj.Attributes.Bounds.Bottom);
-            }
-            foreach (var obj in objects.Where(o => o.Attributes.Pivot == PointF.Empty))
-            {
-                int column = Depth(obj);
-                obj.Attributes.Pivot = new PointF(30 + column * 220, (bottom.TryGetValue(column, out var b) ? b : 0) + 30);
-                obj.Attributes.PerformLayout();
-                bottom[column] = obj.Attributes.Bounds.Bottom;
+                column.ToList().ForEach(o => o.Attributes.PerformLayout());
+                var placed = column.Where(o => o.Attributes.Pivot != PointF.Empty).ToList();
+                float y = placed.Select(o => o.Attributes.Bounds.Bottom).DefaultIfEmpty(0).Max();
+                foreach (var obj in column.Except(placed))
+                {
+                    obj.Attributes.Pivot = new PointF(x, y + 30);
+                    obj.Attributes.PerformLayout();
+                    y = obj.Attributes.Bounds.Bottom;
+                }
+                x += column.Max(o => o.Attributes.Bounds.Width) + 80;
             }
         }
 

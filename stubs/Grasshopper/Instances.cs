@@ -79,6 +79,7 @@ namespace Grasshopper.Kernel
     {
         private readonly List<IGH_ObjectProxy> m_proxies = new List<IGH_ObjectProxy>();
         private readonly List<GH_AssemblyInfo> m_libraries = new List<GH_AssemblyInfo>();
+        private readonly HashSet<Assembly> m_assemblies = new HashSet<Assembly>();
 
         internal GH_ComponentServer()
         {
@@ -90,7 +91,7 @@ namespace Grasshopper.Kernel
 
         /// <summary>
         /// Loads a plug-in and registers its GH_AssemblyInfo and document objects, and those of the libraries
-        /// it brings along in its own folder.
+        /// it brings along that are built on Grasshopper too.
         /// </summary>
         public bool LoadExternalAssembly(string path)
         {
@@ -104,18 +105,21 @@ namespace Grasshopper.Kernel
                 return false;
             }
             Register(assembly);
-            var folder = Path.GetDirectoryName(Path.GetFullPath(path));
             foreach (var name in assembly.GetReferencedAssemblies())
             {
-                var loaded = AppDomain.CurrentDomain.GetAssemblies().FirstOrDefault(a => a.GetName().Name == name.Name);
-                var file = Path.Combine(folder, name.Name + ".dll");
-                if (loaded == null && File.Exists(file))
+                Assembly library;
+                try
                 {
-                    loaded = Assembly.LoadFrom(file);
+                    library = Assembly.Load(name);
                 }
-                if (loaded != null && loaded != typeof(GH_ComponentServer).Assembly && Path.GetDirectoryName(loaded.Location) == folder)
+                catch (IOException)
                 {
-                    Register(loaded);
+                    var file = Path.Combine(Path.GetDirectoryName(Path.GetFullPath(path)), name.Name + ".dll");
+                    library = File.Exists(file) ? Assembly.LoadFrom(file) : null;
+                }
+                if (library != null && library.GetReferencedAssemblies().Any(n => n.Name == typeof(GH_ComponentServer).Assembly.GetName().Name))
+                {
+                    Register(library);
                 }
             }
             return true;
@@ -123,6 +127,10 @@ namespace Grasshopper.Kernel
 
         private void Register(Assembly assembly)
         {
+            if (!m_assemblies.Add(assembly))
+            {
+                return;
+            }
             Type[] types;
             try
             {

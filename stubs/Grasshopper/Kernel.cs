@@ -293,6 +293,8 @@ namespace Grasshopper.Kernel
         /// <summary>Computes this object's data (its sources are solved first by the document).</summary>
         internal abstract void Solve();
 
+        public override GH_Document OnPingDocument() => m_owner?.OnPingDocument() ?? base.OnPingDocument();
+
         internal static IGH_DocumentObject Top(IGH_Param param) => (IGH_DocumentObject)(param as GH_ActiveObject)?.m_owner ?? param;
 
         public override bool Write(GH_IWriter writer)

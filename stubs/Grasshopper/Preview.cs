@@ -128,7 +128,7 @@ namespace Grasshopper.Kernel
 
         private static IEnumerable<IGH_PreviewObject> Previewed(GH_Document doc) =>
             doc == null || doc.PreviewMode == GH_PreviewMode.Disabled ? Enumerable.Empty<IGH_PreviewObject>()
-            : doc.Objects.OfType<IGH_PreviewObject>().Where(p => !p.Hidden && p.IsPreviewCapable && !(p is IGH_ActiveObject a && a.Locked));
+            : doc.Objects.OfType<IGH_PreviewObject>().Where(p => !p.Hidden && !(p is IGH_ActiveObject a && a.Locked));
 
         protected override void CalculateBoundingBox(CalculateBoundingBoxEventArgs e)
         {
