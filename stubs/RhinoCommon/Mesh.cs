@@ -56,7 +56,7 @@ namespace Rhino.Geometry
         }
     }
 
-    public class MeshVertexColorList
+    public class MeshVertexColorList : IEnumerable<Color>
     {
         internal List<Color> Items = new List<Color>();
 
@@ -68,6 +68,9 @@ namespace Rhino.Geometry
             Items.Add(color);
             return Items.Count - 1;
         }
+
+        public IEnumerator<Color> GetEnumerator() => Items.GetEnumerator();
+        System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
     public class MeshingParameters
