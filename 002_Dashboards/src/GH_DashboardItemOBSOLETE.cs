@@ -6,7 +6,6 @@ using System.Linq;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Types;
 
-using RENLAVIA.ClassModifier;
 using RENLAVIA.CorePublic;
 using RENLAVIA.CorePublic.Dashboards;
 using RENLAVIA.CorePublic.Setup;

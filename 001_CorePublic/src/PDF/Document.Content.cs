@@ -2,6 +2,7 @@ using PdfSharp.Drawing;
 using Rhino;
 using Rhino.Geometry;
 using Rhino.UI;
+using StatusBar = Rhino.UI.StatusBar;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;

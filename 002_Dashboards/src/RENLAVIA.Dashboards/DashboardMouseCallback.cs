@@ -3,6 +3,7 @@ using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
 using Grasshopper.Kernel;
+using RENLAVIA.CorePublic.Dashboards;
 using RENLAVIA.CorePublic.Setup;
 using Rhino;
 

@@ -40,9 +40,10 @@ public class DashboardCircleDiagram
             new ArcCurve(new Arc(new Circle(plane, radius), sweep))))).ToList();
     }
 
-    // a label point per segment: outside the ring, halfway along its sweep
+    // a label point per segment, outside the ring halfway along its sweep, as a screen offset
+    // from the centre (screen Y grows downwards, the diagram's Y upwards)
     public List<Point3d> GetTextPoints()
     {
-        return Sweeps().Select(sweep => plane.PointAt(Math.Cos(sweep.Mid) * (radius + thickness), Math.Sin(sweep.Mid) * (radius + thickness))).ToList();
+        return Sweeps().Select(sweep => plane.PointAt(Math.Cos(sweep.Mid) * (radius + thickness), -Math.Sin(sweep.Mid) * (radius + thickness))).ToList();
     }
 }

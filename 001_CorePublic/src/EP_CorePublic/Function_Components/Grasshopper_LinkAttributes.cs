@@ -5,10 +5,8 @@ using Grasshopper.GUI;
 using Grasshopper.GUI.Canvas;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Attributes;
-using Grasshopper.Special;
 using Grasshopper;
 using Grasshopper.Kernel.Parameters;
-using LINK_TemplateComponents.Templates;
 using RENLAVIA.CorePublic.Resources;
 
 namespace RENLAVIA.CorePublic.Components

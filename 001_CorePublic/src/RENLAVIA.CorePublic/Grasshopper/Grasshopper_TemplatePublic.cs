@@ -122,7 +122,7 @@ namespace RENLAVIA.CorePublic
 
         public static Guid GetPublicGuid(Guid guid)
         {
-            return new Guid(string.Concat("1337a", guid.ToString().AsSpan(5)));
+            return new Guid(string.Concat("1337a", guid.ToString().Substring(5)));
         }
     }
 

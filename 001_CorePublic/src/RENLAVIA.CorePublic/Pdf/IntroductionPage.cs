@@ -1,6 +1,5 @@
 using RENLAVIA.Core.Pdf;
 using RENLAVIA.Pdf;
-using RENLAVIA.Pdf.Drawings;
 using Rhino.Geometry;
 using System;
 using System.Drawing;

@@ -1,4 +1,3 @@
-using RENLAVIA.Core.Extensions;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;

@@ -1,7 +1,7 @@
 using Grasshopper.Kernel;
+using Grasshopper.Kernel.Types;
 using RENLAVIA.CorePublic;
 using RENLAVIA.CorePublic.Dashboards;
-using RENLAVIA.Dashboards.Components.UI;
 using System;
 using System.Collections.Generic;
 using System.Drawing;

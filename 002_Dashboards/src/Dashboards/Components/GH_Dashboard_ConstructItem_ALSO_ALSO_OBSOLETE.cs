@@ -2,7 +2,6 @@ using Grasshopper.Kernel;
 using Grasshopper.Kernel.Types;
 using RENLAVIA.CorePublic;
 using RENLAVIA.CorePublic.Dashboards;
-using RENLAVIA.CorePublic.Rhino;
 using RENLAVIA.CorePublic.Setup;
 using RENLAVIA.Dashboards.Resources;
 using Rhino.Display;

@@ -2,7 +2,6 @@ using Grasshopper.Kernel;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
-using Grasshopper.Kernel.Special;
 using Grasshopper.Kernel.Types;
 using System.Linq;
 using Rhino.Geometry;
@@ -15,10 +14,8 @@ using Rhino.Display;
 using Rhino;
 using System.Collections.Concurrent;
 using static RENLAVIA.CorePublic.Dashboards.DashboardItem;
-using RENLAVIA.Dashboards.Components.UI;
 using System.Windows.Forms;
 using Rhino.UI;
-using static System.Formats.Asn1.AsnWriter;
 
 namespace RENLAVIA.Dashboards.Components
 {

@@ -1,7 +1,6 @@
 using Grasshopper;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Data;
-using Grasshopper.Kernel.Special;
 using Grasshopper.Kernel.Types;
 using RENLAVIA.CorePublic;
 using RENLAVIA.CorePublic.Dashboards;

@@ -4,7 +4,6 @@ using System.Drawing;
 using System.Linq;
 using System.Reflection;
 using Grasshopper.Kernel;
-using Grasshopper.Kernel.Special;
 using Grasshopper.Kernel.Types;
 using RENLAVIA.CorePublic.Dashboards.Abstract;
 using Rhino;
@@ -13,9 +12,7 @@ using Rhino.DocObjects;
 using Rhino.Geometry;
 using Eto.Forms;
 using System.Windows.Forms;
-using RENLAVIA.CorePublic.ResultsAnalysis.Schedule;
 using RENLAVIA.CorePublic.Resources;
-using RENLAVIA.CorePublic.Utilities;
 using Rhino.UI;
 using RENLAVIA.CorePublic.Setup;
 

@@ -4,6 +4,7 @@ using RENLAVIA.CorePublic.Dashboards;
 using RENLAVIA.CorePublic.Setup;
 using System;
 using static RENLAVIA.Dashboards.Resources.Icons;
+using DashboardItem = RENLAVIA.CorePublic.Dashboards.DashboardItem;
 
 namespace RENLAVIA.Dashboards.Components
 {

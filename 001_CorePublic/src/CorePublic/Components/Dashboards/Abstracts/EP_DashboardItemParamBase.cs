@@ -1,6 +1,5 @@
 using Grasshopper;
 using Grasshopper.Kernel;
-using Grasshopper.Kernel.Parameters.Hints;
 using RENLAVIA.CorePublic.Setup;
 using System.Drawing;
 using Grasshopper.Kernel.Parameters;

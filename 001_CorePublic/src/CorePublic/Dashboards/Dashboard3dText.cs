@@ -1,0 +1,42 @@
+using System.Drawing;
+using Grasshopper.Kernel.Types;
+using Rhino.Display;
+using Rhino.Geometry;
+
+namespace RENLAVIA.CorePublic.Dashboards;
+
+/// <summary>
+/// A text placed in 3d: given to a dashboard item as associated geometry, it is drawn with the item's preview.
+/// </summary>
+public class Dashboard3dText : GH_GeometricGoo<Text3d>
+{
+    public Color Color { get; }
+
+    public Dashboard3dText(string text, Plane plane, Color color, double size) : base(new Text3d(text, plane, size))
+    {
+        Color = color;
+    }
+
+    public string Text => Value.Text;
+    public Text3d Text3d => Value;
+
+    public void Draw(DisplayPipeline dp) => dp.Draw3dText(Text3d, Color);
+
+    // the text as the entity Rhino would bake, for its extents and placement
+    private TextEntity Entity => new TextEntity { PlainText = Text, Plane = Text3d.TextPlane, TextHeight = Text3d.Height };
+
+    public override BoundingBox Boundingbox => Entity.GetBoundingBox(true);
+
+    public override IGH_GeometricGoo DuplicateGeometry() => new Dashboard3dText(Text, Text3d.TextPlane, Color, Text3d.Height);
+
+    public override IGH_GeometricGoo Transform(Transform xform)
+    {
+        var entity = Entity;
+        entity.Transform(xform);
+        return new Dashboard3dText(Text, entity.Plane, Color, Text3d.Height);
+    }
+
+    public override string TypeName => "Dashboard 3d Text";
+    public override string TypeDescription => "A 3d text shown with a dashboard item";
+    public override string ToString() => $"Dashboard 3d Text: {Text}";
+}
