@@ -138,7 +138,7 @@ namespace RENLAVIA.CorePublic.Dashboards
             Name = name;
             Description = description ?? Description;
             MinValue = minValue ?? MinValue;
-            MaxValue = maxValue ?? MaxValue;
+            MaxValue = maxValue ?? 100;
             Value = value ?? Value;
             SetShowChildrenDirect(showChildren ?? ShowChildren);
             Color = color ?? Color;
