@@ -68,7 +68,6 @@ namespace GH_IO.Serialization
         bool ChunkExists(string name);
         bool ItemExists(string name);
         string GetString(string name);
-        double GetDouble(string name);
         int GetInt32(string name);
         bool GetBoolean(string name);
         Guid GetGuid(string name);
@@ -99,14 +98,13 @@ namespace GH_IO.Serialization
         public double _double => (double)m_value;
         public int _int32 => (int)m_value;
         public bool _bool => (bool)m_value;
-        public Guid _guid => (Guid)m_value;
         public Color _drawing_color => (Color)m_value;
         public GH_Point3D _point3d => (GH_Point3D)m_value;
         internal object Value => m_value;
     }
 
     /// <summary>A chunk holds items and sub-chunks; it is the writer and the reader of the archive.</summary>
-    public class GH_Chunk : GH_IWriter, GH_IReader
+    internal class GH_Chunk : GH_IWriter, GH_IReader
     {
         private static bool Same(string a, string b) => string.Equals(a, b, StringComparison.OrdinalIgnoreCase);
 
@@ -182,7 +180,6 @@ namespace GH_IO.Serialization
         }
 
         public string GetString(string name) => Get<string>(name);
-        public double GetDouble(string name) => Get<double>(name);
         public int GetInt32(string name) => Get<int>(name);
         public bool GetBoolean(string name) => Get<bool>(name);
         public Guid GetGuid(string name) => Get<Guid>(name);

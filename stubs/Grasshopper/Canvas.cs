@@ -162,7 +162,6 @@ namespace Grasshopper.Kernel
 {
     public interface IGH_Attributes
     {
-        IGH_DocumentObject DocObject { get; }
         bool Selected { get; set; }
         PointF Pivot { get; set; }
         RectangleF Bounds { get; set; }
@@ -185,7 +184,6 @@ namespace Grasshopper.Kernel
         }
 
         public T Owner { get; }
-        public IGH_DocumentObject DocObject => Owner;
         public bool Selected { get; set; }
         public RectangleF Bounds { get; set; }
 

@@ -68,8 +68,6 @@ namespace Grasshopper.Kernel
 
         public bool RegisterInputParam(IGH_Param param) => Register(Input, param, Input.Count);
 
-        public bool RegisterInputParam(IGH_Param param, int index) => Register(Input, param, index);
-
         public bool RegisterOutputParam(IGH_Param param) => Register(Output, param, Output.Count);
 
         public bool RegisterOutputParam(IGH_Param param, int index) => Register(Output, param, index);
@@ -236,10 +234,11 @@ namespace Grasshopper.Kernel
 
         public override bool Write(GH_IWriter writer)
         {
+            base.Write(writer);
             writer.SetBoolean("Hidden", Hidden);
             WriteParams(writer, "param_input", Params.Input);
             WriteParams(writer, "param_output", Params.Output);
-            return base.Write(writer);
+            return true;
         }
 
         private static void WriteParams(GH_IWriter writer, string name, List<IGH_Param> list)

@@ -55,7 +55,6 @@ namespace Grasshopper.Kernel.Data
         int DataCount { get; }
         IList get_Branch(GH_Path path);
         IGH_StructureEnumerator AllData(bool skipNulls);
-        void Clear();
     }
 
     public class GH_Structure<T> : IGH_Structure, IEnumerable<T> where T : IGH_Goo

@@ -15,14 +15,6 @@ namespace Grasshopper.Kernel
 
     public class GH_DocUndoEventArgs : EventArgs
     {
-        internal GH_DocUndoEventArgs(GH_UndoRecord record, GH_UndoOperation operation)
-        {
-            Record = record;
-            Operation = operation;
-        }
-
-        public GH_UndoRecord Record { get; }
-        public GH_UndoOperation Operation { get; }
     }
 
     public class GH_Document : GH_ISerializable
@@ -45,8 +37,7 @@ namespace Grasshopper.Kernel
 
         public event EventHandler<GH_DocUndoEventArgs> UndoStateChanged;
 
-        internal void OnUndoStateChanged(GH_UndoRecord record, GH_UndoOperation operation) =>
-            UndoStateChanged?.Invoke(this, new GH_DocUndoEventArgs(record, operation));
+        internal void OnUndoStateChanged() => UndoStateChanged?.Invoke(this, new GH_DocUndoEventArgs());
 
         /// <summary>A disabled document does not solve; objects hear Lock, and Unlock when it is enabled again.</summary>
         public bool Enabled
@@ -191,11 +182,6 @@ namespace Grasshopper.Kernel
 
 namespace Grasshopper.Kernel.Undo
 {
-    public enum GH_UndoOperation
-    {
-        Record, Undo, Redo
-    }
-
     /// <summary>One step of an undo record: it saves what it needs when made and restores it on Undo.</summary>
     public abstract class GH_UndoAction
     {
@@ -237,13 +223,12 @@ namespace Grasshopper.Kernel.Undo
         }
 
         public int UndoCount => m_undo.Count;
-        public int RedoCount => m_redo.Count;
 
         internal void Push(GH_UndoRecord record)
         {
             m_undo.Push(record);
             m_redo.Clear();
-            m_doc.OnUndoStateChanged(record, GH_UndoOperation.Record);
+            m_doc.OnUndoStateChanged();
         }
 
         public void Undo()
@@ -253,7 +238,7 @@ namespace Grasshopper.Kernel.Undo
                 var record = m_undo.Pop();
                 record.Undo(m_doc);
                 m_redo.Push(record);
-                m_doc.OnUndoStateChanged(record, GH_UndoOperation.Undo);
+                m_doc.OnUndoStateChanged();
             }
         }
 
@@ -264,7 +249,7 @@ namespace Grasshopper.Kernel.Undo
                 var record = m_redo.Pop();
                 record.Redo(m_doc);
                 m_undo.Push(record);
-                m_doc.OnUndoStateChanged(record, GH_UndoOperation.Redo);
+                m_doc.OnUndoStateChanged();
             }
         }
     }

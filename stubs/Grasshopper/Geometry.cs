@@ -46,13 +46,12 @@ namespace Grasshopper.Kernel.Types
             return copy;
         }
 
-        internal static Point3d Apply(Transform x, Point3d p)
+        // Points move as the ends of a curve would.
+        internal static Line Apply(Transform xform, Line line)
         {
-            double w = x[3, 0] * p.X + x[3, 1] * p.Y + x[3, 2] * p.Z + x[3, 3];
-            w = Math.Abs(w) < 1e-300 ? 1 : w;
-            return new Point3d((x[0, 0] * p.X + x[0, 1] * p.Y + x[0, 2] * p.Z + x[0, 3]) / w,
-                (x[1, 0] * p.X + x[1, 1] * p.Y + x[1, 2] * p.Z + x[1, 3]) / w,
-                (x[2, 0] * p.X + x[2, 1] * p.Y + x[2, 2] * p.Z + x[2, 3]) / w);
+            var curve = line.ToNurbsCurve();
+            curve.Transform(xform);
+            return new Line(curve.PointAtStart, curve.PointAtEnd);
         }
     }
 
@@ -96,7 +95,7 @@ namespace Grasshopper.Kernel.Types
         public override string TypeDescription => "A 3D point";
         public override BoundingBox Boundingbox => new BoundingBox(m_value, m_value);
         public override IGH_GeometricGoo DuplicateGeometry() => Referenced(new GH_Point(m_value));
-        public override IGH_GeometricGoo Transform(Transform xform) => new GH_Point(Apply(xform, m_value));
+        public override IGH_GeometricGoo Transform(Transform xform) => new GH_Point(Apply(xform, new Line(m_value, m_value)).From);
 
         public override bool Write(GH_IWriter writer)
         {
@@ -126,7 +125,7 @@ namespace Grasshopper.Kernel.Types
         public override string TypeDescription => "A straight line segment";
         public override BoundingBox Boundingbox => BoundingBox.Union(new BoundingBox(m_value.From, m_value.From), new BoundingBox(m_value.To, m_value.To));
         public override IGH_GeometricGoo DuplicateGeometry() => Referenced(new GH_Line(m_value));
-        public override IGH_GeometricGoo Transform(Transform xform) => new GH_Line(new Line(Apply(xform, m_value.From), Apply(xform, m_value.To)));
+        public override IGH_GeometricGoo Transform(Transform xform) => new GH_Line(Apply(xform, m_value));
     }
 
     public class GH_Curve : GH_GeometryBaseGoo<Curve>

@@ -60,8 +60,6 @@ namespace Grasshopper.Kernel
         public virtual string Version => GetType().Assembly.GetName().Version.ToString();
         public virtual string Description => string.Empty;
         public virtual Bitmap Icon => null;
-        public virtual string AuthorName => string.Empty;
-        public virtual string AuthorContact => string.Empty;
         public virtual Guid Id => Guid.Empty;
     }
 

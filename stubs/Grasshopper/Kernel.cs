@@ -72,12 +72,9 @@ namespace Grasshopper.Kernel
         Guid ComponentGuid { get; }
         GH_Exposure Exposure { get; }
         IGH_Attributes Attributes { get; set; }
-        void CreateAttributes();
         GH_Document OnPingDocument();
         void ExpireSolution(bool recompute);
-        void OnDisplayExpired(bool redraw);
         void AddedToDocument(GH_Document document);
-        void RemovedFromDocument(GH_Document document);
         void DocumentContextChanged(GH_Document document, GH_DocumentContext context);
         bool AppendMenuItems(ToolStripDropDown menu);
     }
@@ -202,6 +199,7 @@ namespace Grasshopper.Kernel
             return separator;
         }
 
+        // The instance id comes first: readers that sniff a chunk's first item for a value find none here.
         public virtual bool Write(GH_IWriter writer)
         {
             writer.SetGuid("InstanceGuid", InstanceGuid);
@@ -299,8 +297,9 @@ namespace Grasshopper.Kernel
 
         public override bool Write(GH_IWriter writer)
         {
+            base.Write(writer);
             writer.SetBoolean("Locked", Locked);
-            return base.Write(writer);
+            return true;
         }
 
         public override bool Read(GH_IReader reader)

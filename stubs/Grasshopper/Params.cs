@@ -210,6 +210,7 @@ namespace Grasshopper.Kernel
 
         public override bool Write(GH_IWriter writer)
         {
+            base.Write(writer);
             writer.SetBoolean("Optional", Optional);
             writer.SetInt32("Access", (int)Access);
             writer.SetInt32("Mapping", (int)DataMapping);
@@ -218,7 +219,7 @@ namespace Grasshopper.Kernel
             {
                 writer.SetGuid("Source" + i, m_sources[i].InstanceGuid);
             }
-            return base.Write(writer);
+            return true;
         }
 
         public override bool Read(GH_IReader reader)
@@ -301,6 +302,7 @@ namespace Grasshopper.Kernel
 
         public override bool Write(GH_IWriter writer)
         {
+            base.Write(writer);
             var chunk = writer.CreateChunk("PersistentData");
             for (int i = 0; i < m_persistent.PathCount; i++)
             {
@@ -318,7 +320,7 @@ namespace Grasshopper.Kernel
                     }
                 }
             }
-            return base.Write(writer);
+            return true;
         }
 
         public override bool Read(GH_IReader reader)

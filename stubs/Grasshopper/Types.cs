@@ -183,7 +183,6 @@ namespace Grasshopper.Kernel.Types
         public override string TypeName => "Boolean";
         public override string TypeDescription => "A true or false value";
         public override IGH_Goo Duplicate() => new GH_Boolean(m_value);
-        public override string ToString() => m_value ? "True" : "False";
 
         public override bool Write(GH_IWriter writer)
         {
@@ -231,16 +230,6 @@ namespace Grasshopper.Kernel.Types
         public override string TypeName => "Guid";
         public override string TypeDescription => "A globally unique identifier";
         public override IGH_Goo Duplicate() => new GH_Guid(m_value);
-
-        public override bool CastFrom(object source)
-        {
-            if (source is IGH_GeometricGoo geometry && geometry.IsReferencedGeometry)
-            {
-                m_value = geometry.ReferenceID;
-                return true;
-            }
-            return base.CastFrom(source);
-        }
 
         public override bool Write(GH_IWriter writer)
         {
