@@ -201,9 +201,8 @@ namespace Grasshopper.Kernel
             {
                 return;
             }
-            BeforeSolveInstance();
-            var matched = Params.Input.Where(p => p.Access != GH_ParamAccess.tree).ToList();
-            var master = matched.OrderByDescending(p => p.VolatileData.PathCount).FirstOrDefault(p => p.VolatileData.PathCount > 0);
+            Run(BeforeSolveInstance);
+            var master = Params.Input.Where(p => p.Access != GH_ParamAccess.tree).OrderByDescending(p => p.VolatileData.PathCount).FirstOrDefault(p => p.VolatileData.PathCount > 0);
             int branchCount = master?.VolatileData.PathCount ?? 1;
             for (int b = 0; b < branchCount; b++)
             {
@@ -212,18 +211,24 @@ namespace Grasshopper.Kernel
                 int items = Params.Input.Where(p => p.Access == GH_ParamAccess.item).Select(p => BranchOf(p, b).Count).DefaultIfEmpty(1).Max();
                 for (int i = 0; i < Math.Max(1, items); i++)
                 {
-                    RunCount++;
-                    try
-                    {
-                        SolveInstance(new DataAccess(this, branches, i, path, RunCount - 1));
-                    }
-                    catch (Exception e)
-                    {
-                        AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Solution exception:" + (e.InnerException ?? e).Message);
-                    }
+                    var access = new DataAccess(this, branches, i, path, RunCount++);
+                    Run(() => SolveInstance(access));
                 }
             }
-            AfterSolveInstance();
+            Run(AfterSolveInstance);
+        }
+
+        // An exception thrown while solving becomes an error message of the component, as in the host.
+        private void Run(Action action)
+        {
+            try
+            {
+                action();
+            }
+            catch (Exception e)
+            {
+                AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Solution exception: " + (e.InnerException ?? e).Message);
+            }
         }
 
         private static IList BranchOf(IGH_Param param, int index)

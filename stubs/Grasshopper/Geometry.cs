@@ -2,7 +2,6 @@
 // curves, meshes, breps, surfaces, planes) over the RhinoCommon stand-in, the geometry parameters that
 // preview them, and the conversions to and from Rhino geometry.
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using GH_IO.Serialization;
 using GH_IO.Types;

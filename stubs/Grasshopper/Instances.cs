@@ -16,10 +16,21 @@ namespace Grasshopper
         private static GH_Canvas s_canvas;
         private static GH_ComponentServer s_server;
 
-        /// <summary>The canvas showing the active document; made on first use when the host sets none.</summary>
+        /// <summary>The canvas showing the active document; made on first use when the host sets none, and null
+        /// when there is no display to show it on (the host running headless).</summary>
         public static GH_Canvas ActiveCanvas
         {
-            get => s_canvas ?? (s_canvas = new GH_Canvas());
+            get
+            {
+                try
+                {
+                    return s_canvas ?? (s_canvas = new GH_Canvas());
+                }
+                catch (TypeInitializationException)
+                {
+                    return null;
+                }
+            }
             set => s_canvas = value;
         }
 

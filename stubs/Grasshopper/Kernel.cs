@@ -16,7 +16,7 @@ namespace Grasshopper.Kernel
 
     public enum GH_RuntimeMessageLevel
     {
-        Blank, Remark, Warning, Error
+        Blank, Warning, Error
     }
 
     public enum GH_DocumentContext

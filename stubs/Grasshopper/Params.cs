@@ -75,8 +75,7 @@ namespace Grasshopper.Kernel
         internal virtual GH_Structure<T> LocalData => null;
 
         /// <summary>The name users see for this parameter's kind of data ("Number", "Text"...).</summary>
-        internal string TypeLabel =>
-            typeof(T).IsAbstract || typeof(T).GetConstructor(Type.EmptyTypes) == null ? "Value" : ((T)Activator.CreateInstance(typeof(T))).TypeName;
+        internal string TypeLabel => typeof(T).IsInterface ? "Value" : typeof(T).Name.Replace("GH_", "");
 
         public void AddSource(IGH_Param source)
         {
@@ -249,7 +248,18 @@ namespace Grasshopper.Kernel
         public GH_Structure<T> PersistentData => m_persistent;
         internal override GH_Structure<T> LocalData => m_persistent;
 
-        public void SetPersistentData(params object[] values) => SetPersistentData(values.Select(v => Convert(v, out T goo) ? goo : null));
+        public void SetPersistentData(params object[] values)
+        {
+            var data = new List<T>();
+            foreach (var value in values)
+            {
+                if (Convert(value, out T goo))
+                {
+                    data.Add(goo);
+                }
+            }
+            SetPersistentData(data);
+        }
 
         public void SetPersistentData(IEnumerable<T> values)
         {
@@ -346,8 +356,6 @@ namespace Grasshopper.Kernel
 
 namespace Grasshopper.Kernel.Parameters
 {
-    using Grasshopper.Kernel.Types;
-
     public class Param_Number : GH_PersistentParam<GH_Number>
     {
         public Param_Number() : base("Number", "Num", "Contains a collection of numbers", "Params", "Primitive")

@@ -132,7 +132,7 @@ namespace Grasshopper.Kernel
 
         protected override void CalculateBoundingBox(CalculateBoundingBoxEventArgs e)
         {
-            foreach (var obj in Previewed(Instances.ActiveCanvas.Document))
+            foreach (var obj in Previewed(Instances.ActiveCanvas?.Document))
             {
                 var box = obj.ClippingBox;
                 if (box.IsValid)
@@ -144,7 +144,7 @@ namespace Grasshopper.Kernel
 
         protected override void PostDrawObjects(DrawEventArgs e)
         {
-            var doc = Instances.ActiveCanvas.Document;
+            var doc = Instances.ActiveCanvas?.Document;
             var args = new Args { Document = doc, Display = e.Display };
             foreach (var obj in Previewed(doc).ToList())
             {
