@@ -181,13 +181,9 @@ namespace Grasshopper.Kernel
         {
         }
 
-        public static ToolStripMenuItem Menu_AppendItem(ToolStrip menu, string text, EventHandler click = null, bool enabled = true)
+        public static ToolStripMenuItem Menu_AppendItem(ToolStrip menu, string text, EventHandler click, bool enabled = true)
         {
-            var item = new ToolStripMenuItem(text) { Enabled = enabled };
-            if (click != null)
-            {
-                item.Click += click;
-            }
+            var item = new ToolStripMenuItem(text, null, click) { Enabled = enabled };
             menu.Items.Add(item);
             return item;
         }
