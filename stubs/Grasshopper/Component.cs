@@ -68,8 +68,6 @@ namespace Grasshopper.Kernel
 
         public bool RegisterInputParam(IGH_Param param) => Register(Input, param, Input.Count);
 
-        public bool RegisterInputParam(IGH_Param param, int index) => Register(Input, param, index);
-
         public bool RegisterOutputParam(IGH_Param param) => Register(Output, param, Output.Count);
 
         public bool RegisterOutputParam(IGH_Param param, int index) => Register(Output, param, index);
@@ -203,9 +201,8 @@ namespace Grasshopper.Kernel
             {
                 return;
             }
-            BeforeSolveInstance();
-            var matched = Params.Input.Where(p => p.Access != GH_ParamAccess.tree).ToList();
-            var master = matched.OrderByDescending(p => p.VolatileData.PathCount).FirstOrDefault(p => p.VolatileData.PathCount > 0);
+            Run(BeforeSolveInstance);
+            var master = Params.Input.Where(p => p.Access != GH_ParamAccess.tree).OrderByDescending(p => p.VolatileData.PathCount).FirstOrDefault(p => p.VolatileData.PathCount > 0);
             int branchCount = master?.VolatileData.PathCount ?? 1;
             for (int b = 0; b < branchCount; b++)
             {
@@ -214,18 +211,24 @@ namespace Grasshopper.Kernel
                 int items = Params.Input.Where(p => p.Access == GH_ParamAccess.item).Select(p => BranchOf(p, b).Count).DefaultIfEmpty(1).Max();
                 for (int i = 0; i < Math.Max(1, items); i++)
                 {
-                    RunCount++;
-                    try
-                    {
-                        SolveInstance(new DataAccess(this, branches, i, path, RunCount - 1));
-                    }
-                    catch (Exception e)
-                    {
-                        AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Solution exception:" + (e.InnerException ?? e).Message);
-                    }
+                    var access = new DataAccess(this, branches, i, path, RunCount++);
+                    Run(() => SolveInstance(access));
                 }
             }
-            AfterSolveInstance();
+            Run(AfterSolveInstance);
+        }
+
+        // An exception thrown while solving becomes an error message of the component, as in the host.
+        private void Run(Action action)
+        {
+            try
+            {
+                action();
+            }
+            catch (Exception e)
+            {
+                AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Solution exception: " + (e.InnerException ?? e).Message);
+            }
         }
 
         private static IList BranchOf(IGH_Param param, int index)
@@ -236,10 +239,11 @@ namespace Grasshopper.Kernel
 
         public override bool Write(GH_IWriter writer)
         {
+            base.Write(writer);
             writer.SetBoolean("Hidden", Hidden);
             WriteParams(writer, "param_input", Params.Input);
             WriteParams(writer, "param_output", Params.Output);
-            return base.Write(writer);
+            return true;
         }
 
         private static void WriteParams(GH_IWriter writer, string name, List<IGH_Param> list)

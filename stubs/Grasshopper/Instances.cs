@@ -16,10 +16,21 @@ namespace Grasshopper
         private static GH_Canvas s_canvas;
         private static GH_ComponentServer s_server;
 
-        /// <summary>The canvas showing the active document; made on first use when the host sets none.</summary>
+        /// <summary>The canvas showing the active document; made on first use when the host sets none, and null
+        /// when there is no display to show it on (the host running headless).</summary>
         public static GH_Canvas ActiveCanvas
         {
-            get => s_canvas ?? (s_canvas = new GH_Canvas());
+            get
+            {
+                try
+                {
+                    return s_canvas ?? (s_canvas = new GH_Canvas());
+                }
+                catch (TypeInitializationException)
+                {
+                    return null;
+                }
+            }
             set => s_canvas = value;
         }
 
@@ -60,8 +71,6 @@ namespace Grasshopper.Kernel
         public virtual string Version => GetType().Assembly.GetName().Version.ToString();
         public virtual string Description => string.Empty;
         public virtual Bitmap Icon => null;
-        public virtual string AuthorName => string.Empty;
-        public virtual string AuthorContact => string.Empty;
         public virtual Guid Id => Guid.Empty;
     }
 

@@ -75,8 +75,7 @@ namespace Grasshopper.Kernel
         internal virtual GH_Structure<T> LocalData => null;
 
         /// <summary>The name users see for this parameter's kind of data ("Number", "Text"...).</summary>
-        internal string TypeLabel =>
-            typeof(T).IsAbstract || typeof(T).GetConstructor(Type.EmptyTypes) == null ? "Value" : ((T)Activator.CreateInstance(typeof(T))).TypeName;
+        internal string TypeLabel => typeof(T).IsInterface ? "Value" : typeof(T).Name.Replace("GH_", "");
 
         public void AddSource(IGH_Param source)
         {
@@ -210,6 +209,7 @@ namespace Grasshopper.Kernel
 
         public override bool Write(GH_IWriter writer)
         {
+            base.Write(writer);
             writer.SetBoolean("Optional", Optional);
             writer.SetInt32("Access", (int)Access);
             writer.SetInt32("Mapping", (int)DataMapping);
@@ -218,7 +218,7 @@ namespace Grasshopper.Kernel
             {
                 writer.SetGuid("Source" + i, m_sources[i].InstanceGuid);
             }
-            return base.Write(writer);
+            return true;
         }
 
         public override bool Read(GH_IReader reader)
@@ -248,7 +248,18 @@ namespace Grasshopper.Kernel
         public GH_Structure<T> PersistentData => m_persistent;
         internal override GH_Structure<T> LocalData => m_persistent;
 
-        public void SetPersistentData(params object[] values) => SetPersistentData(values.Select(v => Convert(v, out T goo) ? goo : null));
+        public void SetPersistentData(params object[] values)
+        {
+            var data = new List<T>();
+            foreach (var value in values)
+            {
+                if (Convert(value, out T goo))
+                {
+                    data.Add(goo);
+                }
+            }
+            SetPersistentData(data);
+        }
 
         public void SetPersistentData(IEnumerable<T> values)
         {
@@ -301,6 +312,7 @@ namespace Grasshopper.Kernel
 
         public override bool Write(GH_IWriter writer)
         {
+            base.Write(writer);
             var chunk = writer.CreateChunk("PersistentData");
             for (int i = 0; i < m_persistent.PathCount; i++)
             {
@@ -318,7 +330,7 @@ namespace Grasshopper.Kernel
                     }
                 }
             }
-            return base.Write(writer);
+            return true;
         }
 
         public override bool Read(GH_IReader reader)
@@ -344,8 +356,6 @@ namespace Grasshopper.Kernel
 
 namespace Grasshopper.Kernel.Parameters
 {
-    using Grasshopper.Kernel.Types;
-
     public class Param_Number : GH_PersistentParam<GH_Number>
     {
         public Param_Number() : base("Number", "Num", "Contains a collection of numbers", "Params", "Primitive")
