@@ -287,7 +287,8 @@ namespace RENLAVIA.CorePublic.Components
 
                 foreach (string key in InputParamsWithData.Keys)
                 {
-                    m_component.Params.RegisterInputParam(DuplicateParam(InputParamsWithData[key], true));
+                    if (m_component.Params.IndexOfInputParam(key) == -1)
+                        m_component.Params.RegisterInputParam(DuplicateParam(InputParamsWithData[key], true));
                 }
 
                 m_component.Params.OnParametersChanged();

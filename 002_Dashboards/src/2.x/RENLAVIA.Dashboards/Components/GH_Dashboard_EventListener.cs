@@ -94,6 +94,7 @@ namespace RENLAVIA.Dashboards.Components
         {
             ToolStripMenuItem item = new ToolStripMenuItem("Clear list");
             item.Click += On_ClearList;
+            menu.Items.Add(item);
             base.AppendAdditionalMenuItems(menu);
         }
 

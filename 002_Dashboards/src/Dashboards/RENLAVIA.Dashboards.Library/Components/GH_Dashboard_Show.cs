@@ -149,6 +149,7 @@ public class GH_Dashboard_Show : GH_DashboardComponent, IGH_VariableParameterCom
     if (_drawMode == DashboardDrawMode.Eto)
     {
       SolveEto(DA, items, dashboardProperties, enable);
+      SetMessage();
       return;
     }
 
