@@ -22,6 +22,7 @@ public class ToolStripComboBoxWithLabel : ToolStripControlHost
 
         public ComboBoxWithLabel(string label, string[] items, int selectedIndex)
         {
+            Font = System.Drawing.SystemFonts.MenuFont; // the menu's font, so the label is measured as it is shown
             Size = new System.Drawing.Size(220, 24);
             Label = new Label { Text = label, AutoSize = true, Location = new System.Drawing.Point(2, 4) };
             Control = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Location = new System.Drawing.Point(90, 1) };

@@ -344,7 +344,8 @@ public class GH_Dashboard_Show : GH_DashboardComponent, IGH_VariableParameterCom
         {
           w.Location = new Eto.Drawing.Point(loc.X, loc.Y);
           w.Size = sz;
-          w.AvailableHeight = sz.Height;
+          w.RefreshDashboard(); // the height its items take, to tell a height cut by the gizmo from the full one
+          if (sz.Height < w.Size.Height) w.AvailableHeight = sz.Height;
         }
         else
         {
@@ -852,7 +853,10 @@ public class GH_Dashboard_Show : GH_DashboardComponent, IGH_VariableParameterCom
       dashboard.Logo = LogoDisplay;
     }
     if (EtoDashboardRegistry.TryGet(InstanceGuid, out var window))
+    {
       window.LogoMode = LogoDisplay;
+      window.RefreshDashboard();
+    }
 
     RhinoDoc.ActiveDoc.Views.Redraw();
   }
