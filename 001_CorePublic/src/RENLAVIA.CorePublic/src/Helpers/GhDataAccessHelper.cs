@@ -1,12 +1,14 @@
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Data;
 using Grasshopper.Kernel.Types;
+using RENLAVIA.CorePublic.Components;
 
 namespace RENLAVIA.CorePublic;
 
 /// <summary>
 /// Reads component inputs by index or by name. Inputs that are missing or hold no data give the
-/// default (null for nullable types); the pass-through forms keep the given value instead.
+/// default (null for nullable types); the pass-through forms keep the given value instead, and read an input
+/// a pass-through component has hidden from the data it last held.
 /// </summary>
 public static class GhDataAccessHelper
 {
@@ -45,6 +47,8 @@ public static class GhDataAccessHelper
         T fetched = default;
         if (index >= 0 && DA.GetData(index, ref fetched))
             value = fetched;
+        else if (index < 0 && HiddenData<T>(comp, name) is { Count: > 0 } hidden)
+            value = hidden[0];
     }
 
     public static void FetchListPassThrough<T>(this IGH_DataAccess DA, GH_Component comp, string name, ref List<T> value)
@@ -53,5 +57,18 @@ public static class GhDataAccessHelper
         var fetched = new List<T>();
         if (index >= 0 && DA.GetDataList(index, fetched) && fetched.Count > 0)
             value = fetched;
+        else if (index < 0 && HiddenData<T>(comp, name) is { Count: > 0 } hidden)
+            value = hidden;
+    }
+
+    // the data a hidden input of a pass-through component held when it was last solved (or read from a file)
+    private static List<T> HiddenData<T>(GH_Component comp, string name)
+    {
+        var values = new List<T>();
+        if (comp is LINK_PassthroughComponent passthrough && passthrough.DefaultValues.TryGetValue(name, out var data))
+            foreach (var goo in data.AllData(true).OfType<IGH_Goo>())
+                if (goo is T t || goo.CastTo(out t))
+                    values.Add(t);
+        return values;
     }
 }
