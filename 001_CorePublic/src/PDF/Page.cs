@@ -76,7 +76,7 @@ namespace RENLAVIA.Pdf
     public string? RevisionDate { get; set; }
     #endregion
 
-    public List<(string, int)> ContentForTOC => this.Content.OfType<PdfText>().Where(p => p.AddToTOC > 0).Select(p => (p.Text, p.AddToTOC)).ToList();
+    public List<(string, int)> ContentForTOC => this.Content.OfType<PdfText>().Where(p => p.AddToTOC >= 0).Select(p => (p.Text, p.AddToTOC)).ToList();
     public IEnumerable<System.Guid> ContentForTOCnew => this.Content.OfType<PdfText>().Where(p => p.AddToTOC > 0).Select(p => p.Guid);
 
     public virtual void Draw(FilePdf doc, ref int pageNumber)
