@@ -120,18 +120,18 @@ public class GH_Dashboard_ConstructItem_ALSO_ALSO_ALSO_OBSOLETE : Grasshopper_Te
     // hashset check for any duplicates of exactly the same items.
     var uniqueMatches = new HashSet<DashboardItem>();
     var duplicates = new List<string>();
-    foreach (var item in childrenItems)
+    foreach (var subItem in childrenItems)
     {
-      if (item is null)
+      if (subItem is null)
         continue;
 
-      if (!uniqueMatches.Add(item))
-        duplicates.Add($"{item.Parent?.Name} -> {item.Name}");
+      if (!uniqueMatches.Add(subItem))
+        duplicates.Add($"{subItem.Parent?.Name} -> {subItem.Name}");
 
-      foreach (var childItem in item.GetAll(false))
+      foreach (var childItem in subItem.GetAll(false))
       {
         if (childItem is null) continue;
-        if (!uniqueMatches.Add(childItem)) duplicates.Add($"{item.Parent?.Name} -> {item.Name}-> {childItem.Name}");
+        if (!uniqueMatches.Add(childItem)) duplicates.Add($"{subItem.Parent?.Name} -> {subItem.Name}-> {childItem.Name}");
       }
     }
 

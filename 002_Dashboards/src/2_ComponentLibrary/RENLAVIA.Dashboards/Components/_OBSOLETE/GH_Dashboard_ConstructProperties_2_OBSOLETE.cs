@@ -62,7 +62,7 @@ namespace RENLAVIA.Dashboards.Components
             var dp = new DashboardProperties(name, width, scale,
                 fontSize, padding, lineHeight, horizontalOffset, frame, verticalTextOffset,
                 allViewports, showTargets, backgroundOpacity,
-                extraPadding);
+                extraPadding, null, null, null, null);
 
             DA.SetData(0, dp);
         }

@@ -66,7 +66,7 @@ namespace RENLAVIA.Dashboards.Components
             var dp = new DashboardProperties(name, width, scale,
                 fontSize, padding, lineHeight, horizontalOffset, frame, verticalTextOffset,
                 allViewports, showTargets, backgroundOpacity,
-                3.5);
+                3.5, null, null, null, null);
 
             DA.SetData(0, dp);
         }
