@@ -3,7 +3,6 @@ using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
 using Grasshopper.Kernel;
-using RENLAVIA.CorePublic.Dashboards;
 using RENLAVIA.CorePublic.Setup;
 using Rhino;
 
@@ -130,7 +129,7 @@ namespace RENLAVIA.Dashboards
                 if (Dashboard.HighlightedItem != null && Dashboard.HighlightedItem.PinnedMouseOver)
                   Dashboard.HighlightedItem.PinnedPreview = Dashboard.HighlightedItem.PinnedPreview == 0
                     ? DashboardItem.PinPreviewMode.AlwaysOn
-                    : DashboardItem.PinPreviewMode.Off;
+                    : DashboardItem.PinPreviewMode.Auto;
                 break;
               case Rhino.UI.MouseButton.Right:
                 var ctm = new ContextMenuStrip();
