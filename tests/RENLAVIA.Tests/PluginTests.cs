@@ -24,11 +24,11 @@ namespace RENLAVIA.Tests
                 // every component of the build and the item parameter, each once, named, in RENLAVIA, with an icon
                 var types = plugin.GetTypes().Append(typeof(GH_DashboardItemParam))
                     .Where(t => typeof(IGH_DocumentObject).IsAssignableFrom(t) && !t.IsAbstract).ToList();
-                Assert.True(types.Count >= 15);
+                Assert.True(types.Count >= 27);
                 foreach (var type in types)
                 {
                     var proxy = server.ObjectProxies.Single(p => p.Type == type);
-                    Assert.Equal(("RENLAVIA", type.Name.Contains("OBSOLETE")), (proxy.Desc.Category, proxy.Exposure == GH_Exposure.hidden));
+                    Assert.Equal(("RENLAVIA", type.Name.Contains("OBSOLETE") || type.IsDefined(typeof(System.ObsoleteAttribute))), (proxy.Desc.Category, proxy.Exposure == GH_Exposure.hidden));
                     Assert.Matches(type == typeof(GH_DashboardItemParam) ? "^Param " : "^LINK ", proxy.Desc.Name);
                     Assert.NotEmpty(proxy.Desc.SubCategory);
                     Assert.True(proxy.Icon.Width > 0, type.Name);
