@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -61,8 +62,12 @@ namespace RENLAVIA.Tests
             }
         }
 
+        /// <summary>A new document on the canvas; the objects of the one before are removed, as on closing it.</summary>
         public static GH_Document NewDocument()
         {
+            var old = Instances.ActiveCanvas.Document;
+            foreach (var obj in old?.Objects.OfType<GH_DocumentObject>().ToList() ?? new List<GH_DocumentObject>())
+                obj.RemovedFromDocument(old);
             var doc = new GH_Document();
             Instances.ActiveCanvas.Document = doc;
             return doc;

@@ -6,6 +6,8 @@ using System.Reflection;
 using System.Windows.Forms;
 using Grasshopper;
 using Grasshopper.Kernel;
+using Grasshopper.Kernel.Parameters;
+using Grasshopper.Kernel.Parameters;
 using Grasshopper.Kernel.Types;
 using GH_IO.Serialization;
 using RENLAVIA.CorePublic.Dashboards;
@@ -243,8 +245,16 @@ namespace RENLAVIA.Tests
             {
                 var doc = Host.NewDocument();
                 var component = Host.Place(doc, "LINK Get MouseOverMesh");
+                // the meshes come from a Mesh parameter, previewed in the view as a user sees them;
                 // the front square lies on the line of sight to the origin, above the back square
-                component.Set("Mesh", Square(0, 0, 0, 20), Square(-5, -40 / 3.0, 10, 5));
+                var meshes = (Param_Mesh)Instances.ComponentServer.ObjectProxies.First(p => p.Desc.Name == "Mesh").CreateInstance();
+                doc.AddObject(meshes, false);
+                var vp = RhinoDoc.ActiveDoc.Views.ActiveView.ActiveViewport;
+                var pixel = vp.WorldToClient(Point3d.Origin);
+                var sight = vp.ClientToWorld(new System.Drawing.Point((int)pixel.X, (int)pixel.Y));
+                var front = sight.PointAt((10 - sight.From.Z) / (sight.To.Z - sight.From.Z));
+                meshes.SetPersistentData(Square(0, 0, 0, 20), Square(front.X, front.Y, 10, 5));
+                component.Input("Mesh").AddSource(meshes);
                 doc.NewSolution(false);
 
                 CtrlHover(Point3d.Origin);

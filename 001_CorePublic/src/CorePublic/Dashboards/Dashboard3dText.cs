@@ -22,16 +22,25 @@ public class Dashboard3dText : GH_GeometricGoo<Text3d>
 
     public void Draw(DisplayPipeline dp) => dp.Draw3dText(Text3d, Color);
 
-    // the text as the entity Rhino would bake, for its extents and placement
-    private TextEntity Entity => new TextEntity { PlainText = Text, Plane = Text3d.TextPlane, TextHeight = Text3d.Height };
+    // the text as an entity in the given plane, for its extents and placement
+    private TextEntity Entity(Plane plane) => new TextEntity { PlainText = Text, Plane = plane, TextHeight = Text3d.Height };
 
-    public override BoundingBox Boundingbox => Entity.GetBoundingBox(true);
+    // the text stands on its plane's origin, so the entity hangs from one text height above it
+    public override BoundingBox Boundingbox
+    {
+        get
+        {
+            var top = Text3d.TextPlane;
+            top.Origin += top.YAxis * Text3d.Height;
+            return Entity(top).GetBoundingBox(true);
+        }
+    }
 
     public override IGH_GeometricGoo DuplicateGeometry() => new Dashboard3dText(Text, Text3d.TextPlane, Color, Text3d.Height);
 
     public override IGH_GeometricGoo Transform(Transform xform)
     {
-        var entity = Entity;
+        var entity = Entity(Text3d.TextPlane);
         entity.Transform(xform);
         return new Dashboard3dText(Text, entity.Plane, Color, Text3d.Height);
     }
