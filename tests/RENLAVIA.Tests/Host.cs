@@ -93,5 +93,13 @@ namespace RENLAVIA.Tests
             return component.Output(output).VolatileData.AllData(true)
                 .Select(goo => goo is T t ? t : (T)goo.ScriptVariable()).ToArray();
         }
+
+        /// <summary>The context menus open on the screen (the WinForms strips behind Eto's ContextMenu), oldest first.</summary>
+        public static ContextMenuStrip[] OpenMenus()
+        {
+            var strips = (System.Collections.Generic.List<WeakReference>)typeof(ToolStripManager)
+                .GetField("toolstrips", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).GetValue(null);
+            return strips.Select(w => w.Target).OfType<ContextMenuStrip>().Where(m => m.Visible).ToArray();
+        }
     }
 }

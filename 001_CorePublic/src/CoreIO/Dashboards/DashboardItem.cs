@@ -326,6 +326,7 @@ namespace RENLAVIA.CorePublic.Dashboards
             // give the legend target layer color green
             LayerHelper.GetOrCreateLayerByFullName("EP_Model_Outputs::Legends", out int targetLayer, System.Drawing.Color.DarkGreen);
 
+            ownerDashboard.UpdateScales();
             DrawItem3d(ref anchor, ownerDashboard, geometries, 0);
 
             foreach (var (geo, attr) in geometries)

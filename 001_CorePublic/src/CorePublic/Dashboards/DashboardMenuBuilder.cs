@@ -45,21 +45,21 @@ namespace RENLAVIA.CorePublic.Dashboards
                 MenuDescriptor.Item("None",
                     () =>
                     {
-                        dashboard.Logo = Dashboard.LogoDisplay.None;
+                        dashboard.MouseCallback.SetLogo(Dashboard.LogoDisplay.None);
                         redrawViewports?.Invoke();
                     },
                     dashboard.Logo <= Dashboard.LogoDisplay.None),
                 MenuDescriptor.Item("White",
                     () =>
                     {
-                        dashboard.Logo = Dashboard.LogoDisplay.White;
+                        dashboard.MouseCallback.SetLogo(Dashboard.LogoDisplay.White);
                         redrawViewports?.Invoke();
                     },
                     dashboard.Logo == Dashboard.LogoDisplay.White),
                 MenuDescriptor.Item("Black",
                     () =>
                     {
-                        dashboard.Logo = Dashboard.LogoDisplay.Black;
+                        dashboard.MouseCallback.SetLogo(Dashboard.LogoDisplay.Black);
                         redrawViewports?.Invoke();
                     },
                     dashboard.Logo == Dashboard.LogoDisplay.Black)));
@@ -77,21 +77,21 @@ namespace RENLAVIA.CorePublic.Dashboards
                 MenuDescriptor.Item("Auto (Default)",
                     () =>
                     {
-                        dashboard.UseOverlayChannel = null;
+                        dashboard.MouseCallback.SetOverlay(Dashboard.DrawChannel.Auto);
                         redrawViewports?.Invoke();
                     },
                     dashboard.UseOverlayChannel == null),
                 MenuDescriptor.Item("Overlay",
                     () =>
                     {
-                        dashboard.UseOverlayChannel = true;
+                        dashboard.MouseCallback.SetOverlay(Dashboard.DrawChannel.Overlay);
                         redrawViewports?.Invoke();
                     },
                     dashboard.UseOverlayChannel == true),
                 MenuDescriptor.Item("Foreground (Hide in ViewCaptureToClipboard)",
                     () =>
                     {
-                        dashboard.UseOverlayChannel = false;
+                        dashboard.MouseCallback.SetOverlay(Dashboard.DrawChannel.Foreground);
                         redrawViewports?.Invoke();
                     },
                     dashboard.UseOverlayChannel == false));
@@ -100,21 +100,21 @@ namespace RENLAVIA.CorePublic.Dashboards
                 MenuDescriptor.Item("Auto (Default)",
                     () =>
                     {
-                        dashboard.UseOverlayChannel3d = null;
+                        dashboard.MouseCallback.SetOverlay3d(Dashboard.DrawChannel.Auto);
                         redrawViewports?.Invoke();
                     },
                     dashboard.UseOverlayChannel3d == null),
                 MenuDescriptor.Item("Overlay",
                     () =>
                     {
-                        dashboard.UseOverlayChannel3d = true;
+                        dashboard.MouseCallback.SetOverlay3d(Dashboard.DrawChannel.Overlay);
                         redrawViewports?.Invoke();
                     },
                     dashboard.UseOverlayChannel3d == true),
                 MenuDescriptor.Item("PostDraw",
                     () =>
                     {
-                        dashboard.UseOverlayChannel3d = false;
+                        dashboard.MouseCallback.SetOverlay3d(Dashboard.DrawChannel.Foreground);
                         redrawViewports?.Invoke();
                     },
                     dashboard.UseOverlayChannel3d == false));
