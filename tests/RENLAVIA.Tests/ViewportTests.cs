@@ -148,6 +148,7 @@ namespace RENLAVIA.Tests
                 var referenced = rhino.Objects.Add(box);
                 var room = Item(doc, "Room", 30, Color.Blue);
                 room.Set("_Associated Geo", new GH_Mesh(box) { ReferenceID = referenced });
+                room.Set("_Prefered Bake Layer", "Dashboard_Outputs::Rooms");
                 var show = ViewportShow(doc, room);
                 int before = rhino.Objects.Count();
                 try
@@ -156,7 +157,7 @@ namespace RENLAVIA.Tests
                     ChooseInMenus(new[] { "Bake Associated Geometry" }, new[] { "Select Rhino objects" });
 
                     var baked = rhino.Objects.Skip(before).ToList();
-                    Assert.All(baked, o => Assert.Equal(rhino.Layers.FindByFullPath("Dashboard_Outputs::DashboardItems", -1), o.Attributes.LayerIndex));
+                    Assert.All(baked, o => Assert.Equal(rhino.Layers.FindByFullPath("Dashboard_Outputs::Rooms", -1), o.Attributes.LayerIndex));
                     Assert.Equal(box.GetBoundingBox(true).Max, Assert.IsType<Mesh>(baked[0].Geometry).GetBoundingBox(true).Max);
                     var dot = Assert.IsType<TextDot>(baked[1].Geometry);
                     Assert.Equal(("Room", new Point3d(11.5, 2, 1)), (dot.Text, dot.Point));
@@ -229,7 +230,7 @@ namespace RENLAVIA.Tests
             return show;
         }
 
-        // "Energy" at 72 %, red, with a box near the world origin (pinned or not); the view zoomed out to show it.
+        // "Energy" at 72 %, red, with a box at the world origin (pinned or not), in sight of the view's own camera.
         private static GH_Dashboard_Show EnergyWithABox(GH_Document doc, int pin, out Point2d boxCentre)
         {
             var box = Box(0, 0, 0, 3, 3, 2);
@@ -237,9 +238,7 @@ namespace RENLAVIA.Tests
             energy.Set("_Associated Geo", new GH_Mesh(box));
             energy.Set("_pinPreview", pin);
             var show = (GH_Dashboard_Show)ViewportShow(doc, energy);
-            var viewport = RhinoDoc.ActiveDoc.Views.ActiveView.ActiveViewport;
-            viewport.ZoomBoundingBox(new BoundingBox(new Point3d(-20, -20, 0), new Point3d(20, 20, 2)));
-            boxCentre = viewport.WorldToClient(box.GetBoundingBox(true).Center);
+            boxCentre = RhinoDoc.ActiveDoc.Views.ActiveView.ActiveViewport.WorldToClient(box.GetBoundingBox(true).Center);
             return show;
         }
 
