@@ -19,7 +19,7 @@ namespace RENLAVIA.Tests
       var full = ChangelogHelper.ReadFullChangelog();
       Assert.Contains(full, c => c.Hash == "4370548" && c.Message == "First commit");
       Assert.NotEmpty(ChangelogHelper.ReadDashboardsChangelog());
-      Assert.StartsWith("- **First commit** (4370548)", ChangelogHelper.FormatAsMarkdown(full));
+      Assert.Contains("- **First commit** (4370548) - Seed - 2026-08-01", ChangelogHelper.FormatAsMarkdown(full));
       Assert.Equal("No changes found.", ChangelogHelper.FormatAsText(new List<ChangelogHelper.CommitEntry>()));
       Assert.True(ChangelogHelperTest.TestChangelogs());
     }
