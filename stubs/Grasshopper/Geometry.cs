@@ -253,7 +253,7 @@ namespace Grasshopper.Kernel.Parameters
         {
         }
 
-        public override Guid ComponentGuid => new Guid("ac2bc2cb-70fb-4dd5-9c78-7e1ea97fe278");
+        public override Guid ComponentGuid => new Guid("539ae836-236f-4650-9adc-c6ae3c33e114");
         public bool Hidden { get; set; }
         public bool IsPreviewCapable => true;
         public Rhino.Geometry.BoundingBox ClippingBox => Preview_ComputeClippingBox();
@@ -267,7 +267,7 @@ namespace Grasshopper.Kernel.Parameters
         {
         }
 
-        public override Guid ComponentGuid => new Guid("1e936df3-0eea-4246-8549-514cb8862b7a");
+        public override Guid ComponentGuid => new Guid("8b179026-1b03-42de-a0fc-2606de61e13e");
         public bool Hidden { get; set; }
         public bool IsPreviewCapable => true;
         public Rhino.Geometry.BoundingBox ClippingBox => Preview_ComputeClippingBox();
@@ -281,6 +281,6 @@ namespace Grasshopper.Kernel.Parameters
         {
         }
 
-        public override Guid ComponentGuid => new Guid("4f8984c4-7c7a-4d69-b0a2-183cbb330d20");
+        public override Guid ComponentGuid => new Guid("942613f0-c89a-43c7-9eb8-8267847b5ebb");
     }
 }

@@ -362,7 +362,7 @@ namespace Grasshopper.Kernel.Parameters
         {
         }
 
-        public override Guid ComponentGuid => new Guid("3e8ca6be-fda8-4aaf-b5c0-3c54c8bb7312");
+        public override Guid ComponentGuid => new Guid("3d6d83f2-b97c-4f71-80bd-765d7af1191d");
     }
 
     public class Param_Integer : GH_PersistentParam<GH_Integer>
@@ -371,7 +371,7 @@ namespace Grasshopper.Kernel.Parameters
         {
         }
 
-        public override Guid ComponentGuid => new Guid("2e3ab970-8545-46bb-836c-1c11e5610bce");
+        public override Guid ComponentGuid => new Guid("37238a59-4e3a-49d5-9200-b9b52c36a41d");
     }
 
     public class Param_String : GH_PersistentParam<GH_String>
@@ -380,7 +380,7 @@ namespace Grasshopper.Kernel.Parameters
         {
         }
 
-        public override Guid ComponentGuid => new Guid("3ede854e-c753-40eb-84cb-b48008f14fd4");
+        public override Guid ComponentGuid => new Guid("44fe680f-8513-48a8-b315-aeae47af5088");
     }
 
     public class Param_Boolean : GH_PersistentParam<GH_Boolean>
@@ -389,7 +389,7 @@ namespace Grasshopper.Kernel.Parameters
         {
         }
 
-        public override Guid ComponentGuid => new Guid("cb95db89-6165-43b6-9c41-5702bc5bf137");
+        public override Guid ComponentGuid => new Guid("dcb762fd-e532-4c20-8a71-6f1febd7054a");
     }
 
     public class Param_Colour : GH_PersistentParam<GH_Colour>
@@ -398,7 +398,7 @@ namespace Grasshopper.Kernel.Parameters
         {
         }
 
-        public override Guid ComponentGuid => new Guid("203a91c3-287a-43b6-a9c5-ebb96240a650");
+        public override Guid ComponentGuid => new Guid("324e7b09-509e-405d-925a-d465e19ef91e");
     }
 
     public class Param_Guid : GH_PersistentParam<GH_Guid>
@@ -407,7 +407,7 @@ namespace Grasshopper.Kernel.Parameters
         {
         }
 
-        public override Guid ComponentGuid => new Guid("faf6e3bb-4c84-4cbf-bd88-6d6a0db5667a");
+        public override Guid ComponentGuid => new Guid("c70c844f-77ef-4ba2-819e-1846ec0e5997");
     }
 
     public class Param_GenericObject : GH_PersistentParam<IGH_Goo>
@@ -416,6 +416,6 @@ namespace Grasshopper.Kernel.Parameters
         {
         }
 
-        public override Guid ComponentGuid => new Guid("8ec86459-bf01-4409-baee-174d0d2b13d0");
+        public override Guid ComponentGuid => new Guid("7c2e2f1d-02a7-43ac-99f8-591e0de2dc15");
     }
 }

@@ -21,15 +21,6 @@ namespace RENLAVIA.Tests
             menu.Items.OfType<ToolStripMenuItem>().Single(m => m.Text == text).PerformClick();
         }
 
-        private static GH_Component Item(GH_Document doc, string name, double value, Color color)
-        {
-            var item = Host.Place(doc, "LINK Dashboard Item");
-            item.Set("Name", name);
-            item.Set("_Value", value);
-            item.Set("_Color", color);
-            return item;
-        }
-
         [Fact]
         public void TargetComponentMakesATargetWithItsFormattedText()
         {
@@ -125,8 +116,8 @@ namespace RENLAVIA.Tests
                 var target = Host.Place(doc, "LINK Dashboard Target");
                 target.Set("Name", "Goal");
                 target.Set("Target", 80.0);
-                var child = Item(doc, "Heating", 30, Color.Blue);
-                var item = Item(doc, "Energy", 72.456, Color.Red);
+                var child = Host.Item(doc, "Heating", 30, Color.Blue);
+                var item = Host.Item(doc, "Energy", 72.456, Color.Red);
                 item.Set("_MaxValue", 200.0);
                 item.Set("_units", "kWh");
                 item.Set("_decimals", 2);
@@ -176,8 +167,8 @@ namespace RENLAVIA.Tests
             {
                 var doc = Host.NewDocument();
                 var pie = Host.Place(doc, "LINK Dashboard Piechart");
-                pie.Input("_Inherit Item").AddSource(Item(doc, "Use", 100, Color.Gray).Output("DashboardItem"));
-                foreach (var sub in new[] { Item(doc, "A", 10, Color.Red), Item(doc, "B", 30, Color.Green), Item(doc, "C", 60, Color.Blue) })
+                pie.Input("_Inherit Item").AddSource(Host.Item(doc, "Use", 100, Color.Gray).Output("DashboardItem"));
+                foreach (var sub in new[] { Host.Item(doc, "A", 10, Color.Red), Host.Item(doc, "B", 30, Color.Green), Host.Item(doc, "C", 60, Color.Blue) })
                     pie.Input("_Sub items").AddSource(sub.Output("DashboardItem"));
                 doc.NewSolution(false);
 
@@ -202,8 +193,8 @@ namespace RENLAVIA.Tests
             {
                 var doc = Host.NewDocument();
                 var split = Host.Place(doc, "LINK Dashboard SplittedItem");
-                split.Input("_Inherit Item").AddSource(Item(doc, "Use", 100, Color.Gray).Output("DashboardItem"));
-                foreach (var sub in new[] { Item(doc, "A", 10, Color.Red), Item(doc, "B", 30, Color.Green), Item(doc, "C", 60, Color.Blue) })
+                split.Input("_Inherit Item").AddSource(Host.Item(doc, "Use", 100, Color.Gray).Output("DashboardItem"));
+                foreach (var sub in new[] { Host.Item(doc, "A", 10, Color.Red), Host.Item(doc, "B", 30, Color.Green), Host.Item(doc, "C", 60, Color.Blue) })
                     split.Input("_Sub items").AddSource(sub.Output("DashboardItem"));
                 var show = Host.Place(doc, "LINK Dashboard Show");
                 show.Params.Input[0].AddSource(split.Output("DashboardItem"));
@@ -238,7 +229,7 @@ namespace RENLAVIA.Tests
                 text.Set("Plane", new Plane(new Point3d(1, 2, 0), Vector3d.ZAxis));
                 text.Set("FontSize", 3.0);
                 text.Set("Color", Color.Magenta);
-                var item = Item(doc, "Energy", 5, Color.Orange);
+                var item = Host.Item(doc, "Energy", 5, Color.Orange);
                 item.Input("_Associated Geo").AddSource(text.Output("Dashboard3dText"));
                 doc.NewSolution(false);
 
@@ -259,7 +250,7 @@ namespace RENLAVIA.Tests
                 var doc = Host.NewDocument();
                 var target = Host.Place(doc, "LINK Dashboard Target");
                 target.Set("Target", 45.0);
-                var inherited = Item(doc, "Base", 40, Color.Red);
+                var inherited = Host.Item(doc, "Base", 40, Color.Red);
                 inherited.Set("_MaxValue", 50.0);
                 inherited.Set("_units", "m2");
                 inherited.Set("_decimals", 0);
@@ -270,7 +261,7 @@ namespace RENLAVIA.Tests
                 over.Set("_Value", 60.0);
                 var kept = Host.Place(doc, "LINK Dashboard Item");
                 kept.Input("DashboardItem").AddSource(inherited.Output("DashboardItem"));
-                var digits = Item(doc, "Digits", 72.456, Color.Red);
+                var digits = Host.Item(doc, "Digits", 72.456, Color.Red);
                 digits.Set("_decimals", 0, -1, 3);
                 doc.NewSolution(false);
 
@@ -288,8 +279,8 @@ namespace RENLAVIA.Tests
             Host.Run(() =>
             {
                 var doc = Host.NewDocument();
-                var high = Item(doc, "High", 150, Color.Red);
-                var low = Item(doc, "Low", -5, Color.Blue);
+                var high = Host.Item(doc, "High", 150, Color.Red);
+                var low = Host.Item(doc, "Low", -5, Color.Blue);
                 var split = Host.Place(doc, "LINK Dashboard SplittedItem");
                 split.Input("_Inherit Item").AddSource(high.Output("DashboardItem"));
                 split.Input("_Sub items").AddSource(low.Output("DashboardItem"));

@@ -106,5 +106,19 @@ namespace RENLAVIA.Tests
                 .GetField("toolstrips", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).GetValue(null);
             return strips.Select(w => w.Target).OfType<ContextMenuStrip>().Where(m => m.Visible).ToArray();
         }
+
+        /// <summary>Raises a control's protected event handler (OnMouseMove, OnKeyDown...), as the windowing system does.</summary>
+        public static void Raise(this Control control, string handler, EventArgs e) =>
+            control.GetType().GetMethod(handler, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic, null, new[] { e.GetType() }, null)
+                .Invoke(control, new object[] { e });
+
+        public static GH_Component Item(GH_Document doc, string name, double value, System.Drawing.Color color)
+        {
+            var item = Place(doc, "LINK Dashboard Item");
+            item.Set("Name", name);
+            item.Set("_Value", value);
+            item.Set("_Color", color);
+            return item;
+        }
     }
 }

@@ -7,7 +7,6 @@ using System.Windows.Forms;
 using Grasshopper;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Parameters;
-using Grasshopper.Kernel.Parameters;
 using Grasshopper.Kernel.Types;
 using GH_IO.Serialization;
 using RENLAVIA.CorePublic.Dashboards;
@@ -58,8 +57,6 @@ namespace RENLAVIA.Tests
                 .First(c => c.Items.Contains("Viewport")).SelectedItem = "Viewport";
         }
 
-        private static void Raise(Control control, string name, EventArgs e) =>
-            control.GetType().GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic, null, new[] { e.GetType() }, null).Invoke(control, new object[] { e });
 
         // Ctrl held and the mouse moved over a world point of the Rhino view
         private static void CtrlHover(Point3d world)
@@ -67,10 +64,10 @@ namespace RENLAVIA.Tests
             var view = RhinoDoc.ActiveDoc.Views.ActiveView;
             var control = Control.FromHandle(view.Handle);
             var at = view.ActiveViewport.WorldToClient(world);
-            Raise(control, "OnKeyDown", new KeyEventArgs(Keys.ControlKey | Keys.Control));
-            Raise(control, "OnMouseEnter", EventArgs.Empty);
-            Raise(control, "OnMouseMove", new MouseEventArgs(MouseButtons.None, 0, (int)at.X, (int)at.Y, 0));
-            Raise(control, "OnKeyUp", new KeyEventArgs(Keys.ControlKey));
+            control.Raise("OnKeyDown", new KeyEventArgs(Keys.ControlKey | Keys.Control));
+            control.Raise("OnMouseEnter", EventArgs.Empty);
+            control.Raise("OnMouseMove", new MouseEventArgs(MouseButtons.None, 0, (int)at.X, (int)at.Y, 0));
+            control.Raise("OnKeyUp", new KeyEventArgs(Keys.ControlKey));
         }
 
         // the x-extent of the pixels matching a colour within a region
@@ -231,9 +228,9 @@ namespace RENLAVIA.Tests
                 var canvas = ((Form)window.ControlObject).Controls[0];
                 var bitmap = new Bitmap(canvas.Width, canvas.Height);
                 using (var g = Graphics.FromImage(bitmap))
-                    Raise(canvas, "OnPaint", new PaintEventArgs(g, new Rectangle(Point.Empty, canvas.Size)));
+                    canvas.Raise("OnPaint", new PaintEventArgs(g, new Rectangle(Point.Empty, canvas.Size)));
                 var bar = Enumerable.Range(0, bitmap.Width * bitmap.Height).Select(i => new Point(i % bitmap.Width, i / bitmap.Width)).First(p => Magenta(bitmap.GetPixel(p.X, p.Y)));
-                Raise(canvas, "OnMouseDoubleClick", new MouseEventArgs(MouseButtons.Left, 2, bar.X + 5, bar.Y + 5, 0));
+                canvas.Raise("OnMouseDoubleClick", new MouseEventArgs(MouseButtons.Left, 2, bar.X + 5, bar.Y + 5, 0));
                 Assert.Equal(new[] { false, true }, listener.Values<bool>("Expanded"));
             });
         }

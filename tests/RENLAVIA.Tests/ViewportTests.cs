@@ -63,8 +63,8 @@ namespace RENLAVIA.Tests
             Host.Run(() =>
             {
                 var doc = Host.NewDocument();
-                var room = Item(doc, "Room", 30, Color.Blue);
-                var building = Item(doc, "Building", 50, Color.Orange);
+                var room = Host.Item(doc, "Room", 30, Color.Blue);
+                var building = Host.Item(doc, "Building", 50, Color.Orange);
                 var goal = Host.Place(doc, "LINK Dashboard Target");
                 goal.Set("Name", "Goal");
                 goal.Set("Target", 60.0);
@@ -146,7 +146,7 @@ namespace RENLAVIA.Tests
                 var rhino = RhinoDoc.ActiveDoc;
                 var box = Box(10, 0, 0, 13, 4, 2);
                 var referenced = rhino.Objects.Add(box);
-                var room = Item(doc, "Room", 30, Color.Blue);
+                var room = Host.Item(doc, "Room", 30, Color.Blue);
                 room.Set("_Associated Geo", new GH_Mesh(box) { ReferenceID = referenced });
                 room.Set("_Prefered Bake Layer", "Dashboard_Outputs::Rooms");
                 var show = ViewportShow(doc, room);
@@ -178,7 +178,7 @@ namespace RENLAVIA.Tests
                 var doc = Host.NewDocument();
                 var rhino = RhinoDoc.ActiveDoc;
                 var show = Host.Place(doc, "LINK Dashboard Show");
-                show.Input("Items").AddSource(Item(doc, "Energy", 72, Color.Red).Output("DashboardItem"));
+                show.Input("Items").AddSource(Host.Item(doc, "Energy", 72, Color.Red).Output("DashboardItem"));
                 doc.NewSolution(false);
                 Host.Pump();
                 int before = rhino.Objects.Count();
@@ -186,8 +186,8 @@ namespace RENLAVIA.Tests
                 {
                     EtoDashboardRegistry.TryGet(show.InstanceGuid, out var window);
                     var canvas = ((Form)window.ControlObject).Controls[0];
-                    Invoke(canvas, "OnMouseMove", new MouseEventArgs(MouseButtons.None, 0, 60, 56, 0)); // the first bar
-                    Invoke(canvas, "OnMouseDown", new MouseEventArgs(MouseButtons.Right, 1, 60, 56, 0));
+                    canvas.Raise("OnMouseMove", new MouseEventArgs(MouseButtons.None, 0, 60, 56, 0)); // the first bar
+                    canvas.Raise("OnMouseDown", new MouseEventArgs(MouseButtons.Right, 1, 60, 56, 0));
                     Click(Host.OpenMenus().Last(), "Bake a 3d dashboard");
 
                     var baked = rhino.Objects.Skip(before).ToList();
@@ -205,15 +205,6 @@ namespace RENLAVIA.Tests
                     EtoDashboardRegistry.Remove(show.InstanceGuid);
                 }
             });
-        }
-
-        private static GH_Component Item(GH_Document doc, string name, double value, Color color)
-        {
-            var item = Host.Place(doc, "LINK Dashboard Item");
-            item.Set("Name", name);
-            item.Set("_Value", value);
-            item.Set("_Color", color);
-            return item;
         }
 
         // A Show fed by the items, switched to the viewport through its own menu as a user does, and solved.
@@ -234,7 +225,7 @@ namespace RENLAVIA.Tests
         private static GH_Dashboard_Show EnergyWithABox(GH_Document doc, int pin, out Point2d boxCentre)
         {
             var box = Box(0, 0, 0, 3, 3, 2);
-            var energy = Item(doc, "Energy", 72, Color.Red);
+            var energy = Host.Item(doc, "Energy", 72, Color.Red);
             energy.Set("_Associated Geo", new GH_Mesh(box));
             energy.Set("_pinPreview", pin);
             var show = (GH_Dashboard_Show)ViewportShow(doc, energy);
@@ -267,11 +258,9 @@ namespace RENLAVIA.Tests
         private static void Mouse(string handler, int x, int y, MouseButtons button = MouseButtons.None)
         {
             var control = Control.FromHandle(RhinoDoc.ActiveDoc.Views.ActiveView.Handle);
-            Invoke(control, handler, handler == "OnMouseEnter" ? EventArgs.Empty : new MouseEventArgs(button, 1, x, y, 0));
+            control.Raise(handler, handler == "OnMouseEnter" ? EventArgs.Empty : new MouseEventArgs(button, 1, x, y, 0));
         }
 
-        private static void Invoke(Control control, string handler, EventArgs e) =>
-            typeof(Control).GetMethod(handler, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(control, new object[] { e });
 
         // Clicks a menu entry, through its submenus by their labels (a checked entry starts with a mark).
         private static void Click(ToolStripDropDown menu, params string[] labels)
