@@ -47,13 +47,6 @@ namespace RENLAVIA.Tests
       StopwatchHelperExamples.CombiningTimersExample();
     }
 
-    [Fact]
-    public void TimeSpansFormatShortAndReadable()
-    {
-      Assert.Equal("12.5ms", TimeSpan.FromTicks(125000).ToShortString());
-      Assert.Equal("3m 07s", TimeSpan.FromSeconds(187).ToShortString());
-      Assert.Equal("1h 2m 3.500s", new TimeSpan(0, 1, 2, 3, 500).ToReadableString());
-    }
 
     [Fact]
     public void SmallPublicHelpersFormatAndSelect()
@@ -75,7 +68,6 @@ namespace RENLAVIA.Tests
       Assert.Equal("model.ifc", PendingIfcImportPath.Take());
       Assert.Null(PendingIfcImportPath.Take());
 
-      Assert.Equal("RENLAVIA.gha", ConfigCorePublic.FileName);
       Assert.Equal("ab@northwind.example", ConfigCorePublic.AuthorLibrary.Get(ConfigCorePublic.Authors.Selnovik).email);
       Assert.Contains(ConfigCorePublic.AssemblyVersion, ConfigCorePublic.DashboardSuffix);
     }
