@@ -126,8 +126,9 @@ namespace Rhino.UI
             {
                 lock (enabled)
                 {
-                    enabled.Remove(this);
-                    if (value)
+                    if (!value)
+                        enabled.Remove(this);
+                    else if (!enabled.Contains(this))
                         enabled.Add(this);
                 }
             }
