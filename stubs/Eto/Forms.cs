@@ -118,7 +118,8 @@ namespace Eto.Forms
 
         public bool IsDisposed => Native.IsDisposed;
 
-        /// <summary>Top-level WinForms windows cannot be see-through: they take the colour without its alpha.</summary>
+        /// <summary>Top-level WinForms windows cannot be see-through: they show their colour laid over what stands
+        /// behind them in Rhino, the view's background.</summary>
         public Color BackgroundColor
         {
             get => _background;
@@ -126,9 +127,15 @@ namespace Eto.Forms
             {
                 _background = value;
                 var c = value.ToSD();
-                Native.BackColor = Native is swf.Form ? sd.Color.FromArgb(255, c) : c;
+                Native.BackColor = Native is swf.Form ? Over(c, Behind) : c;
             }
         }
+
+        private static sd.Color Behind => (sd.Color?)Type.GetType("Rhino.ApplicationSettings.AppearanceSettings, RhinoCommon")
+            ?.GetProperty("ViewportBackgroundColor").GetValue(null) ?? sd.Color.Black;
+
+        private static sd.Color Over(sd.Color c, sd.Color b) => sd.Color.FromArgb(
+            (c.R * c.A + b.R * (255 - c.A)) / 255, (c.G * c.A + b.G * (255 - c.A)) / 255, (c.B * c.A + b.B * (255 - c.A)) / 255);
 
         public event EventHandler<EventArgs> SizeChanged;
 

@@ -1297,7 +1297,7 @@ namespace RENLAVIA.CorePublic.Dashboards
             {
                 _heightDragging = true;
                 _heightDragStart = loc;
-                _heightDragStartValue = _availableHeight;
+                _heightDragStartValue = _canvas.Height;
                 e.Handled = true;
                 return;
             }
