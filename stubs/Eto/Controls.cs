@@ -438,7 +438,17 @@ namespace Eto.Forms
         internal MenuItem(swf.ToolStripItem native)
         {
             Native = native;
-            native.Click += (s, e) => Click?.Invoke(this, EventArgs.Empty);
+            // as in Rhino, the item's Click runs once the menu has closed and its own click is done
+            native.Click += (s, e) =>
+            {
+                var closed = new swf.Timer { Interval = 1 };
+                closed.Tick += (t, a) =>
+                {
+                    closed.Dispose();
+                    Click?.Invoke(this, EventArgs.Empty);
+                };
+                closed.Start();
+            };
         }
 
         internal swf.ToolStripItem Native { get; }

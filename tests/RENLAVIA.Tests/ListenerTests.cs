@@ -194,8 +194,10 @@ namespace RENLAVIA.Tests
 
                 var window = Window(show);
                 MenuEntry(window, Of(item), "Lights", "True").PerformClick();
+                Host.Pump(); // the entry runs once its menu has closed
                 Assert.Equal(new[] { true }, listener.Values<bool>("Out"));
                 MenuEntry(window, Of(item), "Lights", "False").PerformClick();
+                Host.Pump();
                 Assert.Equal(new[] { false }, listener.Values<bool>("Out"));
             });
         }
@@ -223,6 +225,7 @@ namespace RENLAVIA.Tests
 
                 var window = Window(show);
                 MenuEntry(window, Of(parent), "Expand/Collapse...", "Expand children").PerformClick();
+                Host.Pump(); // the entry runs once its menu has closed
                 Assert.Equal(new[] { true, true }, listener.Values<bool>("Expanded"));
 
                 var canvas = ((Form)window.ControlObject).Controls[0];

@@ -149,6 +149,7 @@ namespace RENLAVIA.Tests
                 var room = Host.Item(doc, "Room", 30, Color.Blue);
                 room.Set("_Associated Geo", new GH_Mesh(box) { ReferenceID = referenced });
                 room.Set("_Prefered Bake Layer", "Dashboard_Outputs::Rooms");
+                room.Set("_Description", "About the room");
                 var show = ViewportShow(doc, room);
                 int before = rhino.Objects.Count();
                 try
@@ -162,6 +163,28 @@ namespace RENLAVIA.Tests
                     var dot = Assert.IsType<TextDot>(baked[1].Geometry);
                     Assert.Equal(("Room", new Point3d(11.5, 2, 1)), (dot.Text, dot.Point));
                     Assert.Equal(new[] { referenced }, rhino.Objects.Where(o => o.IsSelected(false) > 0).Select(o => o.Id));
+
+                    // Bake Description 2d: the user's one click in the view, once the menu has closed, places the text
+                    var spot = rhino.Views.ActiveView.ActiveViewport.WorldToClient(new Point3d(5, 5, 0));
+                    var pick = new Timer { Interval = 100 };
+                    pick.Tick += (s, e) =>
+                    {
+                        pick.Dispose();
+                        Mouse("OnMouseDown", (int)Math.Round(spot.X), (int)Math.Round(spot.Y), MouseButtons.Left);
+                    };
+                    Mouse("OnMouseMove", BarX, FirstBarY);
+                    Mouse("OnMouseDown", BarX, FirstBarY, MouseButtons.Right);
+                    pick.Start();
+                    Click(Host.OpenMenus().Last(), "Bake Description 2d");
+                    var text = rhino.Objects.Last();
+                    var at = ((TextEntity)text.Geometry).Plane.Origin;
+                    Assert.Equal(("About the room", baked[0].Attributes.LayerIndex, 5.0, 5.0),
+                        (((TextEntity)text.Geometry).PlainText, text.Attributes.LayerIndex, Math.Round(at.X), Math.Round(at.Y)));
+
+                    // Hide entire dashboard: the bars leave the view with the entry's own redraw
+                    Assert.Equal(Color.Blue.ToArgb(), Shown().GetPixel(30, 53).ToArgb());
+                    ChooseInMenus(new[] { "Hide entire dashboard" });
+                    Assert.NotEqual(Color.Blue.ToArgb(), Shown().GetPixel(30, 53).ToArgb());
                 }
                 finally
                 {
@@ -273,6 +296,16 @@ namespace RENLAVIA.Tests
                 items = entry.DropDownItems;
             }
             entry.PerformClick();
+            Host.Pump(); // the entry runs once its menu has closed
+        }
+
+        // What the view's window shows: its last frame, no new one drawn.
+        private static Bitmap Shown()
+        {
+            var control = Control.FromHandle(RhinoDoc.ActiveDoc.Views.ActiveView.Handle);
+            var bitmap = new Bitmap(control.Width, control.Height);
+            control.DrawToBitmap(bitmap, new Rectangle(0, 0, control.Width, control.Height));
+            return bitmap;
         }
 
         private static float Darkest(Bitmap bitmap, int x, int y) =>

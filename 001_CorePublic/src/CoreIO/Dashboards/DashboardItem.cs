@@ -1039,7 +1039,7 @@ namespace RENLAVIA.CorePublic.Dashboards
                     TextHorizontalAlignment = TextHorizontalAlignment.Center,
                     MaskColor = System.Drawing.Color.Black,
                 };
-                Rhino.RhinoDoc.ActiveDoc.Objects.Add(addedGeo);
+                Rhino.RhinoDoc.ActiveDoc.Objects.Add(addedGeo, new Rhino.DocObjects.ObjectAttributes { LayerIndex = targetLayer });
             }
         }
 
