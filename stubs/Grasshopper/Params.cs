@@ -264,7 +264,8 @@ namespace Grasshopper.Kernel
         public void SetPersistentData(IEnumerable<T> values)
         {
             m_persistent = new GH_Structure<T>();
-            m_persistent.AppendRange(values, new GH_Path(0));
+            if (values.Any()) // no values: an empty parameter, not an empty branch
+                m_persistent.AppendRange(values, new GH_Path(0));
             ExpireSolution(false);
         }
 

@@ -239,6 +239,13 @@ namespace RENLAVIA.Tests
                 Assert.True(made.UpdateBoundingBox());
                 var screen = Rhino.RhinoDoc.ActiveDoc.Views.ActiveView.CaptureToBitmap();
                 Assert.Contains(Enumerable.Range(0, screen.Width * screen.Height), i => screen.GetPixel(i % screen.Width, i / screen.Width).ToArgb() == Color.Magenta.ToArgb());
+
+                // with no size given, the text takes Rhino's default height
+                var plain = Host.Place(doc, "LINK Dashboard 3dText");
+                plain.Set("Text", "Hi");
+                plain.Set("Plane", Plane.WorldXY);
+                doc.NewSolution(false);
+                Assert.Equal(new Rhino.Display.Text3d("Hi").Height, plain.Values<Dashboard3dText>("Dashboard3dText").Single().Text3d.Height);
             });
         }
 

@@ -145,15 +145,21 @@ namespace RENLAVIA.Tests
                 var listener = Host.Place(doc, "LINK Selection Changed Listener");
                 Wire(listener, "Host DashboardItem", host);
                 Wire(listener, "SubItem pool", pool);
+                var unfiltered = Host.Place(doc, "LINK Selection Changed Listener"); // nothing connected: everything passes
                 doc.NewSolution(false);
                 Assert.Empty(listener.Values<string>("Selected Guids"));
+                Assert.StartsWith("No Filter", unfiltered.Message);
 
                 objects.Find(ids[1]).Select(true);
                 Assert.Equal(new[] { ids[1].ToString() }, listener.Values<string>("Selected Guids"));
                 Assert.Equal(new[] { Of(pool[1]) }, Of(host).Children);
+                var other = objects.Add(Square(40, 0, 0, 5));
+                objects.Find(other).Select(true);
+                Assert.Equal(new[] { ids[1].ToString(), other.ToString() }, unfiltered.Values<string>("Selected Guids"));
 
                 objects.UnselectAll();
                 Assert.Empty(listener.Values<string>("Selected Guids"));
+                Assert.Empty(unfiltered.Values<string>("Selected Guids"));
                 Assert.Empty(Of(host).Children);
             });
         }

@@ -12,7 +12,8 @@ public class Dashboard3dText : GH_GeometricGoo<Text3d>
 {
     public Color Color { get; }
 
-    public Dashboard3dText(string text, Plane plane, Color color, double size) : base(new Text3d(text, plane, size))
+    // a size that isn't positive is no size given: the text takes Rhino's default height
+    public Dashboard3dText(string text, Plane plane, Color color, double size) : base(new Text3d(text, plane, size > 0 ? size : new Text3d(text).Height))
     {
         Color = color;
     }
