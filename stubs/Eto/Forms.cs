@@ -131,11 +131,15 @@ namespace Eto.Forms
             }
         }
 
+        // read by name: RhinoCommon builds on Eto, not the other way round
         private static sd.Color Behind => (sd.Color?)Type.GetType("Rhino.ApplicationSettings.AppearanceSettings, RhinoCommon")
             ?.GetProperty("ViewportBackgroundColor").GetValue(null) ?? sd.Color.Black;
 
-        private static sd.Color Over(sd.Color c, sd.Color b) => sd.Color.FromArgb(
-            (c.R * c.A + b.R * (255 - c.A)) / 255, (c.G * c.A + b.G * (255 - c.A)) / 255, (c.B * c.A + b.B * (255 - c.A)) / 255);
+        private static sd.Color Over(sd.Color c, sd.Color b)
+        {
+            int Mix(int front, int back) => (front * c.A + back * (255 - c.A)) / 255;
+            return sd.Color.FromArgb(Mix(c.R, b.R), Mix(c.G, b.G), Mix(c.B, b.B));
+        }
 
         public event EventHandler<EventArgs> SizeChanged;
 

@@ -107,6 +107,14 @@ namespace RENLAVIA.Tests
             return strips.Select(w => w.Target).OfType<ContextMenuStrip>().Where(m => m.Visible).ToArray();
         }
 
+        /// <summary>What a control shows on the screen: its last painting, no new frame drawn.</summary>
+        public static System.Drawing.Bitmap Shot(Control control)
+        {
+            var bitmap = new System.Drawing.Bitmap(control.Width, control.Height);
+            control.DrawToBitmap(bitmap, new System.Drawing.Rectangle(0, 0, control.Width, control.Height));
+            return bitmap;
+        }
+
         /// <summary>Raises a control's protected event handler (OnMouseMove, OnKeyDown...), as the windowing system does.</summary>
         public static void Raise(this Control control, string handler, EventArgs e) =>
             control.GetType().GetMethod(handler, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic, null, new[] { e.GetType() }, null)

@@ -300,13 +300,7 @@ namespace RENLAVIA.Tests
         }
 
         // What the view's window shows: its last frame, no new one drawn.
-        private static Bitmap Shown()
-        {
-            var control = Control.FromHandle(RhinoDoc.ActiveDoc.Views.ActiveView.Handle);
-            var bitmap = new Bitmap(control.Width, control.Height);
-            control.DrawToBitmap(bitmap, new Rectangle(0, 0, control.Width, control.Height));
-            return bitmap;
-        }
+        private static Bitmap Shown() => Host.Shot(Control.FromHandle(RhinoDoc.ActiveDoc.Views.ActiveView.Handle));
 
         private static float Darkest(Bitmap bitmap, int x, int y) =>
             Enumerable.Range(-1, 3).SelectMany(dx => Enumerable.Range(-1, 3).Select(dy => bitmap.GetPixel(x + dx, y + dy).GetBrightness())).Min();
