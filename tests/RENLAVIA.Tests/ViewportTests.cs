@@ -181,7 +181,8 @@ namespace RENLAVIA.Tests
                     Assert.Equal(("About the room", baked[0].Attributes.LayerIndex, 5.0, 5.0),
                         (((TextEntity)text.Geometry).PlainText, text.Attributes.LayerIndex, Math.Round(at.X), Math.Round(at.Y)));
 
-                    // Hide entire dashboard: the bars leave the view with the entry's own redraw
+                    // Hide entire dashboard, once the Show has solved again: the bars leave the view with the entry's own redraw
+                    show.ExpireSolution(true);
                     Assert.Equal(Color.Blue.ToArgb(), Shown().GetPixel(30, 53).ToArgb());
                     ChooseInMenus(new[] { "Hide entire dashboard" });
                     Assert.NotEqual(Color.Blue.ToArgb(), Shown().GetPixel(30, 53).ToArgb());

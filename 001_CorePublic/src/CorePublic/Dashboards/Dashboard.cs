@@ -664,7 +664,7 @@ namespace RENLAVIA.CorePublic.Dashboards
             }
             protected override void DrawForeground(DrawEventArgs e)
             {
-                if (this.dashboard?.MouseCallback?.Component != null && this.dashboard.MouseCallback.Component.Locked)
+                if (this.dashboard?.MouseCallback?.Component != null && (this.dashboard.MouseCallback.Component.Locked || this.dashboard.MouseCallback.Component.Hidden))
                     this.dashboard.Enabled = false;
 
                 if (keepDrawing() && e.Display.Viewport is not null && !dashboard.SuppressViewportChrome)

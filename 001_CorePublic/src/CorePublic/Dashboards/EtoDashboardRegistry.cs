@@ -12,7 +12,10 @@ public static class EtoDashboardRegistry
     public static DashboardFloatingWindow GetOrCreate(Guid id, Func<DashboardFloatingWindow> create)
     {
         if (!windows.TryGetValue(id, out var window))
+        {
             windows[id] = window = create();
+            window.Closed += (_, _) => windows.Remove(id); // a closed window cannot be shown again
+        }
         return window;
     }
 
