@@ -131,6 +131,10 @@ namespace RENLAVIA.Tests
                 Assert.Equal(("Energy", 72.456, 0.0, 200.0, "72.46", "kWh", Color.Red), (made.Name, made.Value, made.MinValue, made.MaxValue, made.ValueFormatted, made.Units, made.Color));
                 Assert.Equal("Goal: 80.00 kWh", $"{made.Targets.Single().Name}: {made.Targets[0].ValueFormatted} {made.Targets[0].Units}");
                 Assert.Same(made, made.Children.Single(c => c.Name == "Heating").Parent);
+                Assert.Same(made, made.Targets[0].Parent);
+                // the copy on the unnamed item's sub items output holds copies of the children as its own
+                var copy = unnamed.Values<DashboardItem>("_Sub items").Single();
+                Assert.Equal((copy, 1), (copy.Children.Single().Parent, copy.Children[0].NestedDepth));
                 Assert.Equal("Energy: 72.46 kWh", item.Message);
                 // the passthrough outputs mirror the item (the value as it is shown)
                 Assert.Equal(new object[] { "Energy", 72.46, 200.0, Color.Red.ToArgb(), "kWh", 2, "Heating", "Goal" },
@@ -263,9 +267,14 @@ namespace RENLAVIA.Tests
                 inherited.Set("_decimals", 0);
                 inherited.Set("_Description", "area");
                 inherited.Input("_Targets").AddSource(target.Output("Target"));
+                var mesh = new Mesh();
+                mesh.Vertices.Add(0, 0, 0);
+                mesh.VertexColors.Add(Color.Red);
+                inherited.Set("_Associated Geo", mesh);
                 var over = Host.Place(doc, "LINK Dashboard Item");
                 over.Input("DashboardItem").AddSource(inherited.Output("DashboardItem"));
                 over.Set("_Value", 60.0);
+                over.Set("_Mesh Transparency", 0.5);
                 var kept = Host.Place(doc, "LINK Dashboard Item");
                 kept.Input("DashboardItem").AddSource(inherited.Output("DashboardItem"));
                 var digits = Host.Item(doc, "Digits", 72.456, Color.Red);
@@ -275,6 +284,8 @@ namespace RENLAVIA.Tests
                 var o = over.Values<DashboardItem>("DashboardItem").Single();
                 Assert.Equal(("Base", "area", 60.0, 50.0, "m2", 0, 45.0), (o.Name, o.Description, o.Value, o.MaxValue, o.Units, o.Digits, o.Targets.Single().Value));
                 Assert.Equal(40.0, kept.Values<DashboardItem>("DashboardItem").Single().Value);
+                // the transparency is the overriding item's own: the inherited item's mesh stays opaque
+                Assert.Equal(new byte[] { 255, 127 }, new[] { inherited, over }.Select(c => c.Values<DashboardItem>("DashboardItem").Single().AssociatedGeometry.OfType<Grasshopper.Kernel.Types.GH_Mesh>().Single().Value.VertexColors[0].A));
                 Assert.Equal(new[] { "72", "70", "72.456" }, digits.Values<DashboardItem>("DashboardItem").Select(i => i.ValueFormatted));
                 Assert.Equal("3 items", digits.Message);
             });

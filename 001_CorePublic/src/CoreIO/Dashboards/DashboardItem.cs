@@ -1008,7 +1008,7 @@ namespace RENLAVIA.CorePublic.Dashboards
 
             RhinoDoc.ActiveDoc.Objects.UnselectAll();
             // Check if owner dashboard is valid
-            ownerDashboard = ownerDashboard ?? this.OwnerDashboard;
+            var ownerDashboard = this.ownerDashboard ?? this.OwnerDashboard;
             if (ownerDashboard == null)
             {
                 ownerDashboard = new Dashboard();
@@ -1297,7 +1297,8 @@ namespace RENLAVIA.CorePublic.Dashboards
             {
                 newItem.MeshTransparencyOverride = meshTransparencyOverride;
 
-                // change the transparency of meshes
+                // change the transparency of meshes (on copies: the given and the inherited wrappers stay as they are)
+                newItem.AssociatedGeometry = newItem.AssociatedGeometry.Select(g => g is GH_Mesh m ? m.DuplicateGeometry() : g).ToList();
                 foreach (var iGH_Goo in newItem.AssociatedGeometry.OfType<GH_Mesh>())
                     iGH_Goo.Value = ChangeMeshTransparency(iGH_Goo.Value, meshTransparencyOverride.Value);
             }
@@ -1311,10 +1312,10 @@ namespace RENLAVIA.CorePublic.Dashboards
             }
 
             if (inheritedItem.Targets.Count > 0)
-                newItem.Targets = inheritedItem.Targets;
+                newItem.Targets = inheritedItem.Targets.Select(t => new DashboardTarget(t.Value) { Name = t.Name, Description = t.Description }).ToList();
 
             if (inheritedItem.Children?.Any() == true)
-                newItem.Children = inheritedItem.Children.Select(c => FromAnother(c, parent: null)).ToList();
+                newItem.Children = inheritedItem.Children.Select(c => FromAnother(c, parent: newItem)).ToList();
 
             return newItem;
         }
@@ -1355,7 +1356,7 @@ namespace RENLAVIA.CorePublic.Dashboards
         {
             var newDashboardItem = DashboardItem.FromAnother(this);
             newDashboardItem.AssociatedGeometry = this.AssociatedGeometry.Select(o => o?.DuplicateGeometry()).ToList();
-            newDashboardItem.Children = this.Children.Select(o => (DashboardItem)((IGH_Goo)o).Duplicate()).ToList();
+            newDashboardItem.Children = this.Children.Select(o => FromAnother((DashboardItem)((IGH_Goo)o).Duplicate(), parent: newDashboardItem)).ToList();
             return newDashboardItem;
         }
 

@@ -136,6 +136,11 @@ namespace RENLAVIA.CorePublic.Dashboards
             ShowTargets = p.ShowTargets;
             BackgroundOpacity = p.BackgroundOpacity;
             ShowPinObjects = p.ShowPinObjects;
+            ExtraPaddingAfterNested = p.ExtraPaddingAfterNested;
+            FontBar = String.IsNullOrEmpty(p.FontBar) ? FontBar : p.FontBar;
+            FontDescription = String.IsNullOrEmpty(p.FontDescription) ? FontDescription : p.FontDescription;
+            BackgroundColorOverride = p.BackgroundColorOverride;
+            BackgroundColor = p.BackgroundColor;
             conduit = new DashboardConduit(this);
             SetLinkLogo.SetLogo(this);
             ActiveDashboards.Add(this);
