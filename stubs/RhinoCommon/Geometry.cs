@@ -74,7 +74,7 @@ namespace Rhino.Geometry
         public static Vector3d XAxis => new Vector3d(1, 0, 0);
         public static Vector3d YAxis => new Vector3d(0, 1, 0);
         public static Vector3d ZAxis => new Vector3d(0, 0, 1);
-        internal double Length => Math.Sqrt(X * X + Y * Y + Z * Z);
+        public double Length => Math.Sqrt(X * X + Y * Y + Z * Z);
 
         internal bool Unitize()
         {
@@ -334,6 +334,10 @@ namespace Rhino.Geometry
                         r[i * 4 + j] += a[i, k] * b[k, j];
             return new Transform(r);
         }
+
+        // A vector is moved by the linear part only.
+        public static Vector3d operator *(Transform m, Vector3d v) =>
+            new Vector3d(m[0, 0] * v.X + m[0, 1] * v.Y + m[0, 2] * v.Z, m[1, 0] * v.X + m[1, 1] * v.Y + m[1, 2] * v.Z, m[2, 0] * v.X + m[2, 1] * v.Y + m[2, 2] * v.Z);
 
         internal Point3d Apply(Point3d p)
         {

@@ -215,6 +215,8 @@ namespace RENLAVIA.Tests
                 Assert.Equal(Color.Green.ToArgb(), screen.GetPixel(b.X + b.Width / 2, b.Y + b.Height / 2).ToArgb());
                 Assert.True(made.Contains(b.X + b.Width / 2, b.Y + b.Height / 2, out var hovered, out var selected));
                 Assert.Equal(("B", made), (hovered.Name, selected));
+                // each sub item takes its own segment as its rectangle
+                Assert.Equal(made.HitRectangles, made.NestedItems.Select(n => n.Rectangle));
             });
         }
 
@@ -237,6 +239,9 @@ namespace RENLAVIA.Tests
                 var shown = (Dashboard3dText)made.AssociatedGeometry.Single();
                 Assert.Equal(("Hello", new Point3d(1, 2, 0), 3.0, Color.Magenta), (shown.Text, shown.Text3d.TextPlane.Origin, shown.Text3d.Height, shown.Color));
                 Assert.True(made.UpdateBoundingBox());
+                // scaling the text scales its height too
+                var scaled = (Dashboard3dText)shown.Transform(Transform.Scale(Point3d.Origin, 2));
+                Assert.Equal((new Point3d(2, 4, 0), 6.0), (scaled.Text3d.TextPlane.Origin, scaled.Text3d.Height));
                 var screen = Rhino.RhinoDoc.ActiveDoc.Views.ActiveView.CaptureToBitmap();
                 Assert.Contains(Enumerable.Range(0, screen.Width * screen.Height), i => screen.GetPixel(i % screen.Width, i / screen.Width).ToArgb() == Color.Magenta.ToArgb());
 

@@ -142,7 +142,9 @@ namespace RENLAVIA.CorePublic.Dashboards
             AutoSize = false;
             Resizable = false;
             MovableByWindowBackground = false;
-            Eto.Style.Add<Form>(TRANSPARENT_WINDOW_STYLE, ApplyTransparentWindowStyle);
+            if (!_transparentStyleAdded)
+                Eto.Style.Add<Form>(TRANSPARENT_WINDOW_STYLE, ApplyTransparentWindowStyle);
+            _transparentStyleAdded = true;
             Style = TRANSPARENT_WINDOW_STYLE;
             BackgroundColor = Color.FromArgb(0, 0, 0, 0);
 
@@ -186,7 +188,7 @@ namespace RENLAVIA.CorePublic.Dashboards
             };
         }
 
-        private void ApplyTransparentWindowStyle(Form control)
+        private static void ApplyTransparentWindowStyle(Form control)
         {
             control.BackgroundColor = Color.FromArgb(0, 0, 0, 0);
             TryApplyNativeTransparency(control);
@@ -316,6 +318,7 @@ namespace RENLAVIA.CorePublic.Dashboards
         }
 
         private const string TRANSPARENT_WINDOW_STYLE = "DashboardFloatingWindow.TransparentWindow";
+        private static bool _transparentStyleAdded;
 
         public void RefreshDashboard()
         {
@@ -426,7 +429,7 @@ namespace RENLAVIA.CorePublic.Dashboards
             var g = e.Graphics;
             UpdateScales();
 
-            int contentWidth = _columnCount * _widthPerColumn + (_columnCount - 1) * _columnSpacing + WINDOW_MARGIN * 2;
+            int contentWidth = _contentWidth;
             int height = _canvas.Height;
 
 
@@ -629,7 +632,7 @@ namespace RENLAVIA.CorePublic.Dashboards
             float cx = _contentWidth - CLOSE_SIZE - CLOSE_HORIZONTAL_INSET;
             float cy = 2f;
             Color token = GetPanelTextColor();
-            var pen = new Pen(Color.FromArgb(token.Rb, token.Gb, token.Bb, 180), 1.5f);
+            using var pen = new Pen(Color.FromArgb(token.Rb, token.Gb, token.Bb, 180), 1.5f);
             g.DrawLine(pen, cx + 2, cy + 2, cx + CLOSE_SIZE - 2, cy + CLOSE_SIZE - 2);
             g.DrawLine(pen, cx + CLOSE_SIZE - 2, cy + 2, cx + 2, cy + CLOSE_SIZE - 2);
         }

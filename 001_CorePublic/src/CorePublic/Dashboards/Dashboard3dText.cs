@@ -43,7 +43,7 @@ public class Dashboard3dText : GH_GeometricGoo<Text3d>
     {
         var entity = Entity(Text3d.TextPlane);
         entity.Transform(xform);
-        return new Dashboard3dText(Text, entity.Plane, Color, Text3d.Height);
+        return new Dashboard3dText(Text, entity.Plane, Color, Text3d.Height * (xform * Text3d.TextPlane.YAxis).Length);
     }
 
     public override string TypeName => "Dashboard 3d Text";

@@ -33,9 +33,10 @@ public class DashboardCircleDiagram
         }
     }
 
+    // a segment of no sweep (a zero value) has no arc to rule a surface between, so it is null
     public List<Brep> GetDiagram()
     {
-        return Sweeps().Select(sweep => Brep.CreateFromSurface(NurbsSurface.CreateRuledSurface(
+        return Sweeps().Select(sweep => sweep.T1 <= sweep.T0 ? null : Brep.CreateFromSurface(NurbsSurface.CreateRuledSurface(
             new ArcCurve(new Arc(new Circle(plane, radius - thickness), sweep)),
             new ArcCurve(new Arc(new Circle(plane, radius), sweep))))).ToList();
     }
@@ -44,6 +45,6 @@ public class DashboardCircleDiagram
     // from the centre (screen Y grows downwards, the diagram's Y upwards)
     public List<Point3d> GetTextPoints()
     {
-        return Sweeps().Select(sweep => plane.PointAt(Math.Cos(sweep.Mid) * (radius + thickness), -Math.Sin(sweep.Mid) * (radius + thickness))).ToList();
+        return Sweeps().Select(sweep => new Point3d(Math.Cos(sweep.Mid) * (radius + thickness), -Math.Sin(sweep.Mid) * (radius + thickness), 0)).ToList();
     }
 }

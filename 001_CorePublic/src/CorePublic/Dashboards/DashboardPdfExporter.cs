@@ -124,7 +124,7 @@ namespace RENLAVIA.CorePublic.Dashboards
                     }
 
                     // ---- TARGETS ----
-                    foreach (var tgt in item.Targets)
+                    foreach (var tgt in props.ShowTargets ? item.Targets : new List<DashboardTarget>())
                     {
                         double tPct = (item.MaxValue != item.MinValue)
                             ? (tgt.Value - item.MinValue) / (item.MaxValue - item.MinValue)

@@ -164,7 +164,7 @@ public class DashboardItemPie : DashboardItem
         var moveDown = new Vector2d(FullWidth, dashboard._lineHeight + dashboard._padding + FullWidth / 2);
         anchor += moveDown;
 
-        var vp = RhinoDoc.ActiveDoc.Views.ActiveView.ActiveViewport;
+        var vp = dp.Viewport;
         cPlane = vp.ConstructionPlane();
 
 
@@ -261,7 +261,7 @@ public class DashboardItemPie : DashboardItem
             DiagramMesh.Clear();
             foreach (Brep brep in diagram)
             {
-                Mesh mesh = Mesh.CreateFromSurface(brep.Surfaces[0], mp);
+                Mesh mesh = brep == null ? new Mesh() : Mesh.CreateFromSurface(brep.Surfaces[0], mp);
                 DiagramMesh.Add(mesh);
             }
         }

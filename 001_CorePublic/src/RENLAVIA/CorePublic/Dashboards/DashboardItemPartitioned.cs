@@ -101,7 +101,7 @@ namespace RENLAVIA.CorePublic.Dashboards
                 {
                     if (HitRectangles[i].Contains(mouseX, mouseY))
                     {
-                        hoveredItem = NestedItems[i];
+                        hoveredItem = NestedItems.Where(it => it != null).ElementAt(i);
                         return true;
                     }
                 }
@@ -182,7 +182,7 @@ namespace RENLAVIA.CorePublic.Dashboards
                     continue;
                 }
 
-                NestedItems[i].Rectangle = HitRectangles[HitRectangles.Count - 1];
+                NestedItems[i].Rectangle = HitRectangles[NestedItems.Take(i).Count(it => it != null)];
             }
 
             anchor.X = anchorX_tmp;
