@@ -581,7 +581,7 @@ namespace RENLAVIA.CorePublic.Dashboards
             System.Drawing.Point p1Point = new System.Drawing.Point((int)p1.X, (int)p1.Y);
 
             // get the p2 point
-            var vp = Rhino.RhinoDoc.ActiveDoc.Views.ActiveView.ActiveViewport;
+            var vp = dp.Viewport;
             // Get the center of the bounding box
             var c = Boundingbox.Value.Center;
             var p2 = vp.WorldToClient(c);

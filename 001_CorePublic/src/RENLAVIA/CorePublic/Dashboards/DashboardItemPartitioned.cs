@@ -86,7 +86,7 @@ namespace RENLAVIA.CorePublic.Dashboards
             }
             if (inheritedItem.Targets.Count > 0)
             {
-                out1.Targets = inheritedItem.Targets;
+                out1.Targets = inheritedItem.Targets.Select(t => new DashboardTarget(t.Value) { Name = t.Name, Description = t.Description }).ToList();
             }
             return out1;
         }
