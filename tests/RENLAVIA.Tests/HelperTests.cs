@@ -40,6 +40,11 @@ namespace RENLAVIA.Tests
       string overview = watch.GetOrderedOverview();
       Assert.Contains("load", overview);
       Assert.Contains("Total", overview);
+      var sections = new StopwatchHelper("sections") { Verbose = StopwatchHelper.VerboseModes.Always };
+      for (int i = 0; i < 6; i++) // no entry takes a fifth of the total
+        sections.AddParallelSection("section " + i, TimeSpan.FromSeconds(1), new[] { watch });
+      Assert.Contains("of wall time", sections.GetOrderedOverview());
+      Assert.Contains("of wall time", sections.GetChronologicalOverview());
 
       var silent = new StopwatchHelper();
       if (!HelperMethods.DebugMode)

@@ -267,6 +267,11 @@ namespace RENLAVIA.Tests
                 Assert.Equal(new[] { 1 }, component.Values<int>("Index"));
                 CtrlHover(new Point3d(15, 15, 0));
                 Assert.Equal(new[] { 0 }, component.Values<int>("Index"));
+                // a second branch, its square behind the front one, gives its own front mesh
+                meshes.PersistentData.Append(new GH_Mesh(Square(0, 0, -5, 20)), new Grasshopper.Kernel.Data.GH_Path(1));
+                meshes.ExpireSolution(true);
+                CtrlHover(Point3d.Origin);
+                Assert.Equal(new[] { 1, 0 }, component.Values<int>("Index"));
             });
         }
 

@@ -61,9 +61,9 @@ namespace RENLAVIA.CorePublic.Helpers
             var lastIndices = Indices.ToList();
             Indices = new List<int>(Meshes.Count);
 
-            double minimumDistance = double.MaxValue;
             foreach (var (meshList, branchIndex) in Meshes.WithIndex())
             {
+                double minimumDistance = double.MaxValue;
                 int meshIndex = -1;
                 foreach (var (mesh, index) in meshList.WithIndex())
                 {
@@ -78,7 +78,7 @@ namespace RENLAVIA.CorePublic.Helpers
                     }
                 }
 
-                if (branchIndex < lastIndices.Count && meshIndex != lastIndices[branchIndex])
+                if (meshIndex != (branchIndex < lastIndices.Count ? lastIndices[branchIndex] : -1))
                     changed = true;
 
                 Indices.Add(meshIndex);

@@ -79,19 +79,19 @@ namespace RENLAVIA.CorePublic
                 return;
             }
             previewForm = new Form();
-            Image gif = Image.FromFile(PathToGif);
+            using Image gif = Image.FromFile(PathToGif);
             Size resized = gif.Size;
             if (gif.Size.Width > 800)
             {
                 resized.Width = 800;
                 resized.Height = (gif.Size.Height * 800) / gif.Size.Width;
             }
-            if (gif.Size.Height > 600)
+            if (resized.Height > 600)
             {
                 resized.Height = 600;
                 resized.Width = (gif.Size.Width * 600) / gif.Size.Height;
             }
-            Bitmap bm = new Bitmap(gif, resized);
+            using Bitmap bm = new Bitmap(gif, resized);
             previewForm.StartPosition = FormStartPosition.CenterScreen;
             previewForm.ClientSize = bm.Size + new Size(0, 50);
             PictureBox pictureBox = new PictureBox
@@ -111,7 +111,7 @@ namespace RENLAVIA.CorePublic
             pictureBox.Click += OpenExample;
             previewForm.Controls.Add(pictureBox);
             previewForm.Controls.Add(button);
-            previewForm.Name = "Click the image to open example";
+            previewForm.Text = "Click the image to open example";
             previewForm.ShowDialog();
         }
 

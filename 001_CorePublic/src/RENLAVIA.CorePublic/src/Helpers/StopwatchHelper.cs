@@ -28,7 +28,7 @@ public class StopwatchHelper {
     public void ImportEntriesFrom(StopwatchHelper other) {
         if (other == null) return;
         foreach (Entry entry in other.Times) {
-            _ = _timesLookup.AddOrUpdate(entry.Name,
+            lock (_timesLock) _ = _timesLookup.AddOrUpdate(entry.Name,
                 _ => {
                     Entry newEntry = new(entry.Name, entry.Duration) { Uses = entry.Uses };
                     lock (_timesLock) {
@@ -49,11 +49,13 @@ public class StopwatchHelper {
 
     public TimeSpan TotalElapsed {
         get {
-            if (_cacheVersion != _currentVersion) {
-                _cachedTotal = new TimeSpan(Times.Sum(t => t.Duration.Ticks));
-                _cacheVersion = _currentVersion;
+            lock (_timesLock) {
+                if (_cacheVersion != _currentVersion) {
+                    _cachedTotal = new TimeSpan(Times.Sum(t => t.Duration.Ticks));
+                    _cacheVersion = _currentVersion;
+                }
+                return _cachedTotal ?? TimeSpan.Zero;
             }
-            return _cachedTotal ?? TimeSpan.Zero;
         }
     }
 
@@ -249,8 +251,8 @@ public class StopwatchHelper {
 
         TimeSpan elapsed = Stopwatch.Elapsed;
 
-        // Check if entry with this title already exists
-        _ = _timesLookup.AddOrUpdate(title,
+        // Check if entry with this title already exists (under the lock, so each callback runs once)
+        lock (_timesLock) _ = _timesLookup.AddOrUpdate(title,
             _ => {
                 Entry newEntry = new(title, elapsed);
                 lock (_timesLock) {
@@ -389,7 +391,7 @@ public class StopwatchHelper {
                     double currentSpaceFact = subEntry.TotalDuration.Ticks / (double)t.Duration.Ticks * 100;
 
                     _ = overview.AppendFormat("     {0} {1} {2}% of wall time ({3} uses)\n",
-                        subSpaces.PadLeft(spaces - 5, '-'), // -5 to show hierarchy
+                        subSpaces.PadLeft(Math.Max(0, spaces - 5), '-'), // -5 to show hierarchy
                         subEntry.Name.PadRight(subNameLength + 1),
                         currentSpaceFact.ToString("N1").PadLeft(6),
                         subEntry.TotalUses.ToString());
@@ -470,7 +472,7 @@ public class StopwatchHelper {
                     double currentSpaceFact = subEntry.TotalDuration.Ticks / (double)t.Duration.Ticks * 100;
 
                     _ = overview.AppendFormat("     {0} {1} {2}% of wall time ({3} uses)\n",
-                        subSpaces.PadLeft(spaces - 5, '-'), // -5 to show hierarchy
+                        subSpaces.PadLeft(Math.Max(0, spaces - 5), '-'), // -5 to show hierarchy
                         subEntry.Name.PadRight(subNameLength + 1),
                         currentSpaceFact.ToString("N1").PadLeft(6),
                         subEntry.TotalUses.ToString());

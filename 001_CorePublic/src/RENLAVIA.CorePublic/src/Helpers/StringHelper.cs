@@ -61,7 +61,7 @@ public static class StringHelper
       >= 1000000          => (num / 1000000.0).ToString("0.##M", System.Globalization.CultureInfo.InvariantCulture),
       >= 100000           => (num / 1000.0).ToString("0.#k", System.Globalization.CultureInfo.InvariantCulture),
       >= 10000            => (num / 1000.0).ToString("0.##k", System.Globalization.CultureInfo.InvariantCulture),
-      _                   => num.ToString("#.0")
+      _                   => num.ToString("#.0", System.Globalization.CultureInfo.InvariantCulture)
     };
   }
 

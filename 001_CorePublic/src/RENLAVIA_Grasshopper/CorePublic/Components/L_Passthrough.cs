@@ -248,7 +248,8 @@ namespace RENLAVIA.CorePublic.Components
 
             VariableParameterMaintenance();
 
-            Instances.ActiveCanvas.Document.UndoUtil.RecordEvent(record);
+            if (sender != null) // a redo (no sender) hides again under its own record
+                Instances.ActiveCanvas.Document.UndoUtil.RecordEvent(record);
             ExpireSolution(true);
         }
 
