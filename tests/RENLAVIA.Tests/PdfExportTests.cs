@@ -137,16 +137,43 @@ namespace RENLAVIA.Tests
                 Assert.Equal(new[] { "/Do", "/B", "/S", "Results", "Heating", "Page 3 / 4" }, pages[3].Where(o => o[0] != '/' || o == "/Do" || o == "/B" || o == "/S"));
                 Assert.Contains("Page 4 / 4", pages[4]);
 
-                // the report's Rhino objects baked on a layer
+                // the preview in the view: the second page's line inside the second page's outline
+                var preview = new RENLAVIA.Pdf.Document();
+                for (int i = 0; i < 2; i++)
+                {
+                    preview.Pages.Add(new Page(new PageSize(20, 20, 300)));
+                    preview.Pages[i].Content.Add(new PdfPolyline(new Line(new Point3d(2, 10, 0), new Point3d(18, 10, 0)), 1, Color.Green, null));
+                }
+                var view = Rhino.RhinoDoc.ActiveDoc.Views.ActiveView;
+                var conduit = new PreviewConduit { Report = preview, Enabled = true };
+                var shot = view.CaptureToBitmap();
+                conduit.Enabled = false;
+                var at = view.ActiveViewport.WorldToClient(new Point3d(40, 10, 0));
+                Assert.Contains(Enumerable.Range(0, 9).Select(i => shot.GetPixel((int)at.X + i % 3 - 1, (int)at.Y + i / 3 - 1)), c => c.G > c.R + 30);
+
+                // a drawing wider than its frame but not taller is scaled down to fit inside it
+                var wide = PdfPolyline.PolylineScaledToRectangle(new Line(Point3d.Origin, new Point3d(1000, 10, 0)).ToNurbsCurve(), new Rectangle(10, 10, 100, 100), out _, out _).GetBoundingBox(true);
+                Assert.InRange(wide.Max.X - wide.Min.X, 0, 100.001);
+
+                // the report's Rhino objects baked on a layer (a group not filled yet bakes nothing)
                 var ids = new List<Guid>();
-                new PdfRhinoObject[] { new PdfRhinoObjectGroup(new[] { new PdfRhinoObject(triangle.ToPolylineCurve()), new PdfRhinoObject(new TextEntity { PlainText = "Results" }) }) }
-                    .Bake(Rhino.RhinoDoc.ActiveDoc, "Report", ids);
+                var objects = new PdfRhinoObject[] { new PdfRhinoObjectGroup(new[] { new PdfRhinoObject(triangle.ToPolylineCurve()), new PdfRhinoObject(new TextEntity { PlainText = "Results" }) }), PdfRhinoObjectGroup.CreateLazy() };
+                objects.Bake(Rhino.RhinoDoc.ActiveDoc, "Report", ids);
+                Assert.Equal(new Point3d(180, 240, 0), objects.GetBoundingBox(true).Max);
                 var layer = Rhino.RhinoDoc.ActiveDoc.Layers.FindByFullPath("Report::EP_Model_Outputs::Baked", -1);
                 var baked = ids.Select(id => Rhino.RhinoDoc.ActiveDoc.Objects.Find(id)).ToList();
                 Assert.All(baked, o => Assert.Equal(layer, o.Attributes.LayerIndex));
                 Assert.Equal("Results", ((TextEntity)baked[1].Geometry).PlainText);
                 Assert.Equal(triangle.ToPolylineCurve().GetBoundingBox(true).Max, baked[0].Geometry.GetBoundingBox(true).Max);
             });
+        }
+
+        // Draws a report's preview in the view's foreground, its pages in the scene's bounds.
+        private class PreviewConduit : Rhino.Display.DisplayConduit
+        {
+            public RENLAVIA.Pdf.Document Report;
+            protected override void CalculateBoundingBox(Rhino.Display.CalculateBoundingBoxEventArgs e) => e.IncludeBoundingBox(new BoundingBox(Point3d.Origin, new Point3d(50, 20, 0)));
+            protected override void DrawForeground(Rhino.Display.DrawEventArgs e) => Report.DrawViewport(e.Display);
         }
 
         [Fact]

@@ -98,10 +98,14 @@ public static class DaylightMappingPdfExporter
             double clipTop = topY;
             double clipBottom = bottomY;
 
+            var clip = gfx.Save();
+            gfx.IntersectClip(new XRect(0, clipTop, PageWidth, clipBottom - clipTop));
+
             DrawColumn(gfx, leftEntries, Margin, contentTop, yOffset, clipTop, clipBottom, items, true);
             DrawColumn(gfx, rightEntries, PageWidth - Margin - BoxWidth, contentTop, yOffset, clipTop, clipBottom, items, false);
 
             DrawWires(gfx, connections, leftEntries, rightEntries, contentTop, yOffset, clipTop, clipBottom);
+            gfx.Restore(clip);
 
             DrawFooter(gfx, pageIdx + 1, totalPages);
         }

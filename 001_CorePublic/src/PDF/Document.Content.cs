@@ -102,7 +102,7 @@ namespace RENLAVIA.Pdf
             reports.Add(e.Message);
           }
 
-          StatusBar.UpdateProgressMeter(running_pageNumber, true);
+          StatusBar.UpdateProgressMeter(Pages.IndexOf(p) + 1, true);
         }
       }
       finally
@@ -143,8 +143,8 @@ namespace RENLAVIA.Pdf
       }
 
       if (File.Exists(filepath))
-        using (FileStream stream = File.Open(filepath, FileMode.Open))
-          if (!stream.CanWrite)
+        using (FileStream stream = File.Open(filepath, FileMode.Open, FileAccess.Read))
+          if (new FileInfo(filepath).IsReadOnly)
             throw new IOException("File is read only!");
 
       return filepath;

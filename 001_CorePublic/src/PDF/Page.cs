@@ -150,7 +150,7 @@ namespace RENLAVIA.Pdf
 
     public virtual void Preview(DisplayPipeline dp, ref Rhino.Geometry.Point3d anchor)
     {
-      var pPolyline = new Rhino.Geometry.Rectangle3d(new Rhino.Geometry.Plane(anchor, Rhino.Geometry.Vector3d.Zero), Size_.Value.Width, Size_.Value.Height).ToPolyline();
+      var pPolyline = new Rhino.Geometry.Rectangle3d(new Rhino.Geometry.Plane(anchor, Rhino.Geometry.Vector3d.ZAxis), Size_.Value.Width, Size_.Value.Height).ToPolyline();
 
       dp.DrawPolyline(pPolyline, Color.Black);
 

@@ -105,7 +105,7 @@ namespace RENLAVIA.Pdf
       // we are checking drawingwidth and height at the same about the minwidth since we dont want to draw huge whitespace margins for small drawings
       foreach (var s in availableScales)
       {
-        if (drawingheight > s * myheight && drawingwidth > s * mywidth)
+        if (drawingheight > s * myheight || drawingwidth > s * mywidth)
         {
           scale = s;
           continue;
@@ -164,7 +164,10 @@ namespace RENLAVIA.Pdf
 
     public void Preview(DisplayPipeline dp, Page page, in Point3d anchor)
     {
-      var pPolyline = Curve.ToPolyline(-1, -1, 0.23, 0.005.FromMeter(), 200, 0.001.FromMeter(), 0.00005.FromMeter(), double.MaxValue, true)?.ToPolyline();
+      var curve = Curve.DuplicateCurve();
+      curve.Translate(anchor - Point3d.Origin);
+
+      var pPolyline = curve.ToPolyline(-1, -1, 0.23, 0.005.FromMeter(), 200, 0.001.FromMeter(), 0.00005.FromMeter(), double.MaxValue, true)?.ToPolyline();
 
       if (pPolyline is null)
         return;
@@ -172,7 +175,7 @@ namespace RENLAVIA.Pdf
       dp.DrawPolyline(pPolyline, this.StrokeColor);
 
       if (this.FillColor is Color fillColor)
-        foreach (var h in Hatch.Create(this.Curve, 0, 0, 1, RhinoDoc.ActiveDoc.ModelAbsoluteTolerance))
+        foreach (var h in Hatch.Create(curve, 0, 0, 1, RhinoDoc.ActiveDoc.ModelAbsoluteTolerance))
           dp.DrawHatch(h, fillColor, this.StrokeColor);
     }
 

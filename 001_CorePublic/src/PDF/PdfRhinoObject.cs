@@ -48,7 +48,7 @@ namespace RENLAVIA.Core.Pdf
 
     virtual public void BakeObject(Rhino.RhinoDoc doc, string layerName, List<Guid> ids)
     {
-      LayerHelper.GetOrCreateLayerByFullName("EP_Model_Outputs::Baked", out int index, System.Drawing.Color.DarkGreen);
+      LayerHelper.GetOrCreateLayerByFullName(layerName, out int index, System.Drawing.Color.DarkGreen);
       this.BakeObject(doc, index, ids);
     }
 
@@ -74,9 +74,9 @@ namespace RENLAVIA.Core.Pdf
       Rhino.Geometry.BoundingBox? bbox = null;
       foreach (var o in objects)
         if (bbox.HasValue)
-          bbox = Rhino.Geometry.BoundingBox.Union(bbox.Value, o.Geometry.GetBoundingBox(accurate));
+          bbox = Rhino.Geometry.BoundingBox.Union(bbox.Value, o.Geometry?.GetBoundingBox(accurate) ?? o.GetBoundingBox());
         else
-          bbox = o.Geometry.GetBoundingBox(accurate);
+          bbox = o.Geometry?.GetBoundingBox(accurate) ?? o.GetBoundingBox();
       return bbox ?? Rhino.Geometry.BoundingBox.Unset;
     }
 
@@ -103,7 +103,7 @@ namespace RENLAVIA.Core.Pdf
 
       var random = new System.Random();
 
-      RhinoDoc.ActiveDoc.Groups.Add($"EP_Group {random.Next(0, 99999):D6}", tempIds);
+      doc.Groups.Add($"EP_Group {random.Next(0, 99999):D6}", tempIds);
       doc.EndUndoRecord(undo);
       ids.AddRange(tempIds);
     }

@@ -69,7 +69,7 @@ namespace RENLAVIA.Pdf
         public void Preview(DisplayPipeline dp, Page page, in Point3d anchor)
         {
             dp.DrawPolyline(
-                new Rectangle3d(new Plane(new Point3d(Left, Bottom, 0), Vector3d.Zero), page.Size_.Value.Width, page.Size_.Value.Height).ToPolyline(),
+                new Rectangle3d(new Plane(new Point3d(anchor.X + Left, anchor.Y + Bottom, 0), Vector3d.ZAxis), Width, Height).ToPolyline(),
                 System.Drawing.Color.Black);
         }
 

@@ -10,7 +10,7 @@ namespace RENLAVIA.Pdf
 {
     public class PdfRhinoObjectGroup : PdfRhinoObject, IEnumerable<PdfRhinoObject>
     {
-        private readonly IEnumerable<PdfRhinoObject> objects;
+        private readonly IEnumerable<PdfRhinoObject> objects = new List<PdfRhinoObject>();
 
         public enum Phases
         {

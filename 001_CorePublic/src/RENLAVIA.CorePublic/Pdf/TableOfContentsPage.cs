@@ -109,6 +109,7 @@ namespace RENLAVIA.Pdf
                     doc.AddPage(this);
                     pageNumber++;
                     DrawTOC(doc, ref pageNumber, currentIndex);
+                    return;
                 }
             }
             else
