@@ -191,11 +191,13 @@ public class GH_Dashboard_ConstructItem_ALSO_ALSO_ALSO_OBSOLETE : Grasshopper_Te
 
     if (inheritItem != null)
     {
-      item = DashboardItem.FromAnother(inheritItem, name, description, minValue, maxValue, value, null, color, textColor,
-        0, null, associatedGeo, null, true, meshAlpha, null, null, null, preUnits, "");
+      item = DashboardItem.FromAnother(inheritItem, name, description, minValue, maxValue, value, showChildItems, color, textColor,
+        0, null, associatedGeo, null, true, meshAlpha, null, null, digits, preUnits, units);
       item.Component = this;
       item.ShowValueInName = showValues;
       item.PreviewNestedGeometriesDepth = showChildGeo;
+      item.PinnedPreview = pinnedPreview ? DashboardItem.PinPreviewMode.AlwaysOn : DashboardItem.PinPreviewMode.Off;
+      if (targets.Count > 0) item.Targets = targets;
     }
 
     item.Children.AddRange(childrenItems);

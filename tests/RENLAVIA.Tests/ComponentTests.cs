@@ -263,9 +263,14 @@ namespace RENLAVIA.Tests
                 inherited.Set("_decimals", 0);
                 inherited.Set("_Description", "area");
                 inherited.Input("_Targets").AddSource(target.Output("Target"));
+                Guid hidden = Guid.NewGuid(), hiddenOver = Guid.NewGuid();
+                inherited.Set("_HideGeo", hidden);
+                inherited.Set("_Prefered Bake Layer", "Base");
                 var over = Host.Place(doc, "LINK Dashboard Item");
                 over.Input("DashboardItem").AddSource(inherited.Output("DashboardItem"));
                 over.Set("_Value", 60.0);
+                over.Set("_HideGeo", hiddenOver);
+                over.Set("_Prefered Bake Layer", "Over");
                 var kept = Host.Place(doc, "LINK Dashboard Item");
                 kept.Input("DashboardItem").AddSource(inherited.Output("DashboardItem"));
                 var digits = Host.Item(doc, "Digits", 72.456, Color.Red);
@@ -275,6 +280,9 @@ namespace RENLAVIA.Tests
                 var o = over.Values<DashboardItem>("DashboardItem").Single();
                 Assert.Equal(("Base", "area", 60.0, 50.0, "m2", 0, 45.0), (o.Name, o.Description, o.Value, o.MaxValue, o.Units, o.Digits, o.Targets.Single().Value));
                 Assert.Equal(40.0, kept.Values<DashboardItem>("DashboardItem").Single().Value);
+                // the hide list and the bake layer: the input's own, else the inherited one
+                var k = kept.Values<DashboardItem>("DashboardItem").Single();
+                Assert.Equal((hiddenOver, "Over", hidden, "Base"), (o.NoDrawGuids.Single(), o.PreferredBakeLayer, k.NoDrawGuids.Single(), k.PreferredBakeLayer));
                 Assert.Equal(new[] { "72", "70", "72.456" }, digits.Values<DashboardItem>("DashboardItem").Select(i => i.ValueFormatted));
                 Assert.Equal("3 items", digits.Message);
             });

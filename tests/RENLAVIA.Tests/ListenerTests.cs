@@ -226,6 +226,10 @@ namespace RENLAVIA.Tests
                 Wire(show, "Items", parent);
                 var listener = Host.Place(doc, "LINK Dashboard ExpandListener");
                 Wire(listener, "DashboardItem", parent, child);
+                var again = new GH_DashboardItemParam(); // the parent a second time, through a parameter
+                doc.AddObject(again, false);
+                again.AddSource(parent.Output("DashboardItem"));
+                listener.Input("DashboardItem").AddSource(again);
                 doc.NewSolution(false);
                 Assert.Equal(new[] { true, false }, listener.Values<bool>("Expanded"));
 

@@ -134,6 +134,19 @@ namespace RENLAVIA.Tests
                     DisplayPipeline.DrawForeground -= cover;
                     Close(show);
                 }
+
+                // Auto: a vertex-coloured mesh in a later item also keeps both off the overlay pass
+                doc = Host.NewDocument();
+                var plain = Host.Item(doc, "Plain", 10, Color.Blue);
+                plain.Set("_Associated Geo", new GH_Mesh(Box(0, 0, 0, 1, 1, 1)));
+                var coloured = Box(2, 0, 0, 3, 1, 1);
+                for (int i = 0; i < 8; i++)
+                    coloured.VertexColors.Add(Color.Yellow);
+                var colouredItem = Host.Item(doc, "Coloured", 20, Color.Yellow);
+                colouredItem.Set("_Associated Geo", new GH_Mesh(coloured));
+                var auto = (GH_Dashboard_Show)ViewportShow(doc, plain, colouredItem);
+                Assert.Equal(new bool?[] { false, false }, new[] { auto.dashboard.UseOverlayChannel, auto.dashboard.UseOverlayChannel3d });
+                Close(auto);
             });
         }
 

@@ -235,9 +235,8 @@ namespace RENLAVIA.Dashboards
 
 
 
-                if (Dashboard.SelectedItem.RhinoGuids != null ||
-                    (Dashboard.SelectedItem.RhinoGuids != null && Dashboard.SelectedItem.RhinoGuids.Count > 0) ||
-                     Dashboard.SelectedItem.AssociatedGeometry.Count > 0)
+                if ((Dashboard.SelectedItem.RhinoGuids != null && Dashboard.SelectedItem.RhinoGuids.Count > 0) ||
+                     Dashboard.SelectedItem.AssociatedGeometry?.Count > 0)
                 {
                   var menuZoom = new ToolStripMenuItem("Zoom in viewport");
                   menuZoom.Image = Resources.Icons.zoom;
@@ -380,7 +379,7 @@ namespace RENLAVIA.Dashboards
                   }
                 }
 
-                var vp = Doc.Views.ActiveView.ActiveViewport;
+                var vp = e.View.ActiveViewport;
                 ctm.Show(vp.ClientToScreen(e.ViewportPoint));
 
                 break;

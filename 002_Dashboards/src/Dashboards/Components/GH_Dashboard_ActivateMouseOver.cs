@@ -98,6 +98,7 @@ public class GH_Dashboard_ActivateMouseOver : GH_DashboardComponent
                 if (subitem == null)
                 {
                     meshes.Add(null);
+                    DbSubItems[^1].Add(null);
                     continue;
                 }
                 Rhino.Geometry.Mesh mesh = new();

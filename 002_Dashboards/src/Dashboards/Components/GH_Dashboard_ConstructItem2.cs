@@ -191,7 +191,8 @@ namespace RENLAVIA.Dashboards.Components
             };
             if (inheritItem != null)
             {
-                item = DashboardItem.FromAnother(item, name, description, minimum, maximum, value, default, color, textColor, 0, geometries: associatedGeo, meshTransparencyOverride: meshTransparency);
+                item = DashboardItem.FromAnother(inheritItem, name, description, minimum, maximum, value, showChildren, color, textColor, 0, geometries: associatedGeo, guids: rhinoIds, meshTransparencyOverride: meshTransparency, digits: digits, units: units);
+                if (targets.Count > 0) item.Targets = targets;
                 item.Component = this;
                 item.ShowValueInName = showValueinName;
             }

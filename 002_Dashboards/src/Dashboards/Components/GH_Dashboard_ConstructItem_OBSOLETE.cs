@@ -124,7 +124,7 @@ namespace RENLAVIA.Dashboards.Components
 
             List<IGH_GeometricGoo> associatedGeo = new List<IGH_GeometricGoo>();
             DA.GetDataList(13, associatedGeo);
-            List<Guid> rhinoIds = associatedGeo.Select(g => g.ReferenceID).ToList();
+            List<Guid> rhinoIds = associatedGeo.Where(g => g != null).Select(g => g.ReferenceID).ToList();
 
             var item = new DashboardItem(name, description, minimum, maximum, value, true, color, textColor, 0)
             {
@@ -138,7 +138,8 @@ namespace RENLAVIA.Dashboards.Components
             };
             if (inheritItem != null)
             {
-                item = DashboardItem.FromAnother(item, name, description, minimum, maximum, value, default, color, textColor, 0, geometries: associatedGeo);
+                item = DashboardItem.FromAnother(inheritItem, name, description, minimum, maximum, value, showChildren, color, textColor, 0, geometries: associatedGeo, guids: rhinoIds, digits: digits, units: units);
+                if (targets.Count > 0) item.Targets = targets;
                 item.Component = this;
             }
 

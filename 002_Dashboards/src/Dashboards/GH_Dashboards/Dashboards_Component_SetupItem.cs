@@ -228,13 +228,14 @@ namespace RENLAVIA.Dashboards.Components
          {
             res = DashboardItem.FromAnother(res, name, desc, minValue, maxValue, val, null, col, textcol, 0, null, associatedGeo, null, true, meshTransparencyOverride == -1 ? null : meshTransparencyOverride, null, null, null, preunits);
 
-            if(inheritItem.NoDrawGuids != null)
-               res.NoDrawGuids = inheritItem.NoDrawGuids;
+            if(hideGeo != null)
+               res.NoDrawGuids = hideGeo;
 
             res.Component = this;
             res.ShowValueInName = inName;
 
             res.PreviewNestedGeometriesDepth = showChildGeos;
+            res.PreferredBakeLayer = preferrredBakeLayer;
          }
 
 

@@ -249,10 +249,13 @@ public class GH_Dashboard_ConstructItemOBSOLETE : Grasshopper_TemplatePublic
 		
 		if (item2 != null)
 		{
-			dashboardItem = DashboardItem.FromAnother(item2, text, text2, num, num2, maxValue, new bool?(), color, textColor, 0, null, assocGeo, null, capMinMax: true, meshTransparency, null, null, null, text4, "");
+			dashboardItem = DashboardItem.FromAnother(item2, text, text2, num, num2, maxValue, flag, color, textColor, 0, null, assocGeo, null, capMinMax: true, meshTransparency, null, null, value, text4, text3);
 			dashboardItem.Component = this;
 			dashboardItem.ShowValueInName = value2;
 			dashboardItem.PreviewNestedGeometriesDepth = nestedDepth;
+			dashboardItem.PinnedPreview = pinPreview ? DashboardItem.PinPreviewMode.AlwaysOn : DashboardItem.PinPreviewMode.Off;
+			dashboardItem.PreferredBakeLayer = bakeLayer ?? item2.PreferredBakeLayer ?? "Dashboard_Outputs::DashboardItems";
+			if (list2.Count > 0) dashboardItem.Targets = list2;
 		}
 		
 

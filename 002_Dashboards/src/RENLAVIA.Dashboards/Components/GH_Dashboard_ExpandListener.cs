@@ -49,8 +49,8 @@ namespace RENLAVIA.Dashboards.Components
                     DashboardItem item = itemBranch[j];
                     if (item != null)
                     {
-                        dbItems.Add(item, (DateTime.MinValue, item.ShowChildren));
-                        itemPaths.Add(path);
+                        if (dbItems.TryAdd(item, (DateTime.MinValue, item.ShowChildren)))
+                            itemPaths.Add(path);
                         item.OnCollapseExpand -= SetTo;
 
                         item.OnCollapseExpand += SetTo;

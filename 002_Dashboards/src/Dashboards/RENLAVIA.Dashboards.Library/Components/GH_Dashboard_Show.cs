@@ -229,7 +229,7 @@ public class GH_Dashboard_Show : GH_DashboardComponent, IGH_VariableParameterCom
                 }
               }
             }
-            if (dashboard.UseOverlayChannel == true)
+            if (dashboard.UseOverlayChannel == false)
             {
               break; // Break out of outer loop
             }
@@ -267,7 +267,7 @@ public class GH_Dashboard_Show : GH_DashboardComponent, IGH_VariableParameterCom
                         }
                     }
                 }
-                if (dashboard.UseOverlayChannel3d == true)
+                if (dashboard.UseOverlayChannel3d == false)
                 {
                     break; // Break out of outer loop
                 }

@@ -82,6 +82,13 @@ namespace RENLAVIA.Dashboards.Components
             base.RemovedFromDocument(document);
         }
 
+        public override void DocumentContextChanged(GH_Document document, GH_DocumentContext context)
+        {
+            if (context == GH_DocumentContext.Unloaded) RemoveHandlers();
+            if (context == GH_DocumentContext.Loaded) AddHandlers();
+            base.DocumentContextChanged(document, context);
+        }
+
 
         protected override void SolveInstance(IGH_DataAccess DA)
         {
@@ -171,7 +178,7 @@ namespace RENLAVIA.Dashboards.Components
                         foreach (var host in hosts.Branches[i])
                         {
                             if (host == null) continue;
-                            host.Children = subs.Branches[i].Where(o => o != null && o.AssociatedGeometry.Any(ag => (ag.IsReferencedGeometry) && relSelectedGuids.Contains(ag.ReferenceID))).ToList();
+                            host.Children = subs.Branches[i].Where(o => o != null && o.AssociatedGeometry.Any(ag => ag != null && (ag.IsReferencedGeometry) && relSelectedGuids.Contains(ag.ReferenceID))).ToList();
                         }
                     }
 

@@ -110,6 +110,14 @@ public class GH_Dashboard_Show_OBSOLETE : Grasshopper_TemplatePublic
 
             }
         }
+        else
+        {
+            dashboard.Enabled = false;
+            if (dashboard.MouseCallback != null)
+            {
+                dashboard.MouseCallback.Enabled = false;
+            }
+        }
         Message = $"{RunCount} Dashboards";
     }
 
