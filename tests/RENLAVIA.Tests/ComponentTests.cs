@@ -276,10 +276,15 @@ namespace RENLAVIA.Tests
                 mesh.Vertices.Add(0, 0, 0);
                 mesh.VertexColors.Add(Color.Red);
                 inherited.Set("_Associated Geo", mesh);
+                Guid hidden = Guid.NewGuid(), hiddenOver = Guid.NewGuid();
+                inherited.Set("_HideGeo", hidden);
+                inherited.Set("_Prefered Bake Layer", "Base");
                 var over = Host.Place(doc, "LINK Dashboard Item");
                 over.Input("DashboardItem").AddSource(inherited.Output("DashboardItem"));
                 over.Set("_Value", 60.0);
                 over.Set("_Mesh Transparency", 0.5);
+                over.Set("_HideGeo", hiddenOver);
+                over.Set("_Prefered Bake Layer", "Over");
                 var kept = Host.Place(doc, "LINK Dashboard Item");
                 kept.Input("DashboardItem").AddSource(inherited.Output("DashboardItem"));
                 var digits = Host.Item(doc, "Digits", 72.456, Color.Red);
@@ -291,6 +296,9 @@ namespace RENLAVIA.Tests
                 Assert.Equal(40.0, kept.Values<DashboardItem>("DashboardItem").Single().Value);
                 // the transparency is the overriding item's own: the inherited item's mesh stays opaque
                 Assert.Equal(new byte[] { 255, 127 }, new[] { inherited, over }.Select(c => c.Values<DashboardItem>("DashboardItem").Single().AssociatedGeometry.OfType<Grasshopper.Kernel.Types.GH_Mesh>().Single().Value.VertexColors[0].A));
+                // the hide list and the bake layer: the input's own, else the inherited one
+                var k = kept.Values<DashboardItem>("DashboardItem").Single();
+                Assert.Equal((hiddenOver, "Over", hidden, "Base"), (o.NoDrawGuids.Single(), o.PreferredBakeLayer, k.NoDrawGuids.Single(), k.PreferredBakeLayer));
                 Assert.Equal(new[] { "72", "70", "72.456" }, digits.Values<DashboardItem>("DashboardItem").Select(i => i.ValueFormatted));
                 Assert.Equal("3 items", digits.Message);
             });
