@@ -287,6 +287,7 @@ namespace RENLAVIA.Tests
                 over.Set("_Prefered Bake Layer", "Over");
                 var kept = Host.Place(doc, "LINK Dashboard Item");
                 kept.Input("DashboardItem").AddSource(inherited.Output("DashboardItem"));
+                kept.Set("_decimals", 2);
                 var digits = Host.Item(doc, "Digits", 72.456, Color.Red);
                 digits.Set("_decimals", 0, -1, 3);
                 doc.NewSolution(false);
@@ -294,6 +295,7 @@ namespace RENLAVIA.Tests
                 var o = over.Values<DashboardItem>("DashboardItem").Single();
                 Assert.Equal(("Base", "area", 60.0, 50.0, "m2", 0, 45.0), (o.Name, o.Description, o.Value, o.MaxValue, o.Units, o.Digits, o.Targets.Single().Value));
                 Assert.Equal(40.0, kept.Values<DashboardItem>("DashboardItem").Single().Value);
+                Assert.Equal("45", inherited.Values<DashboardItem>("DashboardItem").Single().Targets.Single().ValueFormatted); // the inherited item's target stays its own
                 // the transparency is the overriding item's own: the inherited item's mesh stays opaque
                 Assert.Equal(new byte[] { 255, 127 }, new[] { inherited, over }.Select(c => c.Values<DashboardItem>("DashboardItem").Single().AssociatedGeometry.OfType<Grasshopper.Kernel.Types.GH_Mesh>().Single().Value.VertexColors[0].A));
                 // the hide list and the bake layer: the input's own, else the inherited one

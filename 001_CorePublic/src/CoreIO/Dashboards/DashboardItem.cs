@@ -1312,7 +1312,7 @@ namespace RENLAVIA.CorePublic.Dashboards
             }
 
             if (inheritedItem.Targets.Count > 0)
-                newItem.Targets = inheritedItem.Targets.Select(t => new DashboardTarget(t.Value) { Name = t.Name, Description = t.Description }).ToList();
+                newItem.Targets = inheritedItem.Targets.Select(t => t.Duplicate()).ToList();
 
             if (inheritedItem.Children?.Any() == true)
                 newItem.Children = inheritedItem.Children.Select(c => FromAnother(c, parent: newItem)).ToList();

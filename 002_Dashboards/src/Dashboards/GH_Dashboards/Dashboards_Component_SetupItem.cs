@@ -123,7 +123,7 @@ namespace RENLAVIA.Dashboards.Components
             textcol = item.TextColor;
             subItems = item.Children;
             showSubItems = item.ShowChildren;
-            targets = item.Targets;
+            targets = item.Targets.Select(t => t.Duplicate()).ToList();
             units = item.Units;
             preunits = item.PreUnits;
             decimals = item.Digits;

@@ -110,7 +110,7 @@ public class DashboardItemPie : DashboardItem
         }
         if (inheritedItem.Targets.Count > 0)
         {
-            newItem.Targets = inheritedItem.Targets.Select(t => new DashboardTarget(t.Value) { Name = t.Name, Description = t.Description }).ToList();
+            newItem.Targets = inheritedItem.Targets.Select(t => t.Duplicate()).ToList();
         }
 
         // inherit nested items if the inherited item is a DashboardItemPie

@@ -37,6 +37,9 @@ namespace RENLAVIA.CorePublic.Dashboards
         public DashboardTarget(double value) 
         { this.Value = value; }
 
+        // a detached copy: the parent is set by the item it is given to
+        public DashboardTarget Duplicate() => new DashboardTarget(this.Value) { Name = this.Name, Description = this.Description };
+
         
         public bool Contains (in int mouseX, in int mouseY) 
         { return this.Rectangle.Contains(mouseX, mouseY); }

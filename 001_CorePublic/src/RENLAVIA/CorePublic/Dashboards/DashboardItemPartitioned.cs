@@ -86,7 +86,7 @@ namespace RENLAVIA.CorePublic.Dashboards
             }
             if (inheritedItem.Targets.Count > 0)
             {
-                out1.Targets = inheritedItem.Targets.Select(t => new DashboardTarget(t.Value) { Name = t.Name, Description = t.Description }).ToList();
+                out1.Targets = inheritedItem.Targets.Select(t => t.Duplicate()).ToList();
             }
             return out1;
         }
