@@ -30,66 +30,66 @@ public class GH_Dashboard_ConstructItemOBSOLETE : Grasshopper_TemplatePublic
 
 	protected override void RegisterInputParams(GH_InputParamManager pManager)
 	{
-		int num = pManager.AddTextParameter("Name", "Name", "Name, this is the text that will be displayed.", GH_ParamAccess.item, "");
-		pManager[num].Optional = true;
+		int nameIndex = pManager.AddTextParameter("Name", "Name", "Name, this is the text that will be displayed.", GH_ParamAccess.item, "");
+		pManager[nameIndex].Optional = true;
 
-		int num2 = pManager.AddTextParameter("_Description", "Description", "Description, this text will be displayed on mouse over", GH_ParamAccess.item, "");
-		pManager[num2].Optional = true;
+		int descriptionIndex = pManager.AddTextParameter("_Description", "Description", "Description, this text will be displayed on mouse over", GH_ParamAccess.item, "");
+		pManager[descriptionIndex].Optional = true;
 
-		int index = pManager.AddNumberParameter("Value", "Value", "Value", GH_ParamAccess.item, -1337.0);
+		int valueIndex = pManager.AddNumberParameter("Value", "Value", "Value", GH_ParamAccess.item, -1337.0);
 		
-		pManager[index].Optional = true;
-		int index2 = pManager.AddNumberParameter("_MinValue", "_MinValue", "MinValue, default is 0", GH_ParamAccess.item, 0.0);
+		pManager[valueIndex].Optional = true;
+		int minValueIndex = pManager.AddNumberParameter("_MinValue", "_MinValue", "MinValue, default is 0", GH_ParamAccess.item, 0.0);
 		
-		pManager[index2].Optional = true;
-		int index3 = pManager.AddNumberParameter("_MaxValue", "_MaxValue", "MaxValue, default is 100", GH_ParamAccess.item, 100.0);
+		pManager[minValueIndex].Optional = true;
+		int maxValueIndex = pManager.AddNumberParameter("_MaxValue", "_MaxValue", "MaxValue, default is 100", GH_ParamAccess.item, 100.0);
 		
-		pManager[index3].Optional = true;
+		pManager[maxValueIndex].Optional = true;
 		
-		int index4 = pManager.AddColourParameter("_Color", "_Color", "Color. Alpha is used.", GH_ParamAccess.item, Color.Empty);
+		int colorIndex = pManager.AddColourParameter("_Color", "_Color", "Color. Alpha is used.", GH_ParamAccess.item, Color.Empty);
 		
-		pManager[index4].Optional = true;
-		int index5 = pManager.AddColourParameter("_TextColor", "_TextColor", "TextColor. Alpha is not used.", GH_ParamAccess.item);
+		pManager[colorIndex].Optional = true;
+		int textColorIndex = pManager.AddColourParameter("_TextColor", "_TextColor", "TextColor. Alpha is not used.", GH_ParamAccess.item);
 		
-		pManager[index5].Optional = true;
+		pManager[textColorIndex].Optional = true;
 		
-		int index6 = pManager.AddParameter(new GH_DashboardItemParam(), "_Sub items", "_Sub items", "Sub items, input items here to nest them into the collapsable structure.", GH_ParamAccess.list);
-		pManager[index6].Optional = true;
+		int subItemsIndex = pManager.AddParameter(new GH_DashboardItemParam(), "_Sub items", "_Sub items", "Sub items, input items here to nest them into the collapsable structure.", GH_ParamAccess.list);
+		pManager[subItemsIndex].Optional = true;
 		
-		int index7 = pManager.AddBooleanParameter("_Show sub", "_Show sub", "Determines whether to collabse the subtargets by default", GH_ParamAccess.item, val: true);
-		pManager[index7].Optional = true;
+		int showSubIndex = pManager.AddBooleanParameter("_Show sub", "_Show sub", "Determines whether to collabse the subtargets by default", GH_ParamAccess.item, val: true);
+		pManager[showSubIndex].Optional = true;
 		
-		int index8 = pManager.AddGenericParameter("_Targets", "_Targets", "Targets", GH_ParamAccess.list);
+		int targetsIndex = pManager.AddGenericParameter("_Targets", "_Targets", "Targets", GH_ParamAccess.list);
 		
-		pManager[index8].Optional = true;
-		int index9 = pManager.AddTextParameter("_units", "_units", "units to show on mouse over etc", GH_ParamAccess.item, "");
+		pManager[targetsIndex].Optional = true;
+		int unitsIndex = pManager.AddTextParameter("_units", "_units", "units to show on mouse over etc", GH_ParamAccess.item, "");
 		
-		pManager[index9].Optional = true;
+		pManager[unitsIndex].Optional = true;
 		pManager.AddTextParameter("_preUnits", "_preUnits", "item to show before units, on mouse over etc\nCould be 'area' so the output became:\n'building 1    area: 4m2'", GH_ParamAccess.item, "");
-		pManager[index9].Optional = true;
+		pManager[unitsIndex].Optional = true;
 		
-		int index10 = pManager.AddIntegerParameter("_decimals", "_decimals", "accuracy in decimals.  type 3 for 0.000, and -4 for 10000", GH_ParamAccess.item, 1);
+		int decimalsIndex = pManager.AddIntegerParameter("_decimals", "_decimals", "accuracy in decimals.  type 3 for 0.000, and -4 for 10000", GH_ParamAccess.item, 1);
 		
-		pManager[index10].Optional = true;
-		int index11 = pManager.AddBooleanParameter("_showValues", "_showValues", "Append \"155m2\" to the name to show values", GH_ParamAccess.item, val: false);
+		pManager[decimalsIndex].Optional = true;
+		int showValuesIndex = pManager.AddBooleanParameter("_showValues", "_showValues", "Append \"155m2\" to the name to show values", GH_ParamAccess.item, val: false);
 		
-		pManager[index11].Optional = true;
-		int index12 = pManager.AddGenericParameter("_Inherit Item", "_Inherit item", "Use this to input a dashboard item from simulations.\nWe will use default values from the inherited item and overrule with values from this component.", GH_ParamAccess.item);
-		pManager[index12].Optional = true;
+		pManager[showValuesIndex].Optional = true;
+		int inheritItemIndex = pManager.AddGenericParameter("_Inherit Item", "_Inherit item", "Use this to input a dashboard item from simulations.\nWe will use default values from the inherited item and overrule with values from this component.", GH_ParamAccess.item);
+		pManager[inheritItemIndex].Optional = true;
 		
-		int index13 = pManager.AddNumberParameter("_Mesh Transparency", "_Mesh Transparency", "Input [0 - 1] transparency override for the preview mesh.", GH_ParamAccess.item, -1.0);
-		pManager[index13].Optional = true;
+		int meshTransparencyIndex = pManager.AddNumberParameter("_Mesh Transparency", "_Mesh Transparency", "Input [0 - 1] transparency override for the preview mesh.", GH_ParamAccess.item, -1.0);
+		pManager[meshTransparencyIndex].Optional = true;
 		
-		int index14 = pManager.AddIntegerParameter("_Show Child Geometries", "_Show Child Geometries", "On mouse over, automatically also show the geometries of nested items? Default is 0 (false). Input 2 for 2 levels, 3 for 3 levels of nesting..", GH_ParamAccess.item, 0);
-		pManager[index14].Optional = true;
+		int showChildGeometriesIndex = pManager.AddIntegerParameter("_Show Child Geometries", "_Show Child Geometries", "On mouse over, automatically also show the geometries of nested items? Default is 0 (false). Input 2 for 2 levels, 3 for 3 levels of nesting..", GH_ParamAccess.item, 0);
+		pManager[showChildGeometriesIndex].Optional = true;
 		
 		pManager.AddGeometryParameter("_Associated Geo", "_Geo", "associated geometry to highlight/select when mouse over.\nA colored mesh will show vertex colors.\nOther meshes will inherit color from component\nIf you like you can apply vertex alphas to control transparency. Otherwise use the mesh transparency input to override all vertex alphas.\nMeshes with no colorvertices will be shown with edges and meshes with colorvertices will be shown without edges.\n(This might be subject to change in an update)", GH_ParamAccess.list);
 		
-		int index15 = pManager.AddBooleanParameter("_pinPreview", "_pinPreview", "pin the preview to the active 3d viewport", GH_ParamAccess.item, val: false);
-		pManager[index15].Optional = true;
+		int pinPreviewIndex = pManager.AddBooleanParameter("_pinPreview", "_pinPreview", "pin the preview to the active 3d viewport", GH_ParamAccess.item, val: false);
+		pManager[pinPreviewIndex].Optional = true;
 		
-		int index16 = pManager.AddTextParameter("_Prefered Bake Layer", "_Pref", "Prefered layer to be used for baking when right clink and selcet bake", GH_ParamAccess.item);
-		pManager[index16].Optional = true;
+		int bakeLayerIndex = pManager.AddTextParameter("_Prefered Bake Layer", "_Pref", "Prefered layer to be used for baking when right clink and selcet bake", GH_ParamAccess.item);
+		pManager[bakeLayerIndex].Optional = true;
 		
 		for (int i = 0; i < pManager.ParamCount; i++)
 		{
@@ -114,20 +114,20 @@ public class GH_Dashboard_ConstructItemOBSOLETE : Grasshopper_TemplatePublic
 		{
 			allItems.Clear();
 		}
-		string text = string.Empty;
-		DA.GetData(0, ref text);
-		string text2 = string.Empty;
-		DA.GetData(1, ref text2);
-		if (string.IsNullOrEmpty(text2))
+		string name = string.Empty;
+		DA.GetData(0, ref name);
+		string description = string.Empty;
+		DA.GetData(1, ref description);
+		if (string.IsNullOrEmpty(description))
 		{
-			text2 = "";
+			description = "";
 		}
+		double value = 0.0;
+		DA.GetData(2, ref value);
+		double minValue = 0.0;
+		DA.GetData(3, ref minValue);
 		double maxValue = 0.0;
-		DA.GetData(2, ref maxValue);
-		double num = 0.0;
-		DA.GetData(3, ref num);
-		double num2 = 0.0;
-		DA.GetData(4, ref num2);
+		DA.GetData(4, ref maxValue);
 		Color color = Color.Empty;
 		DA.GetData(5, ref color);
 		if (color.Name == "0")
@@ -136,19 +136,19 @@ public class GH_Dashboard_ConstructItemOBSOLETE : Grasshopper_TemplatePublic
 		}
 		Color textColor = Color.White;
 		DA.GetData(6, ref textColor);
-		List<DashboardItem> list = new List<DashboardItem>();
-		DA.GetDataList(7, list);
+		List<DashboardItem> subItems = new List<DashboardItem>();
+		DA.GetDataList(7, subItems);
 		string bakeLayer = GhDataAccessHelper.Fetch<string>(DA, this, "_Prefered Bake Layer");
 		HashSet<DashboardItem> added = [];
-		List<string> message = [];
-		foreach (var item in list)
+		List<string> duplicates = [];
+		foreach (var item in subItems)
 		{
 			if (item == null)
 				continue;
 			
 			if (!added.Add(item))
 			{
-				message.Add($"{item.Parent?.Name} -> {item.Name}");
+				duplicates.Add($"{item.Parent?.Name} -> {item.Name}");
 			}
 			
 			foreach (var child in item.GetAll())
@@ -156,61 +156,61 @@ public class GH_Dashboard_ConstructItemOBSOLETE : Grasshopper_TemplatePublic
 				if(child == null) continue;
 				if (!added.Add(child))
 				{
-					message.Add($"{item.Parent?.Name} -> {item.Name}-> {child.Name}");
+					duplicates.Add($"{item.Parent?.Name} -> {item.Name}-> {child.Name}");
 				}
 			}
 		}
 
-		if (message.Count > 0)
+		if (duplicates.Count > 0)
 		{
-			AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, "Items:\n- \"" + string.Join("\"\n- \"", message.Take(10)) +
+			AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, "Items:\n- \"" + string.Join("\"\n- \"", duplicates.Take(10)) +
 				                              "\"\nAlready exists in the table. It seems that you added the same item twice.\nThis can cause trouble in summing numbers and also the mouse-over part of the dashboard.");
 		}
-		list = list.Where(c => c != null).ToList();
+		subItems = subItems.Where(c => c != null).ToList();
 		
-		bool flag = false;
-		DA.GetData(8, ref flag);
-		List<DashboardTarget> list2 = new List<DashboardTarget>();
-		DA.GetDataList(9, list2);
+		bool showChildren = false;
+		DA.GetData(8, ref showChildren);
+		List<DashboardTarget> targets = new List<DashboardTarget>();
+		DA.GetDataList(9, targets);
 
-		string text3 = string.Empty;
-		DA.GetData(10, ref text3);
-		string text4 = string.Empty;
-		DA.GetData(11, ref text4);
+		string units = string.Empty;
+		DA.GetData(10, ref units);
+		string preUnits = string.Empty;
+		DA.GetData(11, ref preUnits);
 
-		int value = 1;
-		DA.GetData(12, ref value);
-		bool value2 = false;
-		DA.GetData(13, ref value2);
-		DashboardItem item2 = null;
-		DA.GetData(14, ref item2);
+		int digits = 1;
+		DA.GetData(12, ref digits);
+		bool showValueInName = false;
+		DA.GetData(13, ref showValueInName);
+		DashboardItem inheritItem = null;
+		DA.GetData(14, ref inheritItem);
 		
-		if (item2 == null && string.IsNullOrEmpty(text))
+		if (inheritItem == null && string.IsNullOrEmpty(name))
 		{
-			if (string.IsNullOrEmpty(text))
+			if (string.IsNullOrEmpty(name))
 			{
 				AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, "Input Parameter Name failed to collect data");
 			}
 
-			if (maxValue == -1337.0)
+			if (value == -1337.0)
 			{
 				AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, "Input Parameter Value failed to collect data");
 			}
 
-			if (string.IsNullOrEmpty(text) || maxValue == -1337.0)
+			if (string.IsNullOrEmpty(name) || value == -1337.0)
 			{
 				return;
 			}
 		}
 
-		if (item2 != null && maxValue == -1337.0)
+		if (inheritItem != null && value == -1337.0)
 		{
-			maxValue = item2.Value;
+			value = inheritItem.Value;
 		}
 
-		if (maxValue == -1337.0)
+		if (value == -1337.0)
 		{
-			maxValue = 0.0;
+			value = 0.0;
 		}
 
 		double? meshTransparency = -1D;
@@ -231,38 +231,38 @@ public class GH_Dashboard_ConstructItemOBSOLETE : Grasshopper_TemplatePublic
 		DA.GetData(18, ref pinPreview);
 		List<Guid> assocGuids = assocGeo.Where(g => g != null).Select(g => g.ReferenceID).ToList();
 		
-		DashboardItem dashboardItem = new DashboardItem(text, text2, num, num2, maxValue, true, color, textColor, 0,
+		DashboardItem dashboardItem = new DashboardItem(name, description, minValue, maxValue, value, true, color, textColor, 0,
 			null, null, null, null, null, meshTransparency, assocGeo, null)
 		{
-			Targets = list2, 
-			ShowChildren = flag,
-			Units = text3, 
-			PreUnits = text4, 
-			Digits = value, 
+			Targets = targets, 
+			ShowChildren = showChildren,
+			Units = units, 
+			PreUnits = preUnits, 
+			Digits = digits, 
 			RhinoGuids = assocGuids, 
 			Component = this,
-			ShowValueInName = value2, 
+			ShowValueInName = showValueInName, 
 			PreviewNestedGeometriesDepth = nestedDepth, 
 			PinnedPreview = pinPreview?DashboardItem.PinPreviewMode.AlwaysOn:DashboardItem.PinPreviewMode.Off,
 			PreferredBakeLayer = bakeLayer??"Dashboard_Outputs::DashboardItems"
 		};
 		
-		if (item2 != null)
+		if (inheritItem != null)
 		{
-			dashboardItem = DashboardItem.FromAnother(item2, text, text2, num, num2, maxValue, flag, color, textColor, 0, null, assocGeo, null, capMinMax: true, meshTransparency, null, null, value, text4, text3);
+			dashboardItem = DashboardItem.FromAnother(inheritItem, name, description, minValue, maxValue, value, showChildren, color, textColor, 0, null, assocGeo, null, capMinMax: true, meshTransparency, null, null, digits, preUnits, units);
 			dashboardItem.Component = this;
-			dashboardItem.ShowValueInName = value2;
+			dashboardItem.ShowValueInName = showValueInName;
 			dashboardItem.PreviewNestedGeometriesDepth = nestedDepth;
 			dashboardItem.PinnedPreview = pinPreview ? DashboardItem.PinPreviewMode.AlwaysOn : DashboardItem.PinPreviewMode.Off;
-			dashboardItem.PreferredBakeLayer = bakeLayer ?? item2.PreferredBakeLayer ?? "Dashboard_Outputs::DashboardItems";
-			if (list2.Count > 0) dashboardItem.Targets = list2;
+			dashboardItem.PreferredBakeLayer = bakeLayer ?? inheritItem.PreferredBakeLayer ?? "Dashboard_Outputs::DashboardItems";
+			if (targets.Count > 0) dashboardItem.Targets = targets;
 		}
 		
 
-		dashboardItem.Children.AddRange(list);
-		foreach (DashboardItem item3 in list)
+		dashboardItem.Children.AddRange(subItems);
+		foreach (DashboardItem child in subItems)
 		{
-			item3.Parent = dashboardItem;
+			child.Parent = dashboardItem;
 		}
 
 		DA.SetData(0, dashboardItem);
@@ -282,13 +282,13 @@ public class GH_Dashboard_ConstructItemOBSOLETE : Grasshopper_TemplatePublic
 
 	public override void AppendAdditionalMenuItems(ToolStripDropDown menu)
 	{
-		var toolStripButton = new ToolStripMenuItem("Export Data...");
-		toolStripButton.Click += delegate
+		var exportItem = new ToolStripMenuItem("Export Data...");
+		exportItem.Click += delegate
 		{
 			DashboardExport.ExportDashboardItemDialog(allItems);
 		};
-		toolStripButton.Image = Resources.Icons.Save;
-		menu.Items.Add(toolStripButton);
+		exportItem.Image = Resources.Icons.Save;
+		menu.Items.Add(exportItem);
 		GH_DashboardComponent.AddExampleToMenu(menu);
 		base.AppendAdditionalMenuItems(menu);
 	}
