@@ -141,7 +141,7 @@ namespace RENLAVIA.Dashboards
                   logoMenu.ToolTipText = "Logo";
 
                   var logoNone = new ToolStripMenuItem("None");
-                  logoNone.Checked = (int)Dashboard.Logo <= 1;
+                  logoNone.Checked = Dashboard.Logo <= Dashboard.LogoDisplay.None;
                   logoNone.Click += (s, ev) => { SetLogo(Dashboard.LogoDisplay.None); };
 
                   var logoWhite = new ToolStripMenuItem("White");
@@ -159,46 +159,46 @@ namespace RENLAVIA.Dashboards
                   ctm.Items.Add(logoMenu);
                 }
 
-                var viewcapmenu = new ToolStripMenuItem("DrawChannels...");
+                var drawChannelsMenu = new ToolStripMenuItem("DrawChannels...");
 
-                var viewcapmenu1 = new ToolStripMenuItem("Dashboard");
-                viewcapmenu1.ToolTipText = "Sometimes colors are tweaked a bit. if your legend looks off, you might try changing this";
+                var overlayChannelMenu = new ToolStripMenuItem("Dashboard");
+                overlayChannelMenu.ToolTipText = "Sometimes colors are tweaked a bit. if your legend looks off, you might try changing this";
 
-                var viewcapmenu1a = new ToolStripMenuItem("Auto (Default)");
-                viewcapmenu1a.Checked = !Dashboard.UseOverlayChannel.HasValue;
-                viewcapmenu1a.Click += (s, ev) => SetOverlay(Dashboard.DrawChannel.Auto);
-                viewcapmenu1a.ToolTipText = "Tries to guess if there are any false color meshes in your associated geometry";
+                var overlayChannelAuto = new ToolStripMenuItem("Auto (Default)");
+                overlayChannelAuto.Checked = !Dashboard.UseOverlayChannel.HasValue;
+                overlayChannelAuto.Click += (s, ev) => SetOverlay(Dashboard.DrawChannel.Auto);
+                overlayChannelAuto.ToolTipText = "Tries to guess if there are any false color meshes in your associated geometry";
 
-                var viewcapmenu1b = new ToolStripMenuItem("Overlay");
-                viewcapmenu1b.Checked = Dashboard.UseOverlayChannel.GetValueOrDefault();
-                viewcapmenu1b.Click += (s, ev) => SetOverlay(Dashboard.DrawChannel.Overlay);
+                var overlayChannelOverlay = new ToolStripMenuItem("Overlay");
+                overlayChannelOverlay.Checked = Dashboard.UseOverlayChannel.GetValueOrDefault();
+                overlayChannelOverlay.Click += (s, ev) => SetOverlay(Dashboard.DrawChannel.Overlay);
 
-                var viewcapmenu1c = new ToolStripMenuItem("Foreground (Hide in ViewCaptureToClipboard)");
-                viewcapmenu1c.Checked = !Dashboard.UseOverlayChannel.GetValueOrDefault(true);
-                viewcapmenu1c.Click += (s, ev) => SetOverlay(Dashboard.DrawChannel.Foreground);
+                var overlayChannelForeground = new ToolStripMenuItem("Foreground (Hide in ViewCaptureToClipboard)");
+                overlayChannelForeground.Checked = !Dashboard.UseOverlayChannel.GetValueOrDefault(true);
+                overlayChannelForeground.Click += (s, ev) => SetOverlay(Dashboard.DrawChannel.Foreground);
 
-                viewcapmenu1.DropDownItems.AddRange(new ToolStripItem[] { viewcapmenu1a, viewcapmenu1b, viewcapmenu1c });
+                overlayChannelMenu.DropDownItems.AddRange(new ToolStripItem[] { overlayChannelAuto, overlayChannelOverlay, overlayChannelForeground });
 
-                var viewcapmenu2 = new ToolStripMenuItem("3D Previews");
-                viewcapmenu2.ToolTipText = "Change this to have stuff shown on top of 3d";
+                var overlayChannel3dMenu = new ToolStripMenuItem("3D Previews");
+                overlayChannel3dMenu.ToolTipText = "Change this to have stuff shown on top of 3d";
 
-                var viewcapmenu2a = new ToolStripMenuItem("Auto (Default)");
-                viewcapmenu2a.Checked = !Dashboard.UseOverlayChannel3d.HasValue;
-                viewcapmenu2a.Click += (s, ev) => SetOverlay3d(Dashboard.DrawChannel.Auto);
-                viewcapmenu2a.ToolTipText = "Tries to guess if there are any false color meshes in your associated geometry";
+                var overlayChannel3dAuto = new ToolStripMenuItem("Auto (Default)");
+                overlayChannel3dAuto.Checked = !Dashboard.UseOverlayChannel3d.HasValue;
+                overlayChannel3dAuto.Click += (s, ev) => SetOverlay3d(Dashboard.DrawChannel.Auto);
+                overlayChannel3dAuto.ToolTipText = "Tries to guess if there are any false color meshes in your associated geometry";
 
-                var viewcapmenu2b = new ToolStripMenuItem("Overlay");
-                viewcapmenu2b.Checked = Dashboard.UseOverlayChannel3d.GetValueOrDefault();
-                viewcapmenu2b.Click += (s, ev) => SetOverlay3d(Dashboard.DrawChannel.Overlay);
+                var overlayChannel3dOverlay = new ToolStripMenuItem("Overlay");
+                overlayChannel3dOverlay.Checked = Dashboard.UseOverlayChannel3d.GetValueOrDefault();
+                overlayChannel3dOverlay.Click += (s, ev) => SetOverlay3d(Dashboard.DrawChannel.Overlay);
 
-                var viewcapmenu2c = new ToolStripMenuItem("PostDraw");
-                viewcapmenu2c.Checked = !Dashboard.UseOverlayChannel3d.GetValueOrDefault(true);
-                viewcapmenu2c.Click += (s, ev) => SetOverlay3d(Dashboard.DrawChannel.Foreground);
+                var overlayChannel3dPostDraw = new ToolStripMenuItem("PostDraw");
+                overlayChannel3dPostDraw.Checked = !Dashboard.UseOverlayChannel3d.GetValueOrDefault(true);
+                overlayChannel3dPostDraw.Click += (s, ev) => SetOverlay3d(Dashboard.DrawChannel.Foreground);
 
-                viewcapmenu2.DropDownItems.AddRange(new ToolStripItem[] { viewcapmenu2a, viewcapmenu2b, viewcapmenu2c });
+                overlayChannel3dMenu.DropDownItems.AddRange(new ToolStripItem[] { overlayChannel3dAuto, overlayChannel3dOverlay, overlayChannel3dPostDraw });
 
-                viewcapmenu.DropDownItems.AddRange(new ToolStripItem[] { viewcapmenu1, viewcapmenu2 });
-                ctm.Items.Add(viewcapmenu);
+                drawChannelsMenu.DropDownItems.AddRange(new ToolStripItem[] { overlayChannelMenu, overlayChannel3dMenu });
+                ctm.Items.Add(drawChannelsMenu);
 
                 if (Component != null)
                 {
@@ -246,31 +246,31 @@ namespace RENLAVIA.Dashboards
 
                 if (Dashboard.HighlightedItem.RhinoGuids != null && Dashboard.HighlightedItem.RhinoGuids.Count > 0)
                 {
-                  var menu_01 = new ToolStripMenuItem("Select Rhino objects");
-                  menu_01.Image = Resources.Icons.select;
-                  menu_01.Click += menuSelect_OnClick;
-                  ctm.Items.Add(menu_01);
+                  var menuSelectItem = new ToolStripMenuItem("Select Rhino objects");
+                  menuSelectItem.Image = Resources.Icons.select;
+                  menuSelectItem.Click += menuSelect_OnClick;
+                  ctm.Items.Add(menuSelectItem);
                 }
 
                 if (Dashboard.HighlightedItem.AssociatedGeometry?.Count > 0)
                 {
-                  var menu_02 = new ToolStripMenuItem("Bake Associated Geometry");
-                  menu_02.Image = Resources.Icons.bake;
-                  menu_02.Click += menuBakeAssociatedGeometry;
-                  ctm.Items.Add(menu_02);
+                  var menuBakeGeometryItem = new ToolStripMenuItem("Bake Associated Geometry");
+                  menuBakeGeometryItem.Image = Resources.Icons.bake;
+                  menuBakeGeometryItem.Click += menuBakeAssociatedGeometry;
+                  ctm.Items.Add(menuBakeGeometryItem);
                 }
 
-                var menu_03 = new ToolStripMenuItem("Bake a 3d dashboard");
-                menu_03.ToolTipText = "In order to included nested items, you'd have to expand those items manually yourself first!";
-                menu_03.Image = Resources.Icons.DashboardItem;
-                menu_03.Click += menuBakeDashboard;
-                ctm.Items.Add(menu_03);
+                var menuBakeDashboardItem = new ToolStripMenuItem("Bake a 3d dashboard");
+                menuBakeDashboardItem.ToolTipText = "In order to included nested items, you'd have to expand those items manually yourself first!";
+                menuBakeDashboardItem.Image = Resources.Icons.DashboardItem;
+                menuBakeDashboardItem.Click += menuBakeDashboard;
+                ctm.Items.Add(menuBakeDashboardItem);
 
 
-                var menu_04 = new ToolStripMenuItem("Bake Description 2d");
-                menu_04.ToolTipText = "Bake the desctiption in this dashboard item";
-                menu_04.Click += menuBakeDescription;
-                ctm.Items.Add(menu_04);
+                var menuBakeDescriptionItem = new ToolStripMenuItem("Bake Description 2d");
+                menuBakeDescriptionItem.ToolTipText = "Bake the desctiption in this dashboard item";
+                menuBakeDescriptionItem.Click += menuBakeDescription;
+                ctm.Items.Add(menuBakeDescriptionItem);
 
                 var menuExpandCollapse = new ToolStripMenuItem("Expand/Collapse...");
                 ctm.Items.Add(new ToolStripSeparator());
@@ -290,28 +290,28 @@ namespace RENLAVIA.Dashboards
                 {
                   if (menuExpandCollapse.DropDownItems.Count > 0) menuExpandCollapse.DropDownItems.Add(new ToolStripSeparator());
 
-                  var menu_05 = new ToolStripMenuItem("Collapse children");
-                  menu_05.Click += menuCollapseChildren_OnClick;
+                  var menuCollapseChildrenItem = new ToolStripMenuItem("Collapse children");
+                  menuCollapseChildrenItem.Click += menuCollapseChildren_OnClick;
 
-                  var menu_06 = new ToolStripMenuItem("Expand children");
-                  menu_06.Click += menuExpandChilren_OnClick;
+                  var menuExpandChildrenItem = new ToolStripMenuItem("Expand children");
+                  menuExpandChildrenItem.Click += menuExpandChildren_OnClick;
 
-                  menuExpandCollapse.DropDownItems.Add(menu_05);
-                  menuExpandCollapse.DropDownItems.Add(menu_06);
+                  menuExpandCollapse.DropDownItems.Add(menuCollapseChildrenItem);
+                  menuExpandCollapse.DropDownItems.Add(menuExpandChildrenItem);
 
-                  var menu_07 = new ToolStripMenuItem("Expand children of siblings");
-                  menu_07.ToolTipText = "Was Cousins?";
-                  menu_07.Click += menuExpandChildrenOfSiblings_OnClick;
-                  menuExpandCollapse.DropDownItems.Add(menu_07);
+                  var menuExpandChildrenOfSiblingsItem = new ToolStripMenuItem("Expand children of siblings");
+                  menuExpandChildrenOfSiblingsItem.ToolTipText = "Was Cousins?";
+                  menuExpandChildrenOfSiblingsItem.Click += menuExpandChildrenOfSiblings_OnClick;
+                  menuExpandCollapse.DropDownItems.Add(menuExpandChildrenOfSiblingsItem);
                 }
 
                 if (Dashboard.SelectedItem.GetSiblings().Any(di => !di.ShowChildren && di.Children != null && di.Children.Count > 0))
                 {
                   if (menuExpandCollapse.DropDownItems.Count > 0) menuExpandCollapse.DropDownItems.Add(new ToolStripSeparator());
 
-                  var menu_08 = new ToolStripMenuItem("Expand this and siblings");
-                  menu_08.Click += menuExpandSiblings_OnClick;
-                  menuExpandCollapse.DropDownItems.Add(menu_08);
+                  var menuExpandSiblingsItem = new ToolStripMenuItem("Expand this and siblings");
+                  menuExpandSiblingsItem.Click += menuExpandSiblings_OnClick;
+                  menuExpandCollapse.DropDownItems.Add(menuExpandSiblingsItem);
                 }
 
                 if (Dashboard.SelectedItem.GetSiblings().Any(di => di.ShowChildren && di.Children != null && di.Children.Count > 0))
@@ -320,9 +320,9 @@ namespace RENLAVIA.Dashboards
                       && menuExpandCollapse.DropDownItems[menuExpandCollapse.DropDownItems.Count - 1].GetType() != typeof(ToolStripSeparator))
                     menuExpandCollapse.DropDownItems.Add(new ToolStripSeparator());
 
-                  var menu_09 = new ToolStripMenuItem("Collapse this and siblings");
-                  menu_09.Click += menuCollapseSiblings_OnClick;
-                  menuExpandCollapse.DropDownItems.Add(menu_09);
+                  var menuCollapseSiblingsItem = new ToolStripMenuItem("Collapse this and siblings");
+                  menuCollapseSiblingsItem.Click += menuCollapseSiblings_OnClick;
+                  menuExpandCollapse.DropDownItems.Add(menuCollapseSiblingsItem);
                 }
 
                 if (menuExpandCollapse.DropDownItems.Count > 0)
@@ -331,10 +331,10 @@ namespace RENLAVIA.Dashboards
 
                 if (Dashboard.HighlightedItem.Component != null)
                 {
-                  var menu_011 = new ToolStripMenuItem("Select in Grasshopper");
-                  menu_011.Click += menuSelectGH_OnClick;
-                  menu_011.Image = Resources.Icons.Extend;
-                  ctm.Items.Add(menu_011);
+                  var menuSelectGHItem = new ToolStripMenuItem("Select in Grasshopper");
+                  menuSelectGHItem.Click += menuSelectGH_OnClick;
+                  menuSelectGHItem.Image = Resources.Icons.Extend;
+                  ctm.Items.Add(menuSelectGHItem);
                 }
 
                 ctm.Items.Add(new ToolStripSeparator());
@@ -352,12 +352,12 @@ namespace RENLAVIA.Dashboards
                     if (item.Key.EndsWith("_ON"))
                     {
                       var firstName = item.Key.Substring(0, item.Key.Length - 3);
-                      var videMenu = new ToolStripMenuItem(firstName);
+                      var toggleMenu = new ToolStripMenuItem(firstName);
 
                       // Create ON menu
                       var onMenu = new ToolStripMenuItem($"True");
                       onMenu.Click += (s, ev) => { item.Value.Invoke(item.Value, new DashboardItem.DashboardItemEventArgs(Dashboard.HighlightedItem)); };
-                      videMenu.DropDownItems.Add(onMenu);
+                      toggleMenu.DropDownItems.Add(onMenu);
 
                       // Create OFF menu if it exists
                       if (Dashboard.HighlightedItem.RightClickMenuItems.Any(i => i.Key == firstName + "_OFF"))
@@ -365,16 +365,16 @@ namespace RENLAVIA.Dashboards
                         var itemOff = Dashboard.HighlightedItem.RightClickMenuItems.First(i => i.Key == firstName + "_OFF");
                         var offMenu = new ToolStripMenuItem("False");
                         offMenu.Click += (s, ev) => { itemOff.Value.Invoke(itemOff.Value, new DashboardItem.DashboardItemEventArgs(Dashboard.HighlightedItem)); };
-                        videMenu.DropDownItems.Add(offMenu);
+                        toggleMenu.DropDownItems.Add(offMenu);
                       }
 
-                      ctm.Items.Add(videMenu);
+                      ctm.Items.Add(toggleMenu);
                     }
                     else if (!item.Key.EndsWith("_OFF") || !Dashboard.HighlightedItem.RightClickMenuItems.Keys.Contains($"{item.Key.Substring(0, item.Key.Length - 4)}_ON"))
                     {
-                      var sup = new ToolStripMenuItem(item.Key);
-                      sup.Click += (s, ev) => { item.Value.Invoke(item.Value, new DashboardItem.DashboardItemEventArgs(Dashboard.HighlightedItem)); };
-                      ctm.Items.Add(sup);
+                      var customItem = new ToolStripMenuItem(item.Key);
+                      customItem.Click += (s, ev) => { item.Value.Invoke(item.Value, new DashboardItem.DashboardItemEventArgs(Dashboard.HighlightedItem)); };
+                      ctm.Items.Add(customItem);
                     }
                   }
                 }
@@ -487,7 +487,7 @@ namespace RENLAVIA.Dashboards
         Doc.Views.ActiveView.Redraw();
     }
 
-    public void menuExpandChilren_OnClick(object sender, EventArgs e)
+    public void menuExpandChildren_OnClick(object sender, EventArgs e)
     {
       Dashboard.SelectedItem?.ExpandChildren();
 
