@@ -109,7 +109,7 @@ namespace RENLAVIA.Dashboards.Components
          int showChildGeos = 0;
          List<IGH_GeometricGoo> associatedGeo = new List<IGH_GeometricGoo>();
          var pinnedPreview = 0;
-         string preferrredBakeLayer = null;
+         string preferredBakeLayer = null;
 
          if(item != null)
          {
@@ -133,7 +133,7 @@ namespace RENLAVIA.Dashboards.Components
             showChildGeos = item.PreviewNestedGeometriesDepth;
             associatedGeo = item.AssociatedGeometry;
             pinnedPreview = (int)item.PinnedPreview;
-            preferrredBakeLayer = item.PreferredBakeLayer;
+            preferredBakeLayer = item.PreferredBakeLayer;
          }
 
          GhDataAccessHelper.FetchPassThrough(DA, this, "Name", ref name);
@@ -163,7 +163,7 @@ namespace RENLAVIA.Dashboards.Components
 
          GhDataAccessHelper.FetchPassThrough(DA, this, "_pinPreview", ref pinnedPreview);
 
-         GhDataAccessHelper.FetchPassThrough(DA, this, "_Prefered Bake Layer", ref preferrredBakeLayer);
+         GhDataAccessHelper.FetchPassThrough(DA, this, "_Prefered Bake Layer", ref preferredBakeLayer);
 
 
          // check for duplicates, set warning if any
@@ -220,7 +220,7 @@ namespace RENLAVIA.Dashboards.Components
             ShowValueInName = inName,
             PreviewNestedGeometriesDepth = showChildGeos,
             PinnedPreview = (DashboardItem.PinPreviewMode)pinnedPreview,
-            PreferredBakeLayer = preferrredBakeLayer ?? "Dashboard_Outputs::DashboardItems",
+            PreferredBakeLayer = preferredBakeLayer ?? "Dashboard_Outputs::DashboardItems",
             NoDrawGuids = hideGeo,
          };
 
@@ -235,7 +235,7 @@ namespace RENLAVIA.Dashboards.Components
             res.ShowValueInName = inName;
 
             res.PreviewNestedGeometriesDepth = showChildGeos;
-            res.PreferredBakeLayer = preferrredBakeLayer;
+            res.PreferredBakeLayer = preferredBakeLayer;
          }
 
 
@@ -252,8 +252,7 @@ namespace RENLAVIA.Dashboards.Components
          }
 
          // Output
-         int index = -1;
-         index = Params.IndexOfOutputParam("DashboardItem");
+         int index = Params.IndexOfOutputParam("DashboardItem");
          if(index >= 0)
          {
             DashboardItem.FromAnother(res, "", "", null, null, null, null, null, null, null, null, null, null, true);

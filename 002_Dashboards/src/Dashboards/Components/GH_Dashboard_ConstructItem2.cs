@@ -56,7 +56,7 @@ namespace RENLAVIA.Dashboards.Components
             pManager[pManager.AddNumberParameter("_Mesh Transparency", "_Mesh Transparency", "Input [0 - 1] transparency override for the preview mesh.", GH_ParamAccess.item, -1)]
                 .Optional = true;
 
-            idx = pManager.AddGeometryParameter("_Associated Geo", "_Geo", "associated geometry to highlight/select when mouse over.\nA colored mesh will show vertex colors.\nOther meshes will inherit color from component\nIf you like you can apply vertex alphas to control transparency. Otherwise use the mesh transparency input to override all vertex alphas.\nMeshes with no colorvertices will be shown with edges and meshes with colorvertices will be shown without edges.\n(This might be subject to change in an update)", GH_ParamAccess.list);
+            pManager.AddGeometryParameter("_Associated Geo", "_Geo", "associated geometry to highlight/select when mouse over.\nA colored mesh will show vertex colors.\nOther meshes will inherit color from component\nIf you like you can apply vertex alphas to control transparency. Otherwise use the mesh transparency input to override all vertex alphas.\nMeshes with no colorvertices will be shown with edges and meshes with colorvertices will be shown without edges.\n(This might be subject to change in an update)", GH_ParamAccess.list);
 
             for (int i = 0; i < pManager.ParamCount; i++)
             {
@@ -104,28 +104,28 @@ namespace RENLAVIA.Dashboards.Components
             List<DashboardItem> subTargets = new List<DashboardItem>();
             DA.GetDataList(7, subTargets);
 
-            var hset = new HashSet<DashboardItem>();
-            var doubleItems = new List<string>();
-            foreach (var a in subTargets)
+            var seenItems = new HashSet<DashboardItem>();
+            var duplicates = new List<string>();
+            foreach (var subItem in subTargets)
             {
-                if (a != null && !hset.Add(a))
+                if (subItem != null && !seenItems.Add(subItem))
                 {
-                    doubleItems.Add($"{a.Parent?.Name} -> {a.Name}");
+                    duplicates.Add($"{subItem.Parent?.Name} -> {subItem.Name}");
                 }
-                if(a != null)
+                if(subItem != null)
                 {
-                    foreach (var b in a.GetAll(false))
+                    foreach (var childItem in subItem.GetAll(false))
                     {
-                        if (!hset.Add(b))
+                        if (!seenItems.Add(childItem))
                         {
-                            doubleItems.Add($"{a.Parent?.Name} -> {a.Name}-> {b.Name}");
+                            duplicates.Add($"{subItem.Parent?.Name} -> {subItem.Name}-> {childItem.Name}");
                         }
                     }
                 }
             }
-            if(doubleItems.Count > 0)
+            if(duplicates.Count > 0)
             {
-                AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, $"Items:\n- \"{string.Join("\"\n- \"", doubleItems.Take(10))}\"\nAlready exists in the table. It seems that you added the same item twice.\nThis can cause trouble in summing numbers and also the mouse-over part of the dashboard.");
+                AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, $"Items:\n- \"{string.Join("\"\n- \"", duplicates.Take(10))}\"\nAlready exists in the table. It seems that you added the same item twice.\nThis can cause trouble in summing numbers and also the mouse-over part of the dashboard.");
             }
             
 

@@ -34,11 +34,11 @@ namespace RENLAVIA.Dashboards.Components
 			DA.GetData(0, ref item);
 			List<DashboardItem> items = new List<DashboardItem>();
 			DA.GetDataList(1, items);
-			DashboardItem item2 = DashboardItemPie.FromAnother(item, "", "", new double?(), new double?(), new double?(), new bool?(), new Color?(), new Color?(), new int?(), null, null, null);
-			item2.Children = item.Children;
-			(item2 as DashboardItemPie).NestedItems = items;
-			item2.Component = this;
-			DA.SetData(0, item2);
+			var pieItem = DashboardItemPie.FromAnother(item, "", "", new double?(), new double?(), new double?(), new bool?(), new Color?(), new Color?(), new int?(), null, null, null);
+			pieItem.Children = item.Children;
+			pieItem.NestedItems = items;
+			pieItem.Component = this;
+			DA.SetData(0, pieItem);
 		}
 
 		protected override Bitmap Icon => Resources.Icons.DashboardPie;

@@ -147,7 +147,7 @@ public class GH_Dashboard_ConstructItem_ALSO_ALSO_ALSO_OBSOLETE : Grasshopper_Te
     var preUnits = string.Empty; DA.GetData(11, ref preUnits);
     var digits = 1; DA.GetData(12, ref digits);
     var showValues = false; DA.GetData(13, ref showValues);
-    var inheritItem = null as DashboardItem;
+    DashboardItem inheritItem = null;
     DA.GetData(14, ref inheritItem);
 
     if (inheritItem == null && string.IsNullOrEmpty(name))     // no name and no dashboard item to inherit

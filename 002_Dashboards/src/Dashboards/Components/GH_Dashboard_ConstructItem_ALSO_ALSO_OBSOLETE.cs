@@ -77,13 +77,13 @@ namespace RENLAVIA.Dashboards.Components
                 false);
             pManager[index_ShowValues].Optional = true;
 
-            var index_Default = pManager.AddGenericParameter(
+            var index_Inherit = pManager.AddGenericParameter(
                 "_Inherit Item",
                 "_Inherit item",
                 "Use this to input a dashboard item from simulations." +
                 "\nWe will use default values from the inherited item and overrule with values from this component.",
                 GH_ParamAccess.item);
-            pManager[index_Default].Optional = true;
+            pManager[index_Inherit].Optional = true;
 
             var index_MeshOpacity = pManager.AddNumberParameter(
                 "_Mesh Transparency",
@@ -179,29 +179,29 @@ namespace RENLAVIA.Dashboards.Components
             DA.GetDataList(7, subItems);
 
             var found = new HashSet<DashboardItem>();
-            var toRemove = new List<string>();
+            var duplicates = new List<string>();
             foreach (var subItem in subItems)
             {
                 if (subItem == null) continue;
                 if (!found.Add(subItem))
                 {
-                    toRemove.Add($"{subItem.Parent?.Name} -> {subItem.Name}");
+                    duplicates.Add($"{subItem.Parent?.Name} -> {subItem.Name}");
                 }
                 foreach (var sub in subItem.GetAll())
                 {
                     if (sub == null) continue;
                     if (!found.Add(sub))
                     {
-                        toRemove.Add($"{subItem.Parent?.Name} -> {subItem.Name}-> {sub.Name}");
+                        duplicates.Add($"{subItem.Parent?.Name} -> {subItem.Name}-> {sub.Name}");
                     }
                 }
             }
 
-            if (toRemove.Count > 0)
+            if (duplicates.Count > 0)
             {
                 AddRuntimeMessage(GH_RuntimeMessageLevel.Error, $"" +
                     $"Items:\n" +
-                    $"- \"{string.Join("\"\n- \"", toRemove.Take(10))}\"\n" +
+                    $"- \"{string.Join("\"\n- \"", duplicates.Take(10))}\"\n" +
                     $"Already exists in the table. It seems that you added the same item twice.\n" +
                     $"This can cause trouble in summing numbers and also the mouse-over part of the dashboard.");
             }
@@ -237,10 +237,10 @@ namespace RENLAVIA.Dashboards.Components
             if (existing != null && value == -1337) value = existing.Value;
             if (value == -1337) value = 0;
 
-            double? meshTransparancy = -1;
-            DA.GetData(14, ref meshTransparancy);
-            if (meshTransparancy.HasValue && meshTransparancy == -1)
-                meshTransparancy = null;
+            double? meshTransparency = -1;
+            DA.GetData(14, ref meshTransparency);
+            if (meshTransparency.HasValue && meshTransparency == -1)
+                meshTransparency = null;
 
             int childrenGeometriesDepth = DA.Fetch<int>(this, 15);
             List<IGH_GeometricGoo> geometry = new List<IGH_GeometricGoo>();
@@ -266,7 +266,7 @@ namespace RENLAVIA.Dashboards.Components
                     geometry,
                     guids,
                     true,
-                    meshTransparancy
+                    meshTransparency
                 ) :
                 new DashboardItem(
                     name,
@@ -312,17 +312,17 @@ namespace RENLAVIA.Dashboards.Components
 
         public override void AppendAdditionalMenuItems(System.Windows.Forms.ToolStripDropDown menu)
         {
-            var ifcItem = new ToolStripMenuItem("Export Data...");
+            var exportItem = new ToolStripMenuItem("Export Data...");
 
-            ifcItem.Click += (s, ev) =>
+            exportItem.Click += (s, ev) =>
             {
                 DashboardExport.ExportDashboardItemDialog(allItems);
             };
 
-            ifcItem.Image = Icons.Save;
+            exportItem.Image = Icons.Save;
 
 
-            menu.Items.Add(ifcItem);
+            menu.Items.Add(exportItem);
             base.AppendAdditionalMenuItems(menu);
         }
 

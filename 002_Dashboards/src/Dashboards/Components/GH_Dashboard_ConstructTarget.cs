@@ -43,12 +43,12 @@ namespace RENLAVIA.Dashboards.Components
             DA.GetData(2, ref target);
 
             //Construct
-            DashboardTarget dashy = new DashboardTarget(name, description, target);
+            DashboardTarget dashboardTarget = new DashboardTarget(name, description, target);
 
-            DA.SetData(0, dashy);
+            DA.SetData(0, dashboardTarget);
             if (RunCount <= 1)
             {
-                Message = $"{dashy.Name}: {dashy.ValueFormatted} {dashy.Units}";
+                Message = $"{dashboardTarget.Name}: {dashboardTarget.ValueFormatted} {dashboardTarget.Units}";
             }
             else Message = "Multiple items...";
         }

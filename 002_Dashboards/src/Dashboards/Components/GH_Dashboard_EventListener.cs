@@ -37,9 +37,8 @@ namespace RENLAVIA.Dashboards.Components
 
         protected override void SolveInstance(IGH_DataAccess DA)
         {
-            GH_Structure<DashboardItem> items = new GH_Structure<DashboardItem>();
+            GH_Structure<DashboardItem> items = GhDataAccessHelper.FetchTree<DashboardItem>(DA, this, 0);
             GH_Structure<GH_Boolean> show = new GH_Structure<GH_Boolean>();
-            items = GhDataAccessHelper.FetchTree<DashboardItem>(DA, this, 0);
             string title = GhDataAccessHelper.Fetch<string>(DA, this, 1);
 
             for (int i = 0; i < items.Branches.Count; i++)

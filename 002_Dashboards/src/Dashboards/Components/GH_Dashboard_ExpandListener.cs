@@ -35,9 +35,8 @@ namespace RENLAVIA.Dashboards.Components
 
         protected override void SolveInstance(IGH_DataAccess DA)
         {
-            GH_Structure<DashboardItem> items = new GH_Structure<DashboardItem>();
             dbItems.Clear();
-            items = GhDataAccessHelper.FetchTree<DashboardItem>(DA, this, 0);
+            GH_Structure<DashboardItem> items = GhDataAccessHelper.FetchTree<DashboardItem>(DA, this, 0);
             List<GH_Path> itemPaths = new List<GH_Path>();
 
             for (int i = 0; i < items.Branches.Count; i++)
@@ -63,8 +62,7 @@ namespace RENLAVIA.Dashboards.Components
             int counter = 0;
             foreach ((DateTime, bool) i in dbItems.Values)
             {
-                bool id = i.Item2;
-                show.Append(new GH_Boolean(id), itemPaths[counter++]);
+                show.Append(new GH_Boolean(i.Item2), itemPaths[counter++]);
 
             }
 

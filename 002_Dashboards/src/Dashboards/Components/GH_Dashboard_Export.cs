@@ -72,9 +72,9 @@ namespace RENLAVIA.Dashboards.Components
                 }
             }
 
-            foreach (string i in messages)
+            foreach (string message in messages)
             {
-                AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, i);
+                AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, message);
             }
         }
 

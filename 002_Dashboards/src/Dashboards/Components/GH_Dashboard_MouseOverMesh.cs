@@ -57,8 +57,7 @@ namespace RENLAVIA.Dashboards.Components
             }
 
             MouseOverHelper.Clear();
-            GH_Structure<GH_Mesh> meshes = new GH_Structure<GH_Mesh>();
-            meshes = GhDataAccessHelper.FetchTree<GH_Mesh>(DA, this, 0);
+            GH_Structure<GH_Mesh> meshes = GhDataAccessHelper.FetchTree<GH_Mesh>(DA, this, 0);
             
             foreach (List<GH_Mesh> mb in meshes.Branches) 
                 MouseOverHelper.AddNewBranch(mb.Select(x => x.Value).ToList());
@@ -73,8 +72,7 @@ namespace RENLAVIA.Dashboards.Components
                 MouseOverHelper.Enabled = false;
                 return;
             }
-            bool getData = MouseOverHelper.GetFirstHitMeshIndex(e.Ray);
-            if (getData)
+            if (MouseOverHelper.GetFirstHitMeshIndex(e.Ray))
             {
                 state = State.RerunningWithIndex;
                 ExpireSolution(true);

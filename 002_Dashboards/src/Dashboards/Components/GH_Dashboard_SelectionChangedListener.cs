@@ -199,8 +199,7 @@ namespace RENLAVIA.Dashboards.Components
                 foreach (var host in hosts.Branches[i])
                 {
                     if (host == null) continue;
-                    var items = GetItemsWithAssociatedGeometry(subs.Branches[i], SelectedRelevantGuids);
-                    host.Children = items;
+                    host.Children = GetItemsWithAssociatedGeometry(subs.Branches[i], SelectedRelevantGuids);
                 }
             }
 
@@ -321,12 +320,12 @@ namespace RENLAVIA.Dashboards.Components
 
         public override void AppendAdditionalMenuItems(ToolStripDropDown menu)
         {
-            ToolStripMenuItem enableItem = new ToolStripMenuItem("Reset Counter");
-            enableItem.Click += (s, ev) =>
+            ToolStripMenuItem resetCounterItem = new ToolStripMenuItem("Reset Counter");
+            resetCounterItem.Click += (s, ev) =>
             {
                 runs = 0;
             };
-            menu.Items.Add(enableItem);
+            menu.Items.Add(resetCounterItem);
             base.AppendAdditionalMenuItems(menu);
         }
 

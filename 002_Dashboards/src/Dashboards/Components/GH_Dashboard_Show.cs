@@ -67,15 +67,15 @@ public class GH_Dashboard_Show : GH_DashboardComponent, IGH_VariableParameterCom
 
   protected override void RegisterInputParams(GH_InputParamManager pManager)
   {
-    var items = pManager.AddParameter(new GH_DashboardItemParam(), "Items", "Items", "Items", GH_ParamAccess.list);
-    pManager[items].DataMapping = GH_DataMapping.Flatten;
-    pManager[items].Optional = true;
+    var itemsIndex = pManager.AddParameter(new GH_DashboardItemParam(), "Items", "Items", "Items", GH_ParamAccess.list);
+    pManager[itemsIndex].DataMapping = GH_DataMapping.Flatten;
+    pManager[itemsIndex].Optional = true;
 
-    var properties = pManager.AddGenericParameter("_Properties", "_Props", "Properties from a properties component", GH_ParamAccess.item);
-    pManager[properties].Optional = true;
+    var propertiesIndex = pManager.AddGenericParameter("_Properties", "_Props", "Properties from a properties component", GH_ParamAccess.item);
+    pManager[propertiesIndex].Optional = true;
 
-    var enable = pManager.AddBooleanParameter("_Enable", "_Enable", "Enable", GH_ParamAccess.item, true);
-    pManager[enable].Optional = true;
+    var enableIndex = pManager.AddBooleanParameter("_Enable", "_Enable", "Enable", GH_ParamAccess.item, true);
+    pManager[enableIndex].Optional = true;
   }
 
   protected override void RegisterOutputParams(GH_OutputParamManager pManager)
@@ -201,8 +201,8 @@ public class GH_Dashboard_Show : GH_DashboardComponent, IGH_VariableParameterCom
 
       // Override the anchor point because X or Y values have been plugged in
       // wordarounds for setting, but not to have it applied!
-      if (x != null) { if (x >= 0) dashboard.X = dashboardProperties.X = (int)x.GetValueOrDefault(def_x); }
-      if (y != null) { if (y >= 0) dashboard.Y = dashboardProperties.Y = (int)y.GetValueOrDefault(def_y); }
+      if (x != null) { if (x >= 0) dashboard.X = dashboardProperties.X = x.GetValueOrDefault(def_x); }
+      if (y != null) { if (y >= 0) dashboard.Y = dashboardProperties.Y = y.GetValueOrDefault(def_y); }
     }
 
     dashboard.Logo = LogoDisplay;
@@ -711,10 +711,10 @@ public class GH_Dashboard_Show : GH_DashboardComponent, IGH_VariableParameterCom
   public override void AppendAdditionalMenuItems(ToolStripDropDown menu)
   {
     // DRAW MODE
-    var cbModewithLabel = new ToolStripComboBoxWithLabel("Draw Mode:", new[] { "Viewport", "Eto floating" }, OnDrawModeChange, (int)_drawMode);
-    cbModewithLabel.ComboboxControl.Control.Left = cbModewithLabel.ComboboxControl.Label.Right + 7;
-    cbModewithLabel.ComboboxControl.Control.Width = cbModewithLabel.ComboboxControl.Width - cbModewithLabel.ComboboxControl.Control.Left - 5;
-    menu.Items.Add(cbModewithLabel);
+    var drawModeWithLabel = new ToolStripComboBoxWithLabel("Draw Mode:", new[] { "Viewport", "Eto floating" }, OnDrawModeChange, (int)_drawMode);
+    drawModeWithLabel.ComboboxControl.Control.Left = drawModeWithLabel.ComboboxControl.Label.Right + 7;
+    drawModeWithLabel.ComboboxControl.Control.Width = drawModeWithLabel.ComboboxControl.Width - drawModeWithLabel.ComboboxControl.Control.Left - 5;
+    menu.Items.Add(drawModeWithLabel);
 
     // Separator
     Menu_AppendSeparator(menu);
@@ -739,7 +739,7 @@ public class GH_Dashboard_Show : GH_DashboardComponent, IGH_VariableParameterCom
 
       if (anchorOverride != null)
       {
-        var resetAnchorItem = Menu_AppendItem(menu, "- Reset anchor", ResetPoint, anchorOverride != null);
+        Menu_AppendItem(menu, "- Reset anchor", ResetPoint, anchorOverride != null);
       }
       if (HasOtherDashboards())
       {
@@ -798,13 +798,13 @@ public class GH_Dashboard_Show : GH_DashboardComponent, IGH_VariableParameterCom
     }
 
     // Export
-    var m = new ToolStripMenuItem("Export Data...")
+    var exportItem = new ToolStripMenuItem("Export Data...")
     {
       ToolTipText = "Export for CSV, Json, XML etc",
     };
-    m.Click += ExportData_Click;
-    m.Image = Resources.Icons.Save;
-    menu.Items.Add(m);
+    exportItem.Click += ExportData_Click;
+    exportItem.Image = Resources.Icons.Save;
+    menu.Items.Add(exportItem);
     base.AppendAdditionalMenuItems(menu);
   }
 
@@ -956,7 +956,7 @@ public class GH_Dashboard_Show : GH_DashboardComponent, IGH_VariableParameterCom
     };
 
     // Set some defualt values
-    param.AddVolatileData(new GH_Path(0), 0, new GH_Integer((Params.Input.Count == 3) ? 20 : 40));
+    param.AddVolatileData(new GH_Path(0), 0, new GH_Integer((Params.Input.Count == 3) ? Dashboard.DefaultAnchor.X : Dashboard.DefaultAnchor.Y));
     return param;
   }
 
