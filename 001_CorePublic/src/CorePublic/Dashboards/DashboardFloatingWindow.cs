@@ -268,13 +268,13 @@ namespace RENLAVIA.CorePublic.Dashboards
                     return false;
                 }
 
-                object transparentColor = property.GetValue(target);
-                if (transparentColor == null)
+                object currentColor = property.GetValue(target);
+                if (currentColor == null)
                 {
                     return false;
                 }
 
-                MethodInfo fromRgbaMethod = transparentColor.GetType().GetMethod(
+                MethodInfo fromRgbaMethod = currentColor.GetType().GetMethod(
                     "FromRgba",
                     BindingFlags.Instance | BindingFlags.Public,
                     null,
@@ -285,7 +285,7 @@ namespace RENLAVIA.CorePublic.Dashboards
                     return false;
                 }
 
-                object fullyTransparent = fromRgbaMethod.Invoke(transparentColor, new object[] { 0, 0, 0, 0 });
+                object fullyTransparent = fromRgbaMethod.Invoke(currentColor, new object[] { 0, 0, 0, 0 });
                 property.SetValue(target, fullyTransparent);
                 return true;
             }
@@ -485,7 +485,7 @@ namespace RENLAVIA.CorePublic.Dashboards
         }
 
         private void DrawItemMultiColumn(Graphics g, DashboardItem item,
-            ref float x, ref float y, int tempOffset, ref int currentColumn,
+            ref float x, ref float y, int indentOffset, ref int currentColumn,
             float columnTop, float maxColumnY)
         {
 
@@ -499,7 +499,7 @@ namespace RENLAVIA.CorePublic.Dashboards
             }
 
             // Draw current item
-            DrawItem(g, item, x, y, tempOffset);
+            DrawItem(g, item, x, y, indentOffset);
             y += _lineHeight + _padding;
 
             // Recursively draw children if expanded
@@ -509,7 +509,7 @@ namespace RENLAVIA.CorePublic.Dashboards
                 {
                     if (child == null) continue;
                     DrawItemMultiColumn(g, child, ref x, ref y,
-                        tempOffset + _horizontalOffset, ref currentColumn,
+                        indentOffset + _horizontalOffset, ref currentColumn,
                         columnTop, maxColumnY);
                 }
                 if (item.Children.Count > 0)
@@ -522,8 +522,8 @@ namespace RENLAVIA.CorePublic.Dashboards
         // Drawing
         private void DrawGrip(Graphics g)
         {
-            Color token = GetPanelTextColor();
-            Color faint = Color.FromArgb(token.Rb, token.Gb, token.Bb, 160);
+            Color panelTextColor = GetPanelTextColor();
+            Color faint = Color.FromArgb(panelTextColor.Rb, panelTextColor.Gb, panelTextColor.Bb, 160);
             float sz = 4;
             float x = 4, y = 4;
             for (int row = 0; row < 3; row++)
@@ -535,7 +535,6 @@ namespace RENLAVIA.CorePublic.Dashboards
         {
             try
             {
-                // Now returns System.Drawing.Bitmap
                 System.Drawing.Bitmap logo = LogoMode == Dashboard.LogoDisplay.Black
                     ? RENLAVIA.CorePublic.Resources.Icons.LINK_logo_Black
                     : RENLAVIA.CorePublic.Resources.Icons.LINK_logo_White;
@@ -566,7 +565,7 @@ namespace RENLAVIA.CorePublic.Dashboards
 
                         using (var etoBmp = new Eto.Drawing.Bitmap(ms))
                         {
-                            float x = 10; // left margin under header
+                            float x = WINDOW_MARGIN; // left margin under header
                             float y = 21;
                             g.DrawImage(etoBmp, x, y, w, h);
                         }
@@ -584,8 +583,8 @@ namespace RENLAVIA.CorePublic.Dashboards
         {
             float x0 = ICON_SIZE + 12;     // 24
             float y0 = 3f;
-            Color token = GetPanelTextColor();
-            using (var pen = new Pen(Color.FromArgb(token.Rb, token.Gb, token.Bb, 180), 1.2f))
+            Color panelTextColor = GetPanelTextColor();
+            using (var pen = new Pen(Color.FromArgb(panelTextColor.Rb, panelTextColor.Gb, panelTextColor.Bb, 180), 1.2f))
             {
                 float cx = x0 + ICON_SIZE / 2;  // 30
                 float cy = y0 + ICON_SIZE / 2;  // 9
@@ -610,8 +609,8 @@ namespace RENLAVIA.CorePublic.Dashboards
         {
             float x0 = ICON_SIZE + 30;     // 42
             float y0 = 3f;
-            Color token = GetPanelTextColor();
-            using (var pen = new Pen(Color.FromArgb(token.Rb, token.Gb, token.Bb, 180), 1.2f))
+            Color panelTextColor = GetPanelTextColor();
+            using (var pen = new Pen(Color.FromArgb(panelTextColor.Rb, panelTextColor.Gb, panelTextColor.Bb, 180), 1.2f))
             {
                 float cx = x0 + ICON_SIZE / 2;   // 48
                 float top = y0 + 2;            // 5
@@ -631,8 +630,8 @@ namespace RENLAVIA.CorePublic.Dashboards
         {
             float cx = _contentWidth - CLOSE_SIZE - CLOSE_HORIZONTAL_INSET;
             float cy = 2f;
-            Color token = GetPanelTextColor();
-            using var pen = new Pen(Color.FromArgb(token.Rb, token.Gb, token.Bb, 180), 1.5f);
+            Color panelTextColor = GetPanelTextColor();
+            using var pen = new Pen(Color.FromArgb(panelTextColor.Rb, panelTextColor.Gb, panelTextColor.Bb, 180), 1.5f);
             g.DrawLine(pen, cx + 2, cy + 2, cx + CLOSE_SIZE - 2, cy + CLOSE_SIZE - 2);
             g.DrawLine(pen, cx + CLOSE_SIZE - 2, cy + 2, cx + 2, cy + CLOSE_SIZE - 2);
         }
@@ -640,8 +639,8 @@ namespace RENLAVIA.CorePublic.Dashboards
         private void DrawHeightGizmo(Graphics g)
         {
             // Bottom edge of the panel: 3 stacked lines in panel text color
-            Color token = GetPanelTextColor();
-            Color etoColor = Color.FromArgb(token.Rb, token.Gb, token.Bb, 160);
+            Color panelTextColor = GetPanelTextColor();
+            Color etoColor = Color.FromArgb(panelTextColor.Rb, panelTextColor.Gb, panelTextColor.Bb, 160);
 
             float cx = (_contentWidth - HEIGHT_GIZMO_WIDTH) * 0.5f;
             float gizmoY = _canvas.Height - HEIGHT_GIZMO_HEIGHT - 2;
@@ -672,15 +671,14 @@ namespace RENLAVIA.CorePublic.Dashboards
 
 
         private void DrawItem(Graphics g, DashboardItem item,
-                      float barX, float barY, int tempOffset)
+                      float barX, float barY, int indentOffset)
         {
             _itemBarY[item] = barY;
 
-            int barWidth = _widthPerColumn - Math.Abs(tempOffset);
-            float barOffsetX = barX + (tempOffset > 0 ? tempOffset : 0);
+            int barWidth = _widthPerColumn - Math.Abs(indentOffset);
+            float barOffsetX = barX + (indentOffset > 0 ? indentOffset : 0);
 
             bool isHighlighted = _highlightedItem == item;
-            bool icHighlighted = isHighlighted;
 
             Color barColor = ToEtoColor(item.Color);
             Color backgroundColor = Color.FromArgb(0, 0, 0, (int)(_props.BackgroundOpacity * 255));
@@ -692,7 +690,7 @@ namespace RENLAVIA.CorePublic.Dashboards
             // ── Value bar / Year-partitioned bar ─────────────────────────
             if (isHighlighted)
             {
-                int lift = HEIGHT_GIZMO_WIDTH;
+                int lift = 40;
                 barColor = Color.FromArgb(
                 System.Math.Min(255, barColor.Rb + lift),
                 System.Math.Min(255, barColor.Gb + lift),
@@ -732,7 +730,7 @@ namespace RENLAVIA.CorePublic.Dashboards
                     Color segColor = ToEtoColor(seg.Color);
                     
                    if (segHighlighted) { 
-                        int lift = HEIGHT_GIZMO_WIDTH;
+                        int lift = 40;
                         segColor = Color.FromArgb(
                         System.Math.Min(255, segColor.Rb + lift),
                         System.Math.Min(255, segColor.Gb + lift),
@@ -742,7 +740,7 @@ namespace RENLAVIA.CorePublic.Dashboards
 
 
                     FillRoundedRect(g, segColor,
-                                    cursor, innerY, segW, innerH, 2f);
+                                    cursor, innerY, segW, innerH, CORNER_RADIUS);
                     cursor += segW + 1;
                 }
             }
@@ -762,14 +760,14 @@ namespace RENLAVIA.CorePublic.Dashboards
                     FillRoundedRect(g, barColor,
                                     barOffsetX + _frame, barY + _frame,
                                     barValueWidth - _frame * 2, _lineHeight - _frame * 2,
-                                    2f);
+                                    CORNER_RADIUS);
             }
-            if (icHighlighted)
+            if (isHighlighted)
             {
                 FillRoundedRect(g, Color.FromArgb(255, 255, 255, 35),
-                barOffsetX, barY, barWidth, _lineHeight, 2f);
+                barOffsetX, barY, barWidth, _lineHeight, CORNER_RADIUS);
                 StrokeRoundedRect(g, Color.FromArgb(255, 255, 255, 100), 1f,
-                barOffsetX, barY, barWidth, _lineHeight, 2f);
+                barOffsetX, barY, barWidth, _lineHeight, CORNER_RADIUS);
             }
             // ── Bar box frame ─────────────────────────────────────────────
             RectangleF barRect = new RectangleF(
@@ -884,8 +882,8 @@ namespace RENLAVIA.CorePublic.Dashboards
         private void DrawExpandIndicator(Graphics g, float cx, float cy, bool expanded)
         {
             float d = _lineHeight * 0.2f;
-            Color token = GetPanelTextColor();
-            using (var pen = new Pen(Color.FromArgb(token.Rb, token.Gb, token.Bb, 180), 1.5f))
+            Color panelTextColor = GetPanelTextColor();
+            using (var pen = new Pen(Color.FromArgb(panelTextColor.Rb, panelTextColor.Gb, panelTextColor.Bb, 180), 1.5f))
             {
                 g.DrawLine(pen, cx - d, cy, cx + d, cy);
                 if (!expanded)
@@ -1270,7 +1268,7 @@ namespace RENLAVIA.CorePublic.Dashboards
 
             // Settings (left) – x: 24..36, y ~ 2..14
             float settingsX = ICON_SIZE + 12;
-            if (loc.X >= settingsX && loc.X <= settingsX + ICON_SIZE && loc.Y <= 18)
+            if (loc.X >= settingsX && loc.X <= settingsX + ICON_SIZE && loc.Y <= HEADER_HEIGHT)
             {
                 OpenSettingsDialog();
                 e.Handled = true;
@@ -1279,7 +1277,7 @@ namespace RENLAVIA.CorePublic.Dashboards
 
             // Export (right) – x: 42..54, y ~ 2..14  (top-left ICON_SIZE + 30)
             float exportX = ICON_SIZE + 30;
-            if (loc.X >= exportX && loc.X <= exportX + ICON_SIZE && loc.Y <= 18)
+            if (loc.X >= exportX && loc.X <= exportX + ICON_SIZE && loc.Y <= HEADER_HEIGHT)
             {
                 OpenExportDialog();
                 e.Handled = true;
@@ -1287,7 +1285,7 @@ namespace RENLAVIA.CorePublic.Dashboards
             }
 
             // Drag handle (top area)
-            if (loc.Y < 18 && loc.X < _contentWidth - CLOSE_SIZE - 4)
+            if (loc.Y < HEADER_HEIGHT && loc.X < _contentWidth - CLOSE_SIZE - 4)
             {
                 _dragging = true;
                 _dragStart = loc;
@@ -1403,15 +1401,15 @@ namespace RENLAVIA.CorePublic.Dashboards
             {
                 _hoveredButton = ButtonHoverState.Close;
             }
-            else if (loc.X >= ICON_SIZE + 12 && loc.X <= ICON_SIZE * 2 + 12 && loc.Y <= 18)
+            else if (loc.X >= ICON_SIZE + 12 && loc.X <= ICON_SIZE * 2 + 12 && loc.Y <= HEADER_HEIGHT)
             {
                 _hoveredButton = ButtonHoverState.Settings;
             }
-            else if (loc.X >= ICON_SIZE + 30 && loc.X <= ICON_SIZE * 2 + 30 && loc.Y <= 18)
+            else if (loc.X >= ICON_SIZE + 30 && loc.X <= ICON_SIZE * 2 + 30 && loc.Y <= HEADER_HEIGHT)
             {
                 _hoveredButton = ButtonHoverState.Export;
             }
-            else if (loc.Y < 18 && loc.X < 18)
+            else if (loc.Y < HEADER_HEIGHT && loc.X < 18)
             {
                 _hoveredButton = ButtonHoverState.Drag;
             }
@@ -1447,7 +1445,7 @@ namespace RENLAVIA.CorePublic.Dashboards
                     OnCtrlShiftHover?.Invoke(item);
                 }
 
-                // Native OverlayPreview highlighting
+                // Viewport (DashboardConduit) highlighting
                 if (OwnerDashboard != null)
                 {
                     var highlightChanged = !ReferenceEquals(OwnerDashboard.HighlightedItem, item);
@@ -1570,7 +1568,7 @@ namespace RENLAVIA.CorePublic.Dashboards
         private void OnCanvasMouseLeave(object sender, MouseEventArgs e)
         {
             _highlightedItem = null;
-            // clear native OverlayPreview highlight state too
+            // clear the viewport (DashboardConduit) highlight state too
             if (OwnerDashboard != null)
             {
                 OwnerDashboard.EtoHoverLineAnchor = null;
@@ -1585,7 +1583,7 @@ namespace RENLAVIA.CorePublic.Dashboards
             HideTooltipWindow();
             _canvas.Invalidate();
 
-            // mouse-leave resets any highlighting and triggers a redraw (native OverlayPreview highlight follows _highlightedItem)
+            // mouse-leave resets any highlighting and triggers a redraw (the viewport highlight follows _highlightedItem)
             if (OwnerDashboard != null && OwnerDashboard.HighlightedItem != null)
             {
                 OwnerDashboard.ResetHighlights();
@@ -1694,7 +1692,7 @@ namespace RENLAVIA.CorePublic.Dashboards
 
         private DashboardItem HitTestRecursive(List<DashboardItem> items,
             ref float x, ref float y,
-            int tempOffset, PointF pt,
+            int indentOffset, PointF pt,
             ref int currentColumn,
             float columnTop, float maxColumnY)
         {
@@ -1709,15 +1707,15 @@ namespace RENLAVIA.CorePublic.Dashboards
                     y = columnTop;           // <-- reset to top of column
                 }
 
-                int barWidth = _widthPerColumn - Math.Abs(tempOffset);
-                float barX = x + (tempOffset > 0 ? tempOffset : 0);
+                int barWidth = _widthPerColumn - Math.Abs(indentOffset);
+                float barX = x + (indentOffset > 0 ? indentOffset : 0);
 
                 // Hit test current item
                 if (pt.X >= barX && pt.X <= barX + barWidth &&
                     pt.Y >= y && pt.Y <= y + _lineHeight)
                 {
                     _highlightedBarRect = new RectangleF(
-                        barX, y, (float)barWidth, (float)_lineHeight);
+                        barX, y, barWidth, _lineHeight);
 
                     // ── Inner segment hit-test for year-partitioned items ─────
                     if (item is DashboardItemPartitioned partitionedItem
@@ -1739,7 +1737,7 @@ namespace RENLAVIA.CorePublic.Dashboards
                 if (item.ShowChildren)
                 {
                     var child = HitTestRecursive(item.Children, ref x, ref y,
-                                  tempOffset + _horizontalOffset, pt,
+                                  indentOffset + _horizontalOffset, pt,
                                   ref currentColumn, columnTop, maxColumnY);
                     if (child != null) return child;
                     if (item.Children.Count > 0)
@@ -1814,7 +1812,7 @@ namespace RENLAVIA.CorePublic.Dashboards
 
         private DashboardItem HitTestPinGlyphsRecursive(List<DashboardItem> items,
             ref float x, ref float y,
-            int tempOffset, PointF pt,
+            int indentOffset, PointF pt,
             ref int currentColumn,
             float columnTop, float maxColumnY)
         {
@@ -1829,10 +1827,10 @@ namespace RENLAVIA.CorePublic.Dashboards
                     y = columnTop;
                 }
 
-                int barWidth = _widthPerColumn - Math.Abs(tempOffset);
-                float barX = x + (tempOffset > 0 ? tempOffset : 0);
+                int barWidth = _widthPerColumn - Math.Abs(indentOffset);
+                float barX = x + (indentOffset > 0 ? indentOffset : 0);
 
-                var barRect = new RectangleF(barX, y, (float)barWidth, (float)_lineHeight);
+                var barRect = new RectangleF(barX, y, barWidth, _lineHeight);
                 var glyphRect = GetPinGlyphRect(item, barRect);
 
                 if (glyphRect != null)
@@ -1845,7 +1843,7 @@ namespace RENLAVIA.CorePublic.Dashboards
                 if (item.ShowChildren)
                 {
                     var child = HitTestPinGlyphsRecursive(item.Children, ref x, ref y,
-                                  tempOffset + _horizontalOffset, pt,
+                                  indentOffset + _horizontalOffset, pt,
                                   ref currentColumn, columnTop, maxColumnY);
                     if (child != null) return child;
                     if (item.Children.Count > 0)
@@ -1870,7 +1868,7 @@ namespace RENLAVIA.CorePublic.Dashboards
 
         private DashboardTarget HitTestTargetRecursive(List<DashboardItem> items,
             ref float x, ref float y,
-            int tempOffset, PointF pt,
+            int indentOffset, PointF pt,
             ref int currentColumn,
             float columnTop, float maxColumnY,
             out DashboardItem owningItem)
@@ -1891,8 +1889,8 @@ namespace RENLAVIA.CorePublic.Dashboards
 
                 if (_props.ShowTargets && item.Targets.Count > 0)
                 {
-                    int barWidth = _widthPerColumn - Math.Abs(tempOffset);
-                    float barOffsetX = x + (tempOffset > 0 ? tempOffset : 0);
+                    int barWidth = _widthPerColumn - Math.Abs(indentOffset);
+                    float barOffsetX = x + (indentOffset > 0 ? indentOffset : 0);
                     var barRect = new RectangleF(barOffsetX, y, barWidth, _lineHeight);
 
                     foreach (var target in item.Targets)
@@ -1913,7 +1911,7 @@ namespace RENLAVIA.CorePublic.Dashboards
                 if (item.ShowChildren)
                 {
                     var child = HitTestTargetRecursive(item.Children, ref x, ref y,
-                                    tempOffset + _horizontalOffset, pt,
+                                    indentOffset + _horizontalOffset, pt,
                                     ref currentColumn, columnTop, maxColumnY,
                                     out owningItem);
                     if (child != null) return child;
