@@ -85,7 +85,7 @@ namespace RENLAVIA.CorePublic.Dashboards
         private DashboardItem selectedItem;
         private DashboardItem highlightedItem;
         private DashboardTarget highlightedTarget;
-        private const int HORISONTAL_PADDING = 25; //pushing the horisontal mouse clicking area opposite to the mouse to compensate the circle
+        private const int HORIZONTAL_PADDING = 25; //pushing the horisontal mouse clicking area opposite to the mouse to compensate the circle
 
         //scaled variables
         public int columnCount;
@@ -235,15 +235,15 @@ namespace RENLAVIA.CorePublic.Dashboards
 
         public void DrawBackgroundRectangle(DisplayPipeline dp)
         {
-            float _width = MaxDrawnX - X + HORISONTAL_PADDING;
-            float _width2 = MaxDrawnY - Y + 20;
+            float width = MaxDrawnX - X + HORIZONTAL_PADDING;
+            float height = MaxDrawnY - Y + 20;
 
             float XOffset = -10;
             float YOffset = -10;
 
-            dp.DrawRoundedRectangle(new PointF(X + (0.5f * _width) + XOffset,
-                                               Y + (0.5f * _width2) + YOffset),
-                                    _width, _width2, 5, BackgroundColor, 0, BackgroundColor);
+            dp.DrawRoundedRectangle(new PointF(X + (0.5f * width) + XOffset,
+                                               Y + (0.5f * height) + YOffset),
+                                    width, height, 5, BackgroundColor, 0, BackgroundColor);
             MaxDrawnY = 0;
             MaxDrawnX = 0;
         }
@@ -442,10 +442,10 @@ namespace RENLAVIA.CorePublic.Dashboards
                 Rectangle r = dp.Measure2dText(name, p2, false, 0, headerFontSize, FontBar);
                 Rectangle r2 = dp.Measure2dText(description, p2, false, 0, descriptionFontSize, FontDescription);
 
-                int textwidht = Math.Max(r.Width, r2.Width) + 20;
-                int textheight = headerFontSize + Math.Abs(r2.Height) + HORISONTAL_PADDING;
+                int textWidth = Math.Max(r.Width, r2.Width) + 20;
+                int textHeight = headerFontSize + Math.Abs(r2.Height) + HORIZONTAL_PADDING;
 
-                dp.DrawRoundedRectangle(new PointF((float)p.X + textwidht / 2, (float)p.Y + textheight / 2), textwidht, textheight, 5,
+                dp.DrawRoundedRectangle(new PointF((float)p.X + textWidth / 2, (float)p.Y + textHeight / 2), textWidth, textHeight, 5,
                     Color.Black, 0, Color.FromArgb(200, Color.White));
 
                 dp.Draw2dText(name, Color.Black, p2, false, headerFontSize, FontBar);
@@ -462,11 +462,11 @@ namespace RENLAVIA.CorePublic.Dashboards
 
         public bool SetAnchor()
         {
-            Point? anchor2 = Get2DScreenCoordinates("Set new anchor for dashboard " + Name + "?");
-            if (anchor2.HasValue)
+            Point? anchor = Get2DScreenCoordinates("Set new anchor for dashboard " + Name + "?");
+            if (anchor.HasValue)
             {
-                this.X = anchor2.Value.X;
-                this.Y = anchor2.Value.Y - 20;
+                this.X = anchor.Value.X;
+                this.Y = anchor.Value.Y - 20;
                 return true;
             }
             return false;
@@ -484,13 +484,13 @@ namespace RENLAVIA.CorePublic.Dashboards
         {
 
             //MouseCallback.Enabled flag is set to true upon entering the highlghted element. but we nee dit to toggle off when model is out
-            var newBl = mouseX >= X &&
-                mouseX <= X + _widthPerColumn + ((_widthPerColumn + ColumnSpacing) * (columnCount - 1)) + HORISONTAL_PADDING &&
+            var isInside = mouseX >= X &&
+                mouseX <= X + _widthPerColumn + ((_widthPerColumn + ColumnSpacing) * (columnCount - 1)) + HORIZONTAL_PADDING &&
                 mouseY >= Y &&
                 mouseY <= Y + _height;
 
-            WL($"Main Rect is X[{X} ..{X + _widthPerColumn + ((_widthPerColumn + ColumnSpacing) * (columnCount - 1)) + HORISONTAL_PADDING}], Y[{Y} .. {Y + _height}] {(newBl ? "INSIDE" : "OUTSIDE")}");
-            return newBl;
+            WL($"Main Rect is X[{X} ..{X + _widthPerColumn + ((_widthPerColumn + ColumnSpacing) * (columnCount - 1)) + HORIZONTAL_PADDING}], Y[{Y} .. {Y + _height}] {(isInside ? "INSIDE" : "OUTSIDE")}");
+            return isInside;
         }
 
         public void UpdateHighlightedItem(in int mouseX, in int mouseY)
@@ -513,16 +513,16 @@ namespace RENLAVIA.CorePublic.Dashboards
                     if (item != null && item.Contains(in mouseX, in mouseY, out highlightedItem, out selectedItem))
                     {
                         WL($"UpdateHighlightedItem: inside {item.Name}: mouse x y {mouseX},{mouseY}. Main Rect is " +
-                           $"X[{X} ..{X + _widthPerColumn + ((_widthPerColumn + ColumnSpacing) * (columnCount - 1)) + HORISONTAL_PADDING}], " +
+                           $"X[{X} ..{X + _widthPerColumn + ((_widthPerColumn + ColumnSpacing) * (columnCount - 1)) + HORIZONTAL_PADDING}], " +
                            $"Y[{Y} .. {Y + _height}], " +
                            $"item rect is [{item.Rectangle.X} .. {item.Rectangle.Width + X}], [{item.Rectangle.Y} .. {item.Rectangle.Y + item.Rectangle.Height}]");
                         if (item.Rectangle.Y + item.Rectangle.Height > Y + _height)
                         {
                             WL($" - item outside of the dashboard height Item Ymax = {item.Rectangle.Y + item.Rectangle.Height}, db Ymax = {Y + _height}");
                         }
-                        if (item.Rectangle.X + item.Rectangle.Width > X + _widthPerColumn + ((_widthPerColumn + ColumnSpacing) * (columnCount - 1)) + HORISONTAL_PADDING)
+                        if (item.Rectangle.X + item.Rectangle.Width > X + _widthPerColumn + ((_widthPerColumn + ColumnSpacing) * (columnCount - 1)) + HORIZONTAL_PADDING)
                         {
-                            WL($" - item outside of the dashboard width. Item Xmax = {item.Rectangle.X + item.Rectangle.Width}, db Xmax = {X + _widthPerColumn + ((_widthPerColumn + ColumnSpacing) * (columnCount - 1)) + HORISONTAL_PADDING}");
+                            WL($" - item outside of the dashboard width. Item Xmax = {item.Rectangle.X + item.Rectangle.Width}, db Xmax = {X + _widthPerColumn + ((_widthPerColumn + ColumnSpacing) * (columnCount - 1)) + HORIZONTAL_PADDING}");
                         }
                         this.selectedItem = selectedItem;
                         this.highlightedItem = highlightedItem;
@@ -711,7 +711,7 @@ namespace RENLAVIA.CorePublic.Dashboards
                                                dashboard.Y,
                                                dashboard._widthPerColumn +
                                                (dashboard._widthPerColumn + dashboard.ColumnSpacing) * (dashboard.columnCount - 1) +
-                                               HORISONTAL_PADDING,
+                                               HORIZONTAL_PADDING,
                                                dashboard._height);
 
                 e.Display.Draw2dRectangle(_rectangle, Color.Red, 2, Color.Red);

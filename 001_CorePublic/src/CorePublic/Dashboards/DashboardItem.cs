@@ -214,7 +214,7 @@ namespace RENLAVIA.CorePublic.Dashboards
         // drawing methods for regular (non-3d) drawing
         /////////////////////////////////////////////////////////////////////////////////////////////////
 
-        public virtual void DrawItem(ref Point2d anchor, Dashboard dashboard, DisplayPipeline dp, int tempOffset = 0)
+        public virtual void DrawItem(ref Point2d anchor, Dashboard dashboard, DisplayPipeline dp, int indentOffset = 0)
         {
             // check if we are not beyond the screen height, if so skip
             if (dashboard.drawnItemsOnTheScreenCounter++ >= dashboard.MaxItems || anchor.Y + dashboard._lineHeight + dashboard._padding >= (Rhino.RhinoDoc.ActiveDoc.Views.ActiveView?.ScreenRectangle.Height ?? 1000) - 30)
@@ -251,13 +251,13 @@ namespace RENLAVIA.CorePublic.Dashboards
 
 
             // draw the bar itself, and the text
-            DrawBar(anchor, dashboard, dp, tempOffset, backgroundColor);
-            DrawBarText(anchor, dashboard, dp, tempOffset);
-            DrawTargets(anchor, dashboard, dp, tempOffset);
-            DrawPinnedMark(anchor, dashboard, dp, tempOffset);
+            DrawBar(anchor, dashboard, dp, indentOffset, backgroundColor);
+            DrawBarText(anchor, dashboard, dp, indentOffset);
+            DrawTargets(anchor, dashboard, dp, indentOffset);
+            DrawPinnedMark(anchor, dashboard, dp, indentOffset);
 
             // draw the expand cross
-            DrawExpandCross(anchor, dashboard, dp, tempOffset, isActiveViewport, isItemSelected);
+            DrawExpandCross(anchor, dashboard, dp, indentOffset, isActiveViewport, isItemSelected);
 
             if (ShowChildren)
             {
@@ -265,7 +265,7 @@ namespace RENLAVIA.CorePublic.Dashboards
                 foreach (DashboardItem child in Children)
                 {
                     if (child != null)
-                        child.DrawItem(ref anchor, dashboard, dp, tempOffset + dashboard.HorizontalOffset);
+                        child.DrawItem(ref anchor, dashboard, dp, indentOffset + dashboard.HorizontalOffset);
                 }
 
                 // adjust Y axis, if children were drawn
@@ -336,8 +336,7 @@ namespace RENLAVIA.CorePublic.Dashboards
                 {
                     DiffuseColor = attr.ObjectColor
                 };
-                var transp = 1 - (Color.A / 255.0);
-                mat.Transparency = transp; // set transparency based on alpha value
+                mat.Transparency = 1 - (Color.A / 255.0); // set transparency based on alpha value
                 mat.Shine = 0;
                 mat.Name = "LegendMaterial";
                 var renderMaterial = mat.RenderMaterial;
@@ -396,7 +395,7 @@ namespace RENLAVIA.CorePublic.Dashboards
             doc.EndUndoRecord(undoRecord);
         }
 
-        protected virtual void DrawPinnedMark(in Point2d anchor, Dashboard dashboard, DisplayPipeline dp, in int tempOffset)
+        protected virtual void DrawPinnedMark(in Point2d anchor, Dashboard dashboard, DisplayPipeline dp, in int indentOffset)
         {
             if (!dashboard.ShowPinObjects)
                 return;
@@ -420,22 +419,22 @@ namespace RENLAVIA.CorePublic.Dashboards
                 return;
 
             // draw a little marker on the right side of the bar (not using an svg since its one element)
-            var fullWidth = dashboard._widthPerColumn - System.Math.Abs(tempOffset);
+            var fullWidth = dashboard._widthPerColumn - System.Math.Abs(indentOffset);
 
-            pinObjectRectangle = new System.Drawing.Rectangle((int)(anchor.X + (tempOffset > 0 ? tempOffset : 0)) + fullWidth + PIN_MARK_SPACER,
+            pinObjectRectangle = new System.Drawing.Rectangle((int)(anchor.X + (indentOffset > 0 ? indentOffset : 0)) + fullWidth + PIN_MARK_SPACER,
                                                     (int)(anchor.Y + (dashboard._lineHeight - PIN_MARK_DIM) * 0.5), PIN_MARK_DIM, PIN_MARK_DIM);
 
             dp.Draw2dRectangle(pinObjectRectangle, System.Drawing.Color.Black, 0, pinColor);
         }
 
         public virtual void DrawBar(Point2d anchor, Dashboard dashboard, DisplayPipeline dp,
-                                    int tempOffset, System.Drawing.Color foregroundColor)
+                                    int indentOffset, System.Drawing.Color foregroundColor)
         {
             // rendering offset which moves the entire bar to the right or left depending on the offset
-            var fullWidth = dashboard._widthPerColumn - System.Math.Abs(tempOffset);
+            var fullWidth = dashboard._widthPerColumn - System.Math.Abs(indentOffset);
 
             // draw a background rectangle
-            DrawBackgroundRectangle(anchor, dashboard, dp, tempOffset, foregroundColor, fullWidth);
+            DrawBackgroundRectangle(anchor, dashboard, dp, indentOffset, foregroundColor, fullWidth);
 
             // draw the foreground rectangle width percentage equal to the normalized value
             var normalizedValue = (Value - MinValue) / (MaxValue - MinValue);
@@ -445,7 +444,7 @@ namespace RENLAVIA.CorePublic.Dashboards
             if (Value is 0 && MaxValue is 0 && MinValue is 0)
                 normalizedValue = 1;
             var barWidth = (int)(fullWidth * normalizedValue);
-            var rectangle = new System.Drawing.Rectangle((int)(anchor.X + (tempOffset > 0 ? tempOffset : 0) + dashboard._frame),
+            var rectangle = new System.Drawing.Rectangle((int)(anchor.X + (indentOffset > 0 ? indentOffset : 0) + dashboard._frame),
                                     (int)anchor.Y + dashboard._frame,
                                     barWidth - (dashboard._frame * 2),
                                     dashboard._lineHeight - (dashboard._frame * 2));
@@ -461,11 +460,11 @@ namespace RENLAVIA.CorePublic.Dashboards
 
         }
 
-        public virtual void DrawTargets(Point2d anchor, Dashboard dashboard, DisplayPipeline dp, int tempOffset)
+        public virtual void DrawTargets(Point2d anchor, Dashboard dashboard, DisplayPipeline dp, int indentOffset)
         {
 
             // rendering offset which moves the entire bar to the right or left depending on the offset
-            var fullWidth = System.Math.Max(0, dashboard._widthPerColumn - System.Math.Abs(tempOffset));
+            var fullWidth = System.Math.Max(0, dashboard._widthPerColumn - System.Math.Abs(indentOffset));
 
             // draw small boxes for each targets position on top
             if (dashboard.ShowTargets)
@@ -476,7 +475,7 @@ namespace RENLAVIA.CorePublic.Dashboards
                     var barWidth = (int)(fullWidth * normalizedPosition);
 
                     target.Rectangle = new System.Drawing.Rectangle(
-                        (int)(anchor.X + System.Math.Min(dashboard._widthPerColumn, (tempOffset > 0 ? tempOffset : 0) +
+                        (int)(anchor.X + System.Math.Min(dashboard._widthPerColumn, (indentOffset > 0 ? indentOffset : 0) +
                             barWidth)),
                         (int)anchor.Y - (dashboard._padding / 2),
                         (int)(5 * dashboard.Scale),
@@ -490,16 +489,16 @@ namespace RENLAVIA.CorePublic.Dashboards
         }
 
         // draw the name inside the bar and, if enabled, the value on its right side
-        public virtual void DrawBarText(Point2d anchor, Dashboard dashboard, DisplayPipeline dp, int tempOffset)
+        public virtual void DrawBarText(Point2d anchor, Dashboard dashboard, DisplayPipeline dp, int indentOffset)
         {
             // Check if we have to contrast check for the background or foreground
             // get the contrast color
             int offsetX = dashboard._frame;
             var contrastColor1 = System.Drawing.Color.FromArgb(100, System.Drawing.Color.Black);
-            var contrastColorColorList = new System.Drawing.Color[] { contrastColor1, contrastColor1, contrastColor1, contrastColor1, TextColor };
+            var contrastColorList = new System.Drawing.Color[] { contrastColor1, contrastColor1, contrastColor1, contrastColor1, TextColor };
             int[] contrastCheckOffsetX = { -1, 1, -1, 1, 0 };
-            int[] contrastCheckOffset = { 1, -1, -1, 1, 0 }; // consider moving this to 3 instead of 4 and using simplified checks for low bright lights
-            var contrastCheckAduStartIndex = TextColor == System.Drawing.Color.White ? 3 : (TextColor.R + TextColor.G + TextColor.B <= 315 ? 4 : 0);
+            int[] contrastCheckOffsetY = { 1, -1, -1, 1, 0 }; // consider moving this to 3 instead of 4 and using simplified checks for low bright lights
+            var contrastStartIndex = TextColor == System.Drawing.Color.White ? 3 : (TextColor.R + TextColor.G + TextColor.B <= 315 ? 4 : 0);
 
             // draw black or white text inside the bar
             int lineAnchorY = (int)((dashboard._lineHeight * 0.5) - (dashboard._fontSize * 0.5));
@@ -524,12 +523,12 @@ namespace RENLAVIA.CorePublic.Dashboards
                 // Make scaling factor for the text sizes based on their measured width
                 sizeScale = Math.Min(1, (double)dashboard._widthPerColumn / (measuredValueWidth + measuredNameWidth + 30));
                 // draw the bar value
-                for (int i = contrastCheckAduStartIndex; i < contrastColorColorList.Length; i++)
+                for (int i = contrastStartIndex; i < contrastColorList.Length; i++)
                 {
-                    dp.Draw2dText(shownValue, contrastColorColorList[i],
+                    dp.Draw2dText(shownValue, contrastColorList[i],
                      anchor + new Point2d(
-                         ((contrastCheckOffsetX[i] - 3) + offsetX - measuredValueWidth * sizeScale) + dashboard._widthPerColumn - (tempOffset < -1 ? tempOffset : 0),
-                         (lineAnchorY + 2 + dashboard._textVerticalOffset + contrastCheckOffset[i])),
+                         ((contrastCheckOffsetX[i] - 3) + offsetX - measuredValueWidth * sizeScale) + dashboard._widthPerColumn - (indentOffset < -1 ? indentOffset : 0),
+                         (lineAnchorY + 2 + dashboard._textVerticalOffset + contrastCheckOffsetY[i])),
                      false, (int)(dashboard._fontSize * sizeScale), dashboard.FontBar);
                 }
             }
@@ -542,19 +541,19 @@ namespace RENLAVIA.CorePublic.Dashboards
             // draw the bar text name
             // draw the regular text inside the bar
 
-            for (int i = contrastCheckAduStartIndex; i < contrastColorColorList.Length; i++)
+            for (int i = contrastStartIndex; i < contrastColorList.Length; i++)
             {
-                dp.Draw2dText(this.Name, contrastColorColorList[i],
-                anchor + new Point2d(contrastCheckOffsetX[i] + 3 + (tempOffset > 0 ? tempOffset : 0) + offsetX,
-                (lineAnchorY + 2 + dashboard._textVerticalOffset + contrastCheckOffset[i])),
+                dp.Draw2dText(this.Name, contrastColorList[i],
+                anchor + new Point2d(contrastCheckOffsetX[i] + 3 + (indentOffset > 0 ? indentOffset : 0) + offsetX,
+                (lineAnchorY + 2 + dashboard._textVerticalOffset + contrastCheckOffsetY[i])),
                 false, (int)(dashboard._fontSize * sizeScale), dashboard.FontBar);
             }
         }
 
-        public virtual void DrawExpandCross(Point2d anchor, Dashboard dashboard, DisplayPipeline dp, int tempOffset, bool isActiveViewport, bool isItemHighlighted)
+        public virtual void DrawExpandCross(Point2d anchor, Dashboard dashboard, DisplayPipeline dp, int indentOffset, bool isActiveViewport, bool isItemHighlighted)
         {
 
-            var crossAnchor = new Point2d(anchor.X - 5 * dashboard.Scale + (tempOffset > 0 ? tempOffset : 0), anchor.Y + 8 * dashboard.Scale);
+            var crossAnchor = new Point2d(anchor.X - 5 * dashboard.Scale + (indentOffset > 0 ? indentOffset : 0), anchor.Y + 8 * dashboard.Scale);
             // draw expand or collapse
             // draw a collapse/expand button with black shadow for contrast and white text
             if (Children.Count > 0)  // only if there are children to expand or collapse
@@ -583,18 +582,17 @@ namespace RENLAVIA.CorePublic.Dashboards
             // get the p2 point
             var vp = dp.Viewport;
             // Get the center of the bounding box
-            var c = Boundingbox.Value.Center;
-            var p2 = vp.WorldToClient(c);
+            var p2 = vp.WorldToClient(Boundingbox.Value.Center);
             System.Drawing.Point p2Point = new System.Drawing.Point((int)p2.X, (int)p2.Y);
             dp.Draw2dLine(p1Point, p2Point, System.Drawing.Color.Black, 1.5f);
 
         }
 
-        public virtual void DrawBackgroundRectangle(Point2d anchor, Dashboard dashboard, DisplayPipeline dp, int tempOffset, System.Drawing.Color foregroundColor, int fullWidth)
+        public virtual void DrawBackgroundRectangle(Point2d anchor, Dashboard dashboard, DisplayPipeline dp, int indentOffset, System.Drawing.Color foregroundColor, int fullWidth)
         {
             // draw a background rectangle
-            var backgroundColor = dashboard.BackgroundColorOverride ?? System.Drawing.Color.FromArgb((int)(foregroundColor.A * dashboard.BackgroundOpacity), (int)(foregroundColor.R / 1.4), (int)(foregroundColor.G / 1.4), (int)(foregroundColor.B / 1.4));
-            Rectangle = new System.Drawing.Rectangle((int)(anchor.X + (tempOffset > 0 ? tempOffset : 0)),
+            var backgroundColor = dashboard.BackgroundColorOverride ?? System.Drawing.Color.FromArgb((int)(foregroundColor.A * dashboard.BackgroundOpacity), (int)(foregroundColor.R / Dashboard.BACKGROUND_DARKENER), (int)(foregroundColor.G / Dashboard.BACKGROUND_DARKENER), (int)(foregroundColor.B / Dashboard.BACKGROUND_DARKENER));
+            Rectangle = new System.Drawing.Rectangle((int)(anchor.X + (indentOffset > 0 ? indentOffset : 0)),
                                     (int)anchor.Y,
                                     fullWidth,
                                     dashboard._lineHeight);
@@ -608,15 +606,15 @@ namespace RENLAVIA.CorePublic.Dashboards
         ////////////////////////////////////////////////////////////////////////////////////////////////
 
 
-        public virtual void DrawItem3d(ref Point2d anchor, Dashboard dashboard, List<(GeometryBase, ObjectAttributes)> geometries, int tempOffset = 0)
+        public virtual void DrawItem3d(ref Point2d anchor, Dashboard dashboard, List<(GeometryBase, ObjectAttributes)> geometries, int indentOffset = 0)
         {
             dashboard._height += dashboard._lineHeight + dashboard._padding;
             anchor.Y -= dashboard._lineHeight + dashboard._padding;
 
             System.Drawing.Color backgroundColor = Color;
 
-            DrawBar3d(anchor, dashboard, geometries, tempOffset, backgroundColor);
-            DrawBarText3d(anchor, dashboard, geometries, tempOffset);
+            DrawBar3d(anchor, dashboard, geometries, indentOffset, backgroundColor);
+            DrawBarText3d(anchor, dashboard, geometries, indentOffset);
 
             if (ShowChildren)
             {
@@ -625,7 +623,7 @@ namespace RENLAVIA.CorePublic.Dashboards
                 {
                     if (child != null)
                     {
-                        child.DrawItem3d(ref anchor, dashboard, geometries, tempOffset + (int)(dashboard.HorizontalOffset * dashboard._fontSize * 0.05));
+                        child.DrawItem3d(ref anchor, dashboard, geometries, indentOffset + (int)(dashboard.HorizontalOffset * dashboard._fontSize * 0.05));
                     }
                 }
                 if (Children.Count > 0)
@@ -636,13 +634,13 @@ namespace RENLAVIA.CorePublic.Dashboards
 
 
         }
-        public virtual void DrawBar3d(Point2d anchor, Dashboard dashboard, List<(GeometryBase, ObjectAttributes)> geometries, int tempOffset, System.Drawing.Color foregroundColor)
+        public virtual void DrawBar3d(Point2d anchor, Dashboard dashboard, List<(GeometryBase, ObjectAttributes)> geometries, int indentOffset, System.Drawing.Color foregroundColor)
         {
             // rendering offset which moves the entire bar to the right or left depending on the offset
-            var fullWidth = dashboard._widthPerColumn - System.Math.Abs(tempOffset);
+            var fullWidth = dashboard._widthPerColumn - System.Math.Abs(indentOffset);
 
             // draw a background rectangle
-            DrawBackgroundRectangle3d(anchor, dashboard, geometries, tempOffset, foregroundColor, fullWidth);
+            DrawBackgroundRectangle3d(anchor, dashboard, geometries, indentOffset, foregroundColor, fullWidth);
 
             // no foreground bar or targets for empty or negative values
             if (Value <= 0)
@@ -656,7 +654,7 @@ namespace RENLAVIA.CorePublic.Dashboards
             if (Value is 0 && MaxValue is 0 && MinValue is 0)
                 normalizedValue = 1;
             var barWidth = (int)(fullWidth * normalizedValue);
-            var rectangle = new System.Drawing.Rectangle((int)anchor.X + (tempOffset > 0 ? tempOffset : 0) + dashboard._frame,
+            var rectangle = new System.Drawing.Rectangle((int)anchor.X + (indentOffset > 0 ? indentOffset : 0) + dashboard._frame,
                                     (int)anchor.Y + dashboard._frame,
                                     barWidth - (dashboard._frame * 2),
                                     dashboard._lineHeight - (dashboard._frame * 2));
@@ -671,7 +669,7 @@ namespace RENLAVIA.CorePublic.Dashboards
                 var barWidth2 = (int)(fullWidth * normalizedPosition);
                 var targetWidth = (int)(1 * NumericExtensions.FromMeter(1));
                 var targetHeight = (int)(NumericExtensions.FromMeter(.1));
-                var outerRectangle = new System.Drawing.Rectangle((int)anchor.X + (tempOffset > 0 ? tempOffset : 0) + dashboard._frame + barWidth2 - targetWidth,
+                var outerRectangle = new System.Drawing.Rectangle((int)anchor.X + (indentOffset > 0 ? indentOffset : 0) + dashboard._frame + barWidth2 - targetWidth,
                     (int)anchor.Y + dashboard._frame - targetHeight,
                     targetWidth * 2,
                     dashboard._lineHeight - (dashboard._frame * 2) + (targetHeight * 2));
@@ -714,11 +712,11 @@ namespace RENLAVIA.CorePublic.Dashboards
         }
 
 
-        public virtual void DrawBackgroundRectangle3d(Point2d anchor, Dashboard dashboard, List<(GeometryBase, ObjectAttributes)> geometries, int tempOffset, System.Drawing.Color foregroundColor, int fullWidth)
+        public virtual void DrawBackgroundRectangle3d(Point2d anchor, Dashboard dashboard, List<(GeometryBase, ObjectAttributes)> geometries, int indentOffset, System.Drawing.Color foregroundColor, int fullWidth)
         {
             // draw a background rectangle
-            var backgroundColor = dashboard.BackgroundColorOverride ?? System.Drawing.Color.FromArgb((int)(foregroundColor.A * dashboard.BackgroundOpacity), (int)(foregroundColor.R / 1.4), (int)(foregroundColor.G / 1.4), (int)(foregroundColor.B / 1.4));
-            Rectangle = new System.Drawing.Rectangle((int)(anchor.X + (tempOffset > 0 ? tempOffset : 0)),
+            var backgroundColor = dashboard.BackgroundColorOverride ?? System.Drawing.Color.FromArgb((int)(foregroundColor.A * dashboard.BackgroundOpacity), (int)(foregroundColor.R / Dashboard.BACKGROUND_DARKENER), (int)(foregroundColor.G / Dashboard.BACKGROUND_DARKENER), (int)(foregroundColor.B / Dashboard.BACKGROUND_DARKENER));
+            Rectangle = new System.Drawing.Rectangle((int)(anchor.X + (indentOffset > 0 ? indentOffset : 0)),
                                     (int)anchor.Y,
                                     fullWidth,
                                     dashboard._lineHeight);
@@ -730,7 +728,7 @@ namespace RENLAVIA.CorePublic.Dashboards
 
         }
 
-        public virtual void DrawBarText3d(Point2d anchor, Dashboard dashboard, List<(GeometryBase, ObjectAttributes)> geometries, int tempOffset)
+        public virtual void DrawBarText3d(Point2d anchor, Dashboard dashboard, List<(GeometryBase, ObjectAttributes)> geometries, int indentOffset)
         {
             // value text on the right side of the bar, if enabled
             string shownValue = ShowValueInName ? $"{PreUnits} {StringHelper.GetFormattedValue(this.Value, this.Digits)} {Units}" : string.Empty;
@@ -739,7 +737,7 @@ namespace RENLAVIA.CorePublic.Dashboards
             // draw the text inside the bar, vertically centered
             double lineAnchorY = anchor.Y + dashboard._lineHeight * .5;
 
-            var plane = new Plane(new Point3d(anchor.X + dashboard._fontSize * 0.5 + (tempOffset > 0 ? tempOffset : 0) + offsetX, lineAnchorY, NumericExtensions.FromMeter(0.1)), Vector3d.ZAxis);
+            var plane = new Plane(new Point3d(anchor.X + dashboard._fontSize * 0.5 + (indentOffset > 0 ? indentOffset : 0) + offsetX, lineAnchorY, NumericExtensions.FromMeter(0.1)), Vector3d.ZAxis);
             var name = new TextEntity()
             {
                 RichText = Name,
@@ -750,7 +748,7 @@ namespace RENLAVIA.CorePublic.Dashboards
                 DrawForward = false,
             };
             // aligned right text detached from this item but needs to be drawn on top of it like the other one
-            var plane2 = new Plane(new Point3d(anchor.X - dashboard._fontSize * 0.5 + offsetX + dashboard._widthPerColumn - (tempOffset < -1 ? tempOffset : 0), lineAnchorY, NumericExtensions.FromMeter(0.1)), Vector3d.ZAxis);
+            var plane2 = new Plane(new Point3d(anchor.X - dashboard._fontSize * 0.5 + offsetX + dashboard._widthPerColumn - (indentOffset < -1 ? indentOffset : 0), lineAnchorY, NumericExtensions.FromMeter(0.1)), Vector3d.ZAxis);
 
             var value = new TextEntity()
             {
@@ -940,8 +938,7 @@ namespace RENLAVIA.CorePublic.Dashboards
                 if (geo is Dashboard3dText text)
                 {
                     // Bake 3D text as an actual Rhino text entity.
-                    var addText = doc.Objects;
-                    geoGuid = addText.Add(new TextEntity()
+                    geoGuid = doc.Objects.Add(new TextEntity()
                     {
                         PlainText = text.Text,
                         Plane = text.Text3d.TextPlane,
@@ -983,8 +980,7 @@ namespace RENLAVIA.CorePublic.Dashboards
                 return;
             }
 
-            var centerPoint = itemBoundingBox.Value.Center;
-            var textDot = new TextDot(Name, centerPoint)
+            var textDot = new TextDot(Name, itemBoundingBox.Value.Center)
             {
                 Point = itemBoundingBox.Value.Center,
                 SecondaryText = Description,
@@ -1269,9 +1265,7 @@ namespace RENLAVIA.CorePublic.Dashboards
             )
         {
             // use the inherited name if no new name is provided
-            var objName = inheritedItem.Name;
-
-            var newItem = new DashboardItem(objName)
+            var newItem = new DashboardItem(inheritedItem.Name)
             {
                 Name = string.IsNullOrEmpty(name) ? inheritedItem.Name : name,
                 Description = string.IsNullOrEmpty(description) ? inheritedItem.Description : description,
@@ -1299,8 +1293,8 @@ namespace RENLAVIA.CorePublic.Dashboards
 
                 // change the transparency of meshes (on copies: the given and the inherited wrappers stay as they are)
                 newItem.AssociatedGeometry = newItem.AssociatedGeometry.Select(g => g is GH_Mesh m ? m.DuplicateGeometry() : g).ToList();
-                foreach (var iGH_Goo in newItem.AssociatedGeometry.OfType<GH_Mesh>())
-                    iGH_Goo.Value = ChangeMeshTransparency(iGH_Goo.Value, meshTransparencyOverride.Value);
+                foreach (var meshGoo in newItem.AssociatedGeometry.OfType<GH_Mesh>())
+                    meshGoo.Value = ChangeMeshTransparency(meshGoo.Value, meshTransparencyOverride.Value);
             }
             else
                 newItem.MeshTransparencyOverride = inheritedItem.MeshTransparencyOverride;
@@ -1431,32 +1425,32 @@ namespace RENLAVIA.CorePublic.Dashboards
 
         bool GH_ISerializable.Read(GH_IReader reader)
         {
-            string str = string.Empty;
-            reader.TryGetString("name", ref str);
-            Name = str;
+            string name = string.Empty;
+            reader.TryGetString("name", ref name);
+            Name = name;
 
-            string str1 = string.Empty;
-            reader.TryGetString("description", ref str1);
-            Description = str1;
+            string description = string.Empty;
+            reader.TryGetString("description", ref description);
+            Description = description;
 
-            System.Drawing.Color c = System.Drawing.Color.Black;
-            reader.TryGetDrawingColor("color", ref c);
-            Color = c;
-            System.Drawing.Color tc = System.Drawing.Color.Black;
-            reader.TryGetDrawingColor("textColor", ref tc);
-            TextColor = tc;
+            System.Drawing.Color color = System.Drawing.Color.Black;
+            reader.TryGetDrawingColor("color", ref color);
+            Color = color;
+            System.Drawing.Color textColor = System.Drawing.Color.Black;
+            reader.TryGetDrawingColor("textColor", ref textColor);
+            TextColor = textColor;
 
-            var v = 0.0;
-            reader.TryGetDouble("value", ref v);
-            Value = v;
+            var value = 0.0;
+            reader.TryGetDouble("value", ref value);
+            Value = value;
 
-            double w = 0.0;
-            reader.TryGetDouble("minValue", ref w);
-            MinValue = w;
+            double minValue = 0.0;
+            reader.TryGetDouble("minValue", ref minValue);
+            MinValue = minValue;
 
-            double x = 100;
-            reader.TryGetDouble("maxValue", ref x);
-            MaxValue = x;
+            double maxValue = 100;
+            reader.TryGetDouble("maxValue", ref maxValue);
+            MaxValue = maxValue;
 
             bool capMM = true;
             reader.TryGetBoolean("capMinMax", ref capMM);
@@ -1466,9 +1460,9 @@ namespace RENLAVIA.CorePublic.Dashboards
             reader.TryGetBoolean("showValueInName", ref showValInName);
             ShowValueInName = showValInName;
 
-            int d = 1;
-            reader.TryGetInt32("digits", ref d);
-            Digits = d;
+            int digits = 1;
+            reader.TryGetInt32("digits", ref digits);
+            Digits = digits;
 
             string unit = string.Empty;
             reader.TryGetString("units", ref unit);

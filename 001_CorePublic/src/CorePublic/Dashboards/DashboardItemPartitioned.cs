@@ -56,39 +56,39 @@ namespace RENLAVIA.CorePublic.Dashboards
             bool? showValueInName = null,
             string units = "")
         {
-            var out1 = new DashboardItemPartitioned();
-            out1.Name = string.IsNullOrEmpty(name) ? inheritedItem.Name : name;
-            out1.Description = string.IsNullOrEmpty(description) ? inheritedItem.Description : description;
-            out1.Value = value ?? inheritedItem.Value;
-            out1.MinValue = minValue ?? inheritedItem.MinValue;
-            out1.MaxValue = maxValue ?? inheritedItem.MaxValue;
-            out1.Color = color ?? inheritedItem.Color;
-            out1.TextColor = textColor ?? inheritedItem.TextColor;
-            out1.Priority = priority ?? inheritedItem.Priority;
-            out1.ShowChildren = showChildren ?? inheritedItem.ShowChildren;
-            out1.Parent = parent ?? inheritedItem.Parent;
-            out1.AssociatedGeometry = geometries ?? inheritedItem.AssociatedGeometry;
-            out1.ShowValueInName = showValueInName ?? inheritedItem.ShowValueInName;
-            out1.ShowMouseOverLine = showMouseOverLine ?? inheritedItem.ShowMouseOverLine;
-            out1.Digits = digits ?? inheritedItem.Digits;
-            out1.Units = string.IsNullOrEmpty(units) ? inheritedItem.Units : units;
-            out1.PinnedPreview = inheritedItem.PinnedPreview;
+            var newItem = new DashboardItemPartitioned();
+            newItem.Name = string.IsNullOrEmpty(name) ? inheritedItem.Name : name;
+            newItem.Description = string.IsNullOrEmpty(description) ? inheritedItem.Description : description;
+            newItem.Value = value ?? inheritedItem.Value;
+            newItem.MinValue = minValue ?? inheritedItem.MinValue;
+            newItem.MaxValue = maxValue ?? inheritedItem.MaxValue;
+            newItem.Color = color ?? inheritedItem.Color;
+            newItem.TextColor = textColor ?? inheritedItem.TextColor;
+            newItem.Priority = priority ?? inheritedItem.Priority;
+            newItem.ShowChildren = showChildren ?? inheritedItem.ShowChildren;
+            newItem.Parent = parent ?? inheritedItem.Parent;
+            newItem.AssociatedGeometry = geometries ?? inheritedItem.AssociatedGeometry;
+            newItem.ShowValueInName = showValueInName ?? inheritedItem.ShowValueInName;
+            newItem.ShowMouseOverLine = showMouseOverLine ?? inheritedItem.ShowMouseOverLine;
+            newItem.Digits = digits ?? inheritedItem.Digits;
+            newItem.Units = string.IsNullOrEmpty(units) ? inheritedItem.Units : units;
+            newItem.PinnedPreview = inheritedItem.PinnedPreview;
 
             if (inheritedItem.CapMinMax == true)
             {
-                out1.MinValue = out1.Value < out1.MinValue ? out1.Value : out1.MinValue;
-                out1.MaxValue = out1.Value > out1.MaxValue ? out1.Value : out1.MaxValue;
+                newItem.MinValue = newItem.Value < newItem.MinValue ? newItem.Value : newItem.MinValue;
+                newItem.MaxValue = newItem.Value > newItem.MaxValue ? newItem.Value : newItem.MaxValue;
             }
             if (parent != null)
             {
-                parent.Children.Add(out1);
-                out1.NestedDepth = parent.NestedDepth + 1;
+                parent.Children.Add(newItem);
+                newItem.NestedDepth = parent.NestedDepth + 1;
             }
             if (inheritedItem.Targets.Count > 0)
             {
-                out1.Targets = inheritedItem.Targets.Select(t => t.Duplicate()).ToList();
+                newItem.Targets = inheritedItem.Targets.Select(t => t.Duplicate()).ToList();
             }
-            return out1;
+            return newItem;
         }
         public override bool Contains(in int mouseX, in int mouseY, out DashboardItem hoveredItem, out DashboardItem selectedItem)
         {
@@ -116,7 +116,7 @@ namespace RENLAVIA.CorePublic.Dashboards
 
             return false;
         }
-        public override void DrawItem(ref Point2d anchor, Dashboard dashboard, Rhino.Display.DisplayPipeline dp, int tempOffset = 0)
+        public override void DrawItem(ref Point2d anchor, Dashboard dashboard, Rhino.Display.DisplayPipeline dp, int indentOffset = 0)
         {
             if (Rhino.RhinoDoc.ActiveDoc.Views.ActiveView == null)
             {
@@ -136,19 +136,19 @@ namespace RENLAVIA.CorePublic.Dashboards
                 dashboard.columnCount++;
             }
 
-            var itemWidth = dashboard._widthPerColumn - tempOffset;
-            Rectangle = new System.Drawing.Rectangle((int)(anchor.X + tempOffset), (int)anchor.Y, itemWidth, dashboard._lineHeight);
+            var itemWidth = dashboard._widthPerColumn - indentOffset;
+            Rectangle = new System.Drawing.Rectangle((int)(anchor.X + indentOffset), (int)anchor.Y, itemWidth, dashboard._lineHeight);
             var mcb = dashboard.MouseCallback;
             var isViewportActive = dp.Viewport.Name == mcb.HoverViewportName;
             bool isSelected = dashboard.SelectedItem == this;
-            var style = isSelected && isViewportActive
+            var backgroundColor = isSelected && isViewportActive
                 ? System.Drawing.Color.FromArgb(230, 225, 225, 225)
                 : Color;
 
             if (NestedItems == null) return;
             double nestedItemsSum = NestedItems.Where(it => it != null).Select(it => it.Value).Sum();
 
-            DrawBackgroundRectangle(anchor, dashboard, dp, tempOffset, style, itemWidth);
+            DrawBackgroundRectangle(anchor, dashboard, dp, indentOffset, backgroundColor, itemWidth);
 
             itemWidth -= dashboard._frame;
             horizontalOffset = 0;
@@ -172,7 +172,7 @@ namespace RENLAVIA.CorePublic.Dashboards
                     tempBarWidth = tempBarWidth - 1;
                 }
 
-                DrawBar(anchor, dashboard, dp, tempOffset, hoverMatch && isViewportActive ? System.Drawing.Color.FromArgb(230, 225, 225, 225) : NestedItems[i].Color);
+                DrawBar(anchor, dashboard, dp, indentOffset, hoverMatch && isViewportActive ? System.Drawing.Color.FromArgb(230, 225, 225, 225) : NestedItems[i].Color);
             }
 
             for (int i = 0; i < NestedItems.Count; i++)
@@ -187,9 +187,9 @@ namespace RENLAVIA.CorePublic.Dashboards
 
             anchor.X = anchorX_tmp;
 
-            DrawPinnedMark(in anchor, dashboard, dp, in tempOffset);
-            DrawBarText(anchor, dashboard, dp, tempOffset);
-            DrawExpandCross(anchor, dashboard, dp, tempOffset, isViewportActive, isSelected);
+            DrawPinnedMark(in anchor, dashboard, dp, in indentOffset);
+            DrawBarText(anchor, dashboard, dp, indentOffset);
+            DrawExpandCross(anchor, dashboard, dp, indentOffset, isViewportActive, isSelected);
 
             if (ShowChildren)
             {
@@ -200,7 +200,7 @@ namespace RENLAVIA.CorePublic.Dashboards
                         continue;
                     }
 
-                    obj.DrawItem(ref anchor, dashboard, dp, tempOffset + dashboard.HorizontalOffset);
+                    obj.DrawItem(ref anchor, dashboard, dp, indentOffset + dashboard.HorizontalOffset);
                 }
                 if (Children.Count > 0)
                 {
@@ -216,11 +216,11 @@ namespace RENLAVIA.CorePublic.Dashboards
             }
         }
 
-        public override void DrawBar(Point2d anchor, Dashboard dashboard, Rhino.Display.DisplayPipeline dp, int tempOffset, System.Drawing.Color foregroundColor)
+        public override void DrawBar(Point2d anchor, Dashboard dashboard, Rhino.Display.DisplayPipeline dp, int indentOffset, System.Drawing.Color foregroundColor)
         {
             int width = tempBarWidth;
             var rect = new System.Drawing.Rectangle(
-                (int)(anchor.X + tempOffset + dashboard._frame + horizontalOffset),
+                (int)(anchor.X + indentOffset + dashboard._frame + horizontalOffset),
                 (int)anchor.Y + dashboard._frame,
                 width - dashboard._frame,
                 dashboard._lineHeight - dashboard._frame * 2);

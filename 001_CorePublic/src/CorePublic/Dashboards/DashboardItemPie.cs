@@ -146,10 +146,9 @@ public class DashboardItemPie : DashboardItem
         }
     }
 
-    public override void DrawItem(ref Point2d anchor, Dashboard dashboard, DisplayPipeline dp, int tempOffset = 0)
+    public override void DrawItem(ref Point2d anchor, Dashboard dashboard, DisplayPipeline dp, int indentOffset = 0)
     {
-        DashboardMouseCallback m = dashboard.MouseCallback;
-        bool isHovered = dp.Viewport.Name == m.HoverViewportName;
+        bool isActiveViewport = dp.Viewport.Name == dashboard.MouseCallback.HoverViewportName;
         bool isSelected = dashboard.SelectedItem == this;
 
 
@@ -160,7 +159,7 @@ public class DashboardItemPie : DashboardItem
         }
 
 
-        FullWidth = (dashboard._widthPerColumn / 2 - tempOffset) * dashboard.Scale;
+        FullWidth = (dashboard._widthPerColumn / 2 - indentOffset) * dashboard.Scale;
         var moveDown = new Vector2d(FullWidth, dashboard._lineHeight + dashboard._padding + FullWidth / 2);
         anchor += moveDown;
 
@@ -206,14 +205,14 @@ public class DashboardItemPie : DashboardItem
 
         }
         HitRectangles.Clear();
-        DrawExpandCross(anchor, dashboard, dp, tempOffset, isHovered, isSelected);
+        DrawExpandCross(anchor, dashboard, dp, indentOffset, isActiveViewport, isSelected);
 
         for (int i = 0; i < NestedItems.Count; i++)
         {
             DisplayMaterial material = new DisplayMaterial(NestedItems[i].Color);
             dp.DrawMeshShaded(DisplayMesh[i], material);
 
-            DrawText(transformedTextPoints[i], dashboard, dp, tempOffset, NestedItems[i].Name);
+            DrawText(transformedTextPoints[i], dashboard, dp, indentOffset, NestedItems[i].Name);
 
             var textbox = dp.Measure2dText(NestedItems[i].Name, transformedTextPoints[i], true, 0, dashboard.FontSize, "Arial Rounded MT Bold");
             var increasedsize = new Rectangle(textbox.X - textbox.Width, textbox.Y - dashboard.FontSize, textbox.Width * 3, dashboard.FontSize * 3);
@@ -225,7 +224,7 @@ public class DashboardItemPie : DashboardItem
 
     }
 
-    public virtual void DrawText(Point2d anchor, Dashboard dashboard, DisplayPipeline dp, int tempOffset, string text)
+    public virtual void DrawText(Point2d anchor, Dashboard dashboard, DisplayPipeline dp, int indentOffset, string text)
     {
         Color outlineColor = Color.FromArgb(100, Color.Black);
         System.Drawing.Color[] colors = { outlineColor, outlineColor, outlineColor, outlineColor, TextColor };
@@ -234,7 +233,7 @@ public class DashboardItemPie : DashboardItem
 
         for (var i = TextColor == Color.White ? 3 : (TextColor.R + TextColor.G + TextColor.B) <= 315 ? 4 : 0; i < colors.Length; i++)
         {
-            dp.Draw2dText(text, colors[i], anchor + new Point2d(xs[i] + 3 + tempOffset + dashboard._frame, (int)(dashboard._lineHeight / 2d - dashboard._fontSize / 2d) + 2 + dashboard._textVerticalOffset + ys[i]), true, dashboard._fontSize, dashboard.FontBar);
+            dp.Draw2dText(text, colors[i], anchor + new Point2d(xs[i] + 3 + indentOffset + dashboard._frame, (int)(dashboard._lineHeight / 2d - dashboard._fontSize / 2d) + 2 + dashboard._textVerticalOffset + ys[i]), true, dashboard._fontSize, dashboard.FontBar);
         }
     }
 

@@ -70,7 +70,7 @@ namespace RENLAVIA.CorePublic.Dashboards
             using (var doc = new PdfDocument())
             {
                 doc.Info.Title = title;
-                const double contentTop    = 90;
+                const double contentTop    = Margin + HeaderHeight;
                 const double contentBottom = PageHeight - Margin - FooterHeight;
 
                 PdfPage    page   = null;
@@ -149,7 +149,7 @@ namespace RENLAVIA.CorePublic.Dashboards
                     if (item.ShowValueInName)
                     {
                         string valStr = $"{item.PreUnits} {item.ValueFormatted} {item.Units}".Trim();
-                        gfx.DrawString(valStr, fValue, new XSolidBrush(TextShadow), new XRect(shadowRect.X, shadowRect.Y, shadowRect.Width, shadowRect.Height), XStringFormats.CenterRight);
+                        gfx.DrawString(valStr, fValue, new XSolidBrush(TextShadow), shadowRect, XStringFormats.CenterRight);
                         gfx.DrawString(valStr, fValue, new XSolidBrush(TextOnBar),  textRect, XStringFormats.CenterRight);
                     }
 

@@ -63,7 +63,7 @@ namespace RENLAVIA.CorePublic.Dashboards
             ShowAllViewPorts = showAllViewPorts ?? true;
             ShowTargets = showTargets ?? true;
             BackgroundOpacity = backgroundOpacity ?? BackgroundOpacity;
-            ExtraPaddingAfterNested = extraPaddingAfterNested ?? 3.5;
+            ExtraPaddingAfterNested = extraPaddingAfterNested ?? ExtraPaddingAfterNested;
             FontBar = fontBar;
             FontDescription = fontDescription;
             ShowPinObjects = showPins ?? true;

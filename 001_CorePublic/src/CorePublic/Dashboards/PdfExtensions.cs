@@ -54,9 +54,9 @@ namespace RENLAVIA.CorePublic.Dashboards
             double margins = 15)
         {
             List<IPdfContent> contents = new List<IPdfContent>();
-            foreach (var DashboardItem in items)
+            foreach (var item in items)
             {
-                contents.Add(GetPdfItem(DashboardItem, ref startPoint, width, itemHeight, pad, margins));
+                contents.Add(GetPdfItem(item, ref startPoint, width, itemHeight, pad, margins));
             }
 
             return new PdfContentGroup(contents);
@@ -74,8 +74,8 @@ namespace RENLAVIA.CorePublic.Dashboards
             pl.Add(pt + new Point3d(offset, -height, 0));
             pl.Add(pt + new Point3d(offset, 0, 0));
 
-            System.Drawing.Color checkerboardColor = item.Color.Interpolate(System.Drawing.Color.White, 0.5); ;
-            PdfPolyline contourLine = new PdfPolyline(pl, 2, System.Drawing.Color.Black, checkerboardColor);
+            System.Drawing.Color backgroundColor = item.Color.Interpolate(System.Drawing.Color.White, 0.5); ;
+            PdfPolyline contourLine = new PdfPolyline(pl, 2, System.Drawing.Color.Black, backgroundColor);
             contents.Add(contourLine);
 
             double safetyMargin = 0.3;
@@ -119,9 +119,7 @@ namespace RENLAVIA.CorePublic.Dashboards
             {
                 pt.Y -= pad;
             }
-            PdfContentGroup g = new PdfContentGroup(contents);
-
-            return g;
+            return new PdfContentGroup(contents);
         }
 
         static public void AddPdfItem(DashboardItem item, ref Point3d pt,
@@ -154,8 +152,8 @@ namespace RENLAVIA.CorePublic.Dashboards
             pl.Add(pt + new Point3d(offset, -height, 0));
             pl.Add(pt + new Point3d(offset, 0, 0));
 
-            System.Drawing.Color checkerboardColor = item.Color.Interpolate(System.Drawing.Color.White, 0.5); ;
-            PdfPolyline contourLine = new PdfPolyline(pl, 2, System.Drawing.Color.Black, checkerboardColor);
+            System.Drawing.Color backgroundColor = item.Color.Interpolate(System.Drawing.Color.White, 0.5); ;
+            PdfPolyline contourLine = new PdfPolyline(pl, 2, System.Drawing.Color.Black, backgroundColor);
             page.Content.Add(contourLine);
 
             double safetyMargin = 0.3;

@@ -10,7 +10,7 @@ namespace RENLAVIA.CorePublic.Dashboards
     // Static class to add RENLAVIA logo to Dashboards.
     public static class SetLinkLogo
     {
-        static readonly float w = 170f, h = 18f;
+        static readonly float LogoWidth = 170f, LogoHeight = 18f;
 
         public static void SetLogo(Dashboard db)
         {
@@ -26,14 +26,14 @@ namespace RENLAVIA.CorePublic.Dashboards
             if (db.displayBitmapWhite != null &&
                 db.displayBitmapBlack != null)
             {
-                if(db.DrawLINKLogo == true && (int)db.Logo > 1)
+                if(db.DrawLINKLogo == true && db.Logo > Dashboard.LogoDisplay.None)
                 {
                     dp.DrawSprite(db.Logo == Dashboard.LogoDisplay.Black ?
                         db.displayBitmapBlack :
                         db.displayBitmapWhite,
-                        new Point2d((int)(db.X + w * db.Scale * 0.5), (int)(db.Y - 5 + 0.5 * h * db.Scale)), // 5 safety margin.
-                        (float)(w * db.Scale),
-                        (float)(h * db.Scale));
+                        new Point2d((int)(db.X + LogoWidth * db.Scale * 0.5), (int)(db.Y - 5 + 0.5 * LogoHeight * db.Scale)), // 5 safety margin.
+                        (float)(LogoWidth * db.Scale),
+                        (float)(LogoHeight * db.Scale));
                 }
             }
         }
