@@ -140,9 +140,7 @@ namespace RENLAVIA.Pdf
       if (!any)
         return;
 
-      var accumulatedMargin = 0;
-
-      var pdf_text = new PdfText(footer.ToString(), this.StandardMargin + accumulatedMargin, this.StandardMargin, this.FooterHeight, "Arial");
+      var pdf_text = new PdfText(footer.ToString(), this.StandardMargin, this.StandardMargin, this.FooterHeight, "Arial");
       pdf_text.Draw(doc, this, in pageNumber);
     }
 

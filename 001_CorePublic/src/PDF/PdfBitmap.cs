@@ -55,13 +55,11 @@ namespace RENLAVIA.Pdf
             Page page,
             in int pageNumber)
         {
-            (float left, float bottom) normalizedCoordinates = (Left, Bottom);
-
             doc.DrawBitmap(
                 pageNumber + 1,
                 Bitmap,
-                (float)(normalizedCoordinates.left * page.Scaler_),
-                (float)((page.Size_.Value.Height - normalizedCoordinates.bottom) * page.Scaler_),
+                (float)(Left * page.Scaler_),
+                (float)((page.Size_.Value.Height - Bottom) * page.Scaler_),
                 (float)(Width * page.Scaler_),
                 (float)(Height * page.Scaler_),
                 Rotation);

@@ -58,14 +58,14 @@ namespace RENLAVIA.Pdf
 
     public void Draw(FilePdf doc, Page page, in int pageNumber)
     {
-      var multi = page.Scaler_;
+      var scaler = page.Scaler_;
 
       var pPolyline = Curve.ToPolyline(-1, -1, 0.23, 0.005.FromMeter(), 200, 0.001.FromMeter(), 0.00005.FromMeter(), double.MaxValue, true)?.ToPolyline();
 
       if (pPolyline is null)
         return;
 
-      var points = pPolyline.Select(p => new PointF((float)(p.X * multi), (float)((page.Size_.Value.Height - p.Y) * multi))).ToArray();
+      var points = pPolyline.Select(p => new PointF((float)(p.X * scaler), (float)((page.Size_.Value.Height - p.Y) * scaler))).ToArray();
 
       if (this.FillColor is Color fillColor)
       {

@@ -80,25 +80,22 @@ namespace RENLAVIA.Core.Pdf
       return bbox ?? Rhino.Geometry.BoundingBox.Unset;
     }
 
-    public static void Bake(this IEnumerable<PdfRhinoObject> objects, Rhino.RhinoDoc doc, string layerPREFIX, List<Guid> ids)
+    public static void Bake(this IEnumerable<PdfRhinoObject> objects, Rhino.RhinoDoc doc, string layerPrefix, List<Guid> ids)
     {
       if (doc is null)
         return;
 
       var undo = doc.BeginUndoRecord("Baking objects...");
 
-      if (!string.IsNullOrEmpty(layerPREFIX))
-        layerPREFIX += "::";
+      if (!string.IsNullOrEmpty(layerPrefix))
+        layerPrefix += "::";
 
-      LayerHelper.GetOrCreateLayerByFullName(layerPREFIX + "EP_Model_Outputs::Baked", out int index, System.Drawing.Color.Black);
+      LayerHelper.GetOrCreateLayerByFullName(layerPrefix + "EP_Model_Outputs::Baked", out int index, System.Drawing.Color.Black);
 
       List<Guid> tempIds = new List<Guid>();
       foreach (var o in objects)
       {
-        if (o.Geometry is TextEntity te)
-          o.BakeObject(doc, index, tempIds);
-        else
-          o.BakeObject(doc, index, tempIds);
+        o.BakeObject(doc, index, tempIds);
       }
 
       var random = new System.Random();

@@ -71,15 +71,14 @@ namespace RENLAVIA.Pdf
             var textHeight = (float)(TextHeight * mmScaler);
             var normalLineHeight = (float)(1.2f * textHeight * (page.Scaler_ * MM_TO_POINTS));
 
-            int j = 0;
-            var splits = Text.Split('\n');
-            foreach (var text in splits)
+            int lineIndex = 0;
+            foreach (var text in Text.Split('\n'))
             {
                 doc.DrawText(
                 pageNumber + 1,
                 text,
                 (float)(Left * page.Scaler_),
-                (float)((page.Size_.Value.Height - Bottom) * page.Scaler_ + (normalLineHeight * j++)),
+                (float)((page.Size_.Value.Height - Bottom) * page.Scaler_ + (normalLineHeight * lineIndex++)),
                 textHeight, 
                 Font, 
                 FillColor,
@@ -91,7 +90,7 @@ namespace RENLAVIA.Pdf
 
                 if (MaxHeight != null)
                 {
-                    var currentHeight = j * normalLineHeight;
+                    var currentHeight = lineIndex * normalLineHeight;
                     if (currentHeight >= MaxHeight.Value * page.Scaler_)
                     {
                         break;

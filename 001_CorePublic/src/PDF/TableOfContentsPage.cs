@@ -36,10 +36,8 @@ namespace RENLAVIA.Pdf
                 if (doc.Pages[i] == null)
                     continue;
                 var pageContent = doc.Pages[i].ContentForTOC;
-                foreach (var (content, nestedEntries) in pageContent)
+                foreach (var (description, nested) in pageContent)
                 {
-                    var description = content;
-                    var nested = nestedEntries;
                     Entries.Add((i,description, nested));
                 }
             }
@@ -79,10 +77,10 @@ namespace RENLAVIA.Pdf
             {
                 var allContent = new StringBuilder();
                 var allPages = new StringBuilder();
-                foreach ((var pageNumber1, var item, var nested) in Entries.Skip(currentIndex).Take(entriesPerPage))
+                foreach ((var entryPageNumber, var description, var nested) in Entries.Skip(currentIndex).Take(entriesPerPage))
                 {
-                    allContent.AppendLine(new string(' ', nested) + item);
-                    allPages.AppendLine(pageNumber1.ToString());
+                    allContent.AppendLine(new string(' ', nested) + description);
+                    allPages.AppendLine(entryPageNumber.ToString());
                     currentIndex++;
                 }
                 new PdfText(

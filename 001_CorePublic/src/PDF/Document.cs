@@ -52,14 +52,14 @@ namespace RENLAVIA.Pdf
 
       var file = Rhino.FileIO.FilePdf.Create();
 
-      this._DrawAllContent(file, updateStatus);
+      this.DrawAllContent(file, updateStatus);
 
       updateStatus?.Invoke("Saving file...", 0.99);
       this.WriteToDrive(file, filepath, openAfter);
       updateStatus?.Invoke("Saved file!", 1);
     }
 
-    private void _DrawAllContent(Rhino.FileIO.FilePdf doc, Action<string, double> updateStatus = null)
+    private void DrawAllContent(Rhino.FileIO.FilePdf doc, Action<string, double> updateStatus = null)
     {
       updateStatus?.Invoke($"Starting", 0);
 
@@ -89,12 +89,12 @@ namespace RENLAVIA.Pdf
 
           doc.AddPage(p);
 
-          var past = running_pageNumber;
+          var firstPageNumber = running_pageNumber;
           try
           {
             p.Draw(doc, ref running_pageNumber);
 
-            for (var i = past; i < running_pageNumber; i++)
+            for (var i = firstPageNumber; i < running_pageNumber; i++)
               p.DrawFooter(this, doc, in i, Pages.Count);
           }
           catch (PdfException e)
@@ -137,7 +137,7 @@ namespace RENLAVIA.Pdf
           Title = "Save a pdf file"
         };
 
-        var r = dialog.ShowDialog();
+        dialog.ShowDialog();
         if (dialog.FileName != "")
           filepath = dialog.FileName;
       }
