@@ -16,14 +16,14 @@ namespace RENLAVIA.CorePublic;
 public static class HelperMethods {
     private static bool debugging = false;
 
-    static HelperMethods() => WellAreWe();
+    static HelperMethods() => SetDebugging();
 
     public static bool DebugMode => IsRunningInDebugMode();
 
     private static bool IsRunningInDebugMode() => debugging;
 
     [Conditional("DEBUG")]
-    static void WellAreWe() {
+    static void SetDebugging() {
         debugging = true;
     }
 }

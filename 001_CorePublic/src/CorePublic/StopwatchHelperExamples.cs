@@ -427,8 +427,7 @@ public static class StopwatchHelperExamples
     }
 
     // Wait for all tasks to complete
-    var taskArray = tasks.ToArray();
-    Task.WaitAll(taskArray);
+    Task.WaitAll(tasks.ToArray());
 
     // Collect and combine results
     var helpers = tasks.Select(t => t.Result).ToList();

@@ -94,8 +94,7 @@ public static class StringHelper
 
     foreach (string item in inputList)
     {
-      int order = sortedList.IndexOf(item);
-      result.Add(order);
+      result.Add(sortedList.IndexOf(item));
     }
 
     return result;

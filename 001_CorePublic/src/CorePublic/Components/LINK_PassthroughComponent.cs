@@ -32,10 +32,10 @@ namespace RENLAVIA.CorePublic.Components
         {
             if (data.AllData(true).FirstOrDefault() is IGH_Goo goo)
             {
-                IGH_Param param2 = DuplicateParam(param);
+                IGH_Param copy = DuplicateParam(param);
                 Type[] types = new Type[] { typeof(object[]) };
-                param2.GetType().GetMethod("SetPersistentData", types).Invoke(param2, new object[] { new object[] { GH_Convert.ToGoo(goo.GetType().GetProperty("Value").GetValue(goo, null)) } });
-                return param2;
+                copy.GetType().GetMethod("SetPersistentData", types).Invoke(copy, new object[] { new object[] { GH_Convert.ToGoo(goo.GetType().GetProperty("Value").GetValue(goo, null)) } });
+                return copy;
             }
 
             return param;
@@ -49,8 +49,7 @@ namespace RENLAVIA.CorePublic.Components
                 {
                     if (DefaultValues.TryGetValue(key, out IGH_Structure data))
                     {
-                        IGH_Param param = ParamWithData(AvailableParams[key], data);
-                        Params.RegisterInputParam(param);
+                        Params.RegisterInputParam(ParamWithData(AvailableParams[key], data));
                     }
                     else
                     {
@@ -124,17 +123,17 @@ namespace RENLAVIA.CorePublic.Components
 
         public IGH_Param CreateParameter(GH_ParameterSide side, int index)
         {
-            ContextMenuStrip m = new ContextMenuStrip();
+            ContextMenuStrip menu = new ContextMenuStrip();
             foreach (string key in AvailableParams.Keys)
             {
                 if (side == GH_ParameterSide.Input ? Params.IndexOfInputParam(key) == -1 : Params.IndexOfOutputParam(key) == -1)
                 {
                     ToolStripMenuItem item = new ToolStripMenuItem(key);
                     item.Click += (s, e) => { AddParam(key, side, in index); };
-                    m.Items.Add(item);
+                    menu.Items.Add(item);
                 }
             }
-            m.Show(Cursor.Position);
+            menu.Show(Cursor.Position);
             return null;
         }
 
@@ -147,8 +146,7 @@ namespace RENLAVIA.CorePublic.Components
                     {
                         if (DefaultValues.TryGetValue(key, out IGH_Structure data))
                         {
-                            IGH_Param param = ParamWithData(AvailableParams[key], data);
-                            Params.RegisterInputParam(param);
+                            Params.RegisterInputParam(ParamWithData(AvailableParams[key], data));
                         }
                         else
                         {
@@ -178,29 +176,29 @@ namespace RENLAVIA.CorePublic.Components
         internal static IGH_Param DuplicateParam(IGH_Param param, bool copyData = false)
         {
             Type type = param.GetType();
-            IGH_Param param2 = (IGH_Param)Activator.CreateInstance(type);
-            ((GH_InstanceDescription)param2).CopyFrom(param);
+            IGH_Param copy = (IGH_Param)Activator.CreateInstance(type);
+            ((GH_InstanceDescription)copy).CopyFrom(param);
             
-            param2.Access = param.Access;
-            param2.Optional = true;
+            copy.Access = param.Access;
+            copy.Optional = true;
 
             if (copyData)
             {
                 var data = type.GetProperty("PersistentData").GetValue(param, null);
                 if ((int)data.GetType().GetProperty("DataCount").GetValue(data) > 0)
                 {
-                    var sample = (IGH_Goo)((IGH_StructureEnumerator)data.GetType().GetMethod("AllData").Invoke(data, new object[] { true })).FirstOrDefault();
+                    var sample = ((IGH_StructureEnumerator)data.GetType().GetMethod("AllData").Invoke(data, new object[] { true })).FirstOrDefault();
                     Type[] types = new Type[] { typeof(object[]) };
-                    param2.GetType().GetMethod("SetPersistentData", types).Invoke(param2, new object[] { new object[] { GH_Convert.ToGoo(sample) } });
+                    copy.GetType().GetMethod("SetPersistentData", types).Invoke(copy, new object[] { new object[] { GH_Convert.ToGoo(sample) } });
                 }
             }
 
             if (param is IGH_PreviewObject)
             {
-                ((IGH_PreviewObject)param2).Hidden = true;
+                ((IGH_PreviewObject)copy).Hidden = true;
             }
 
-            return param2;
+            return copy;
         }
 
         public override void AppendAdditionalMenuItems(ToolStripDropDown menu)
@@ -310,14 +308,14 @@ namespace RENLAVIA.CorePublic.Components
                 {
                     chunk.RemoveChunk(chunk.Chunks.First(c => c.Name == Params.Input[i].Name));
                 }
-                GH_IWriter param = chunk.CreateChunk(Params.Input[i].Name);
-                Params.Input[i].Write(param);
+                GH_IWriter paramChunk = chunk.CreateChunk(Params.Input[i].Name);
+                Params.Input[i].Write(paramChunk);
             }
             foreach (string key in DefaultValues.Keys)
             {
                 var param = Params.Input.FirstOrDefault(p => p.Name == key);
                 if (param != null && param.SourceCount > 0) { continue; }
-                var sample = (IGH_Goo)DefaultValues[key].AllData(true).FirstOrDefault();
+                var sample = DefaultValues[key].AllData(true).FirstOrDefault();
                 if (sample != null)
                 {
                     for (int i = chunk.Chunks.Count - 1; i >= 0; i--)
@@ -342,45 +340,45 @@ namespace RENLAVIA.CorePublic.Components
             var chunk = reader.FindChunk("inputParameters");
             if (chunk != null)
             {
-                foreach (GH_IChunk param in chunk.Chunks)
+                foreach (GH_IChunk paramChunk in chunk.Chunks)
                 {
-                    if (param.Items.Count < 1) { continue; }
-                    if (param.ItemCount == 2 && param.Items[1].Type == GH_Types.gh_string) // + data
+                    if (paramChunk.Items.Count < 1) { continue; }
+                    if (paramChunk.ItemCount == 2 && paramChunk.Items[1].Type == GH_Types.gh_string) // + data
                     {
                         var data = new GH_Structure<IGH_Goo>();
-                        data.Append(new GH_String(param.Items[1]._string));
-                        DefaultValues[param.Name] = data;
+                        data.Append(new GH_String(paramChunk.Items[1]._string));
+                        DefaultValues[paramChunk.Name] = data;
                     }
-                    else if (param.Items[0].Type == GH_Types.gh_double)
+                    else if (paramChunk.Items[0].Type == GH_Types.gh_double)
                     {
                         var data = new GH_Structure<IGH_Goo>();
-                        data.Append(new GH_Number(param.Items[0]._double));
-                        DefaultValues[param.Name] = data;
+                        data.Append(new GH_Number(paramChunk.Items[0]._double));
+                        DefaultValues[paramChunk.Name] = data;
                     }
-                    else if (param.Items[0].Type == GH_Types.gh_int32)
+                    else if (paramChunk.Items[0].Type == GH_Types.gh_int32)
                     {
                         var data = new GH_Structure<IGH_Goo>();
-                        data.Append(new GH_Integer(param.Items[0]._int32));
-                        DefaultValues[param.Name] = data;
+                        data.Append(new GH_Integer(paramChunk.Items[0]._int32));
+                        DefaultValues[paramChunk.Name] = data;
                     }
-                    else if (param.Items[0].Type == GH_Types.gh_drawing_color)
+                    else if (paramChunk.Items[0].Type == GH_Types.gh_drawing_color)
                     {
                         var data = new GH_Structure<IGH_Goo>();
-                        data.Append(new GH_Colour(param.Items[0]._drawing_color));
-                        DefaultValues[param.Name] = data;
+                        data.Append(new GH_Colour(paramChunk.Items[0]._drawing_color));
+                        DefaultValues[paramChunk.Name] = data;
                     }
-                    else if (param.Items[0].Type == GH_Types.gh_point3d)
+                    else if (paramChunk.Items[0].Type == GH_Types.gh_point3d)
                     {
                         var data = new GH_Structure<IGH_Goo>();
-                        var point = param.Items[0]._point3d;
+                        var point = paramChunk.Items[0]._point3d;
                         data.Append(new GH_Point(new Point3d(point.x, point.y, point.z)));
-                        DefaultValues[param.Name] = data;
+                        DefaultValues[paramChunk.Name] = data;
                     }
-                    else if (param.Items[0].Type == GH_Types.gh_bool)
+                    else if (paramChunk.Items[0].Type == GH_Types.gh_bool)
                     {
                         var data = new GH_Structure<IGH_Goo>();
-                        data.Append(new GH_Boolean(param.Items[0]._bool));
-                        DefaultValues[param.Name] = data;
+                        data.Append(new GH_Boolean(paramChunk.Items[0]._bool));
+                        DefaultValues[paramChunk.Name] = data;
                     }
                 }
             }

@@ -20,7 +20,6 @@ public static class EnumExtensions
             return flagValue != 0 && (currentValue & flagValue) == 0;
         });
 
-        var missingFlagsString = string.Join(", ", missingFlags);
-        return missingFlagsString;
+        return string.Join(", ", missingFlags);
     }
 }

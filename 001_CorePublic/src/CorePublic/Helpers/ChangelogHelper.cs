@@ -141,12 +141,12 @@ namespace RENLAVIA.CorePublic.Helpers
             if (commits == null || commits.Count == 0)
                 return "No changes found.";
 
-            var sb = new List<string>();
+            var lines = new List<string>();
             foreach (var commit in commits)
             {
-                sb.Add($"- **{commit.Message}** ({commit.Hash}) - {commit.Author} - {commit.Date}");
+                lines.Add($"- **{commit.Message}** ({commit.Hash}) - {commit.Author} - {commit.Date}");
             }
-            return string.Join("\n", sb);
+            return string.Join("\n", lines);
         }
 
         /// <summary>
